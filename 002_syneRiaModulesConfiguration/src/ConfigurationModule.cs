@@ -207,7 +207,7 @@ namespace syneRia.Modules.Configuration
 		/// <returns>Module type of MODULE or COMMUNICATION_MODULE</returns>
 		public override ModuleClass GetModuleClass()
 		{
-			return ModuleClass.MODULE;
+			return ModuleClass.System;
 		}
 
 		/// <summary>

@@ -539,7 +539,7 @@ namespace syneRia.Modules.PluginManager
 
         public override ModuleClass GetModuleClass()
         {
-            return ModuleClass.PLUGIN;
+            return ModuleClass.System;
         }
 
         #endregion

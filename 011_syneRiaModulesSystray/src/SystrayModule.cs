@@ -362,7 +362,7 @@ namespace syneRia.Modules.Systray {
         }
 
         public override ModuleClass GetModuleClass() {
-        	return ModuleClass.Managed;
+        	return ModuleClass.System;
         }
 
         public override void InitializeModule(IFramework framework) {

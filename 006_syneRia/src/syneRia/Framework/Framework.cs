@@ -229,7 +229,7 @@ namespace syneRia.Framework
 
 							// Non-system modules stay available but unloaded until LoadModule is
 							// called.
-							if (module.GetModuleClass() != ModuleClass.SystemModule)
+							if (module.GetModuleClass() != ModuleClass.System)
 								break;
 							
 							loadModule(module);

@@ -14,7 +14,7 @@ namespace syneRia.Framework
 	public class UtilisationLevelAdmin
 	{
 		private Hashtable _requestedLevels;
-		private UtilisationLevels _currentMinimumUtilisationLevel = UtilisationLevels.Stopped;
+		private UtilisationLevels _currentMinimumUtilisationLevel = UtilisationLevels.normal;
 
 		public UtilisationLevelAdmin()
 		{
@@ -55,9 +55,9 @@ namespace syneRia.Framework
 			}
 			else
 			{
-				// Scan starts at Stopped, so with no higher requests the level falls back to
-				// Stopped.
-				UtilisationLevels minimumUtilisationLevel = UtilisationLevels.Stopped;
+				// Scan starts at normal, so with no higher requests the level falls back to
+				// normal.
+				UtilisationLevels minimumUtilisationLevel = UtilisationLevels.normal;
 				foreach (UtilisationLevels level in _requestedLevels.Values)
 				{
 					if (compareUtilisationLevels(minimumUtilisationLevel,level) < 0)

@@ -1,0 +1,20 @@
+#!/usr/bin/env bash
+# Starts syneRia (bin/syneRia.exe, built by build.sh) under Mono with the stand-ins from stubs/.
+# Without an X display it runs itself under Xvfb with a tray host (trayer), so the tray icon shows.
+# Extra arguments go to syneRia.exe, e.g. `bash start.sh -framework_traceEnabled`.
+set -u
+cd "$(dirname "$0")"
+if [ -z "${DISPLAY:-}" ]; then
+	exec xvfb-run -a -s "-screen 0 1024x768x24" env SYNERIA_TRAY=1 bash "$0" "$@"
+fi
+pids=()
+trap 'kill "${pids[@]}" 2>/dev/null' EXIT
+if [ -n "${SYNERIA_TRAY:-}" ]; then
+	# The tray host must run before the icon is made visible.
+	trayer --edge top --align right --widthtype request --height 32 --SetDockType true \
+		--SetPartialStrut true --transparent false --tint 0x808080 & pids+=($!)
+	sleep 1
+fi
+args=()
+# Stand-ins from stubs/, each with the start argument that points the program at it:
+MONO_IOMAP=all mono bin/syneRia.exe "${args[@]}" "$@"
