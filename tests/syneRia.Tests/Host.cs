@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Calnerix.Application;
+using Calnerix.Xml.XmlObject;
 using syneRia.Framework.Interfaces;
 
 namespace syneRia.Tests
@@ -29,8 +30,22 @@ namespace syneRia.Tests
 		public syneRia.Framework.Framework Framework;
 		private readonly Thread _thread;
 
-		public Host(params string[] args)
+		/// <summary>User modules of the program, by id.</summary>
+		public static readonly string[] UserModuleIds = { "hotKeyModule", "notifyPopupModule", "displayUtilModule", "powerManagementModule", "lfsUtilModule", "rFactorUtilModule" };
+
+		/// <summary>
+		/// A host on a fresh configuration.xml in which the plug-in manager loads no user module
+		/// and checks for no update: each test loads the modules it needs (Load).
+		/// </summary>
+		public Host(params string[] args) : this(true, args)
 		{
+		}
+
+		/// <param name="fresh">False keeps the configuration.xml that the previous host wrote.</param>
+		public Host(bool fresh, params string[] args)
+		{
+			if (fresh)
+				WriteConfiguration();
 			CmdArgsStore store = new CmdArgsStore();
 			store.ParseArguments(args);
 			ManualResetEvent loaded = new ManualResetEvent(false);
@@ -45,6 +60,35 @@ namespace syneRia.Tests
 			_thread.Start();
 			if (!loaded.WaitOne(30000))
 				throw new TimeoutException("The host did not load its modules.");
+		}
+
+		public static void WriteConfiguration()
+		{
+			XmlBaseElement tree = new XmlBaseElement("settingsTree");
+			tree.AddChildElement(Element("target", "pluginManagerModule"));
+			tree.AddChildElement(Setting("autoUpdateOnStartup", null, "False"));
+			foreach (string id in UserModuleIds)
+				tree.AddChildElement(Setting("loadModule", "False", id));
+			XmlBaseElement root = new XmlBaseElement("configuration");
+			root.AddChildElement(tree);
+			XmlBaseElement.WriteElement(root, Path.Combine(Folder, "configuration.xml"));
+		}
+
+		private static XmlBaseElement Setting(string id, string option, string value)
+		{
+			XmlBaseElement setting = new XmlBaseElement("setting");
+			setting.AddChildElement(Element("id", id));
+			if (option != null)
+				setting.AddChildElement(Element("option", option));
+			setting.AddChildElement(Element("value", value));
+			return setting;
+		}
+
+		private static XmlBaseElement Element(string name, string value)
+		{
+			XmlBaseElement element = new XmlBaseElement(name);
+			element.Value = value;
+			return element;
 		}
 
 		public T Module<T>() where T : class
