@@ -283,7 +283,7 @@ namespace syneRia.Modules.NotifyPopup
                 // times between 5 and 19 seconds.
                 Random rnd = new Random((int) DateTime.Now.Ticks);
                 int sec = rnd.Next(5,20);
-                syneRia.Modules.NotifyPopup.Interfaces.PopupGraphicSettings settings = new PopupGraphicSettings();
+                syneRia.Modules.NotifyPopup.PopupGraphicSettings settings = new PopupGraphicSettings();
                 this.ShowNotifyPopup(null, "Test", "Just a test popup. Should be displayed for about " + sec.ToString() + " seconds.", sec, settings);
             }
         }

@@ -48,7 +48,7 @@ namespace syneRia.Modules.NotifyPopup.Gui.Controls
 		private string _title = null;
 		private string _text = null;
 
-		private PopupBackgroundStyle _backgroundStyle = PopupBackgroundStyle.twoLayers;
+		private PopupBackgroundStyle _backgroundStyle = PopupBackgroundStyle.Combine;
 		
         #endregion
 
@@ -109,19 +109,19 @@ namespace syneRia.Modules.NotifyPopup.Gui.Controls
 		{
 			switch (_backgroundStyle)
 			{
-				case PopupBackgroundStyle.plain:
+				case PopupBackgroundStyle.Flat:
 					_backgroundBrush1 = new SolidBrush(_backgroundColor1);
 					_backgroundBrush2 = null;
 					_backgroundBrush3 = null;
 					break;
-				case PopupBackgroundStyle.plainGradient:
+				case PopupBackgroundStyle.FullGradient:
 					// Gradient brushes bake in the current size, so this must be rerun on every
 					// resize; the constructor calls it while the size is still the default.
 					_backgroundBrush1 = new LinearGradientBrush(new Rectangle(1, 1, Width - 2, Height - 2), _backgroundColor1, _backgroundColor2, 90, false);
 					_backgroundBrush2 = null;
 					_backgroundBrush3 = null;
 					break;
-				case PopupBackgroundStyle.twoLayers:
+				case PopupBackgroundStyle.Combine:
 					_backgroundBrush1 = new SolidBrush(_backgroundColor1);
 					_backgroundBrush2 = new SolidBrush(_backgroundColor2);
 					// The 4-pixel gradient band sits just below the header row: 8 border + 32 icon
@@ -152,14 +152,14 @@ namespace syneRia.Modules.NotifyPopup.Gui.Controls
 			g.DrawRectangle(_outsideRectanglePen, 0, 0, Width - 1, Height - 1);
 			switch (_backgroundStyle)
 			{
-				case PopupBackgroundStyle.plain:
+				case PopupBackgroundStyle.Flat:
 					g.FillRectangle(_backgroundBrush1, 1, 1, Width - 2, Height - 2);
 					break;
-				case PopupBackgroundStyle.plainGradient:
+				case PopupBackgroundStyle.FullGradient:
 					g.FillRectangle(_backgroundBrush1, 1, 1, Width - 2, Height - 2);
 					break;
-				case PopupBackgroundStyle.twoLayers:
-					// With neither title nor icon there is no header row, so twoLayers paints no
+				case PopupBackgroundStyle.Combine:
+					// With neither title nor icon there is no header row, so Combine paints no
 					// background at all and leaves the control's own background showing.
 					if ((_title != null) || (_icon != null))
 					{
