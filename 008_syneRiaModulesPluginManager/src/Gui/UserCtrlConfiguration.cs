@@ -237,7 +237,7 @@ namespace syneRia.Modules.PluginManager.Gui
 
                     if (file != null )
                     {
-                        if (file.VersionCheckType == VersionCheckType.Assembly 
+                        if (file.VersionCheckType == FileVersionCheckType.VersionNumber 
                             && new Version(file.Version) > ((IModule)_availableModules[moduleChange.ModuleId]).GetModuleVersion())
                         {
                             if (!autoUpdateRequested)
@@ -392,7 +392,7 @@ namespace syneRia.Modules.PluginManager.Gui
                                 {
                                     if(convert)
                                     {
-                                        moduleChange.Type = moduleChange.WasLoaded ? ModuleChangeType.Reload : ModuleChangeType.Load;
+                                        moduleChange.Type = ModuleChangeType.Load;
                                         moduleChange.RequiresUpdate = autoUpdateRequired;
 
                                         return true;
@@ -412,7 +412,7 @@ namespace syneRia.Modules.PluginManager.Gui
                 }
                 else
                 {
-                    moduleChange.Type = moduleChange.WasLoaded ? ModuleChangeType.Reload : ModuleChangeType.Load;
+                    moduleChange.Type = ModuleChangeType.Load;
 
                     return true;
                 }
