@@ -41,6 +41,30 @@ namespace syneRia.Tests
 		}
 
 		[Fact]
+		public void TraceSwitchWritesLoadedModulesAndShutdownReachesEveryModule()
+		{
+			string previous = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = Host.Folder;
+			int shuttingDown = 0;
+			try
+			{
+				using (Host host = new Host("-framework_traceEnabled"))
+				{
+					host.Framework.ShuttingDownFramework += (s, e) => shuttingDown++;
+				}
+				syneRia.Framework.Framework.TraceTextWriter.Close();
+				System.Diagnostics.Trace.Listeners.Remove(syneRia.Framework.Framework.TraceTextWriter);
+				syneRia.Framework.Framework.TraceTextWriter = null;
+				Assert.Contains("Module loaded: Configuration", File.ReadAllText(Path.Combine(Host.Folder, "trace.txt")));
+				Assert.Equal(1, shuttingDown);
+			}
+			finally
+			{
+				Environment.CurrentDirectory = previous;
+			}
+		}
+
+		[Fact]
 		public void RequestsAreRoutedByInterfaceNameNowAndOnLaterLoads()
 		{
 			using (Host host = new Host())
