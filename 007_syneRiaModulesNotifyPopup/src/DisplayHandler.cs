@@ -445,8 +445,9 @@ namespace syneRia.Modules.NotifyPopup
 			public bool IsOutOfTime(DateTime time)
 			{
 				// Example: started at 10:00:00 with a 7 s display time, the form is out of time
-				// only after 10:00:07, because the check is strict.
-				return (_startedDisplayTime.AddTicks(_displayTime.Ticks) < time);
+				// only after 10:00:07, because the check is strict. A display time of 0 never
+				// runs out: the form stays until it is clicked away.
+				return (_displayTime.Ticks != 0 && _startedDisplayTime.AddTicks(_displayTime.Ticks) < time);
 			}
 		}
 

@@ -376,6 +376,7 @@ namespace syneRia.Modules.NotifyPopup
             IntPtr handle = f.Handle; // make sure the handle is created on this thread
             f.Initialise(icon, title, text);
             f.Click +=new EventHandler(this.popup_Click);
+            f.DoubleClick +=new EventHandler(this.popup_DoubleClick);
 
             if (settings != null)
             {
@@ -385,8 +386,7 @@ namespace syneRia.Modules.NotifyPopup
                     f.CtrlContainer.TitleFont = settings.TitleFont;
                 if (settings.IsTextColorOverriden())
                     f.CtrlContainer.TextColor = settings.TextColor;
-                // The text font is applied only when the title font override is set.
-                if (settings.IsTitleFontOverriden())
+                if (settings.IsTextFontOverriden())
                     f.CtrlContainer.TextFont = settings.TextFont;
                 if (settings.IsBackgroundColor1Overriden())
                     f.CtrlContainer.BackgroundColor1 = settings.BackgroundColor1;
@@ -422,6 +422,17 @@ namespace syneRia.Modules.NotifyPopup
                 object[] data = (object[]) this._formsShownExtraInfo[sender];
                 EventHandler handler = (EventHandler) data[0];
                 object user = data[1];
+                if(handler != null && this._framework != null)
+                    this._framework.InvokeOnBaseThread(new delExecuteEventHandler(this.executeEventHandler), new object[] {handler, new UserObjectEventArgs(user)});
+            }
+        }
+        private void popup_DoubleClick(object sender, EventArgs e)
+        {
+            if (this._formsShownExtraInfo.ContainsKey(sender))
+            {
+                object[] data = (object[]) this._formsShownExtraInfo[sender];
+                EventHandler handler = (EventHandler) data[2];
+                object user = data[3];
                 if(handler != null && this._framework != null)
                     this._framework.InvokeOnBaseThread(new delExecuteEventHandler(this.executeEventHandler), new object[] {handler, new UserObjectEventArgs(user)});
             }

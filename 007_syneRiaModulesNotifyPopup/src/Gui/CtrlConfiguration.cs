@@ -26,6 +26,7 @@ namespace syneRia.Modules.NotifyPopup.Gui
 		private System.Windows.Forms.RadioButton rbSurpressNotificationsAnyScreen;
 		private System.Windows.Forms.RadioButton rbSurpressNotificationsAlways;
 		private EventHandler _lstScreensSelectedIndexChanged;
+		private EventHandler _rbSurpressNotificationsCheckedChanged;
 
 		private class ScreenEx
 		{
@@ -98,6 +99,7 @@ namespace syneRia.Modules.NotifyPopup.Gui
 			InitializeComponent();
 
 			_lstScreensSelectedIndexChanged = new EventHandler(lstScreens_SelectedIndexChanged);
+			_rbSurpressNotificationsCheckedChanged = new EventHandler(rbSurpressNotifications_CheckedChanged);
 		}
 
 		public void Initialise(IModule module, SettingsTree settingsTree)
@@ -173,6 +175,10 @@ namespace syneRia.Modules.NotifyPopup.Gui
 
 			// Assign changed event
 			lstScreens.SelectedIndexChanged += _lstScreensSelectedIndexChanged;
+			rbSurpressNotificationsNever.CheckedChanged += _rbSurpressNotificationsCheckedChanged;
+			rbSurpressNotificationsSameScreen.CheckedChanged += _rbSurpressNotificationsCheckedChanged;
+			rbSurpressNotificationsAnyScreen.CheckedChanged += _rbSurpressNotificationsCheckedChanged;
+			rbSurpressNotificationsAlways.CheckedChanged += _rbSurpressNotificationsCheckedChanged;
 		}
 
 		public override void SaveSettings()
@@ -219,6 +225,10 @@ namespace syneRia.Modules.NotifyPopup.Gui
 		{
 			// Release changed event
 			lstScreens.SelectedIndexChanged -= _lstScreensSelectedIndexChanged;
+			rbSurpressNotificationsNever.CheckedChanged -= _rbSurpressNotificationsCheckedChanged;
+			rbSurpressNotificationsSameScreen.CheckedChanged -= _rbSurpressNotificationsCheckedChanged;
+			rbSurpressNotificationsAnyScreen.CheckedChanged -= _rbSurpressNotificationsCheckedChanged;
+			rbSurpressNotificationsAlways.CheckedChanged -= _rbSurpressNotificationsCheckedChanged;
 		}
 
 		#endregion
@@ -355,6 +365,11 @@ namespace syneRia.Modules.NotifyPopup.Gui
 		#endregion
 
 		private void lstScreens_SelectedIndexChanged(object sender, System.EventArgs e)
+		{
+			OnConfigurationChanged();
+		}
+
+		private void rbSurpressNotifications_CheckedChanged(object sender, System.EventArgs e)
 		{
 			OnConfigurationChanged();
 		}

@@ -21,9 +21,8 @@ namespace syneRia.Modules.NotifyPopup.Gui
 		public FrmPopup()
 		{
 			InitializeComponent();
-			// The form is disabled so it does not take input focus; clicks are still passed on
-			// through the container's events.
-			base.Enabled = false;
+			// The form takes no input focus (ShowWithoutActivation); clicks are passed on through
+			// the container's events.
 			initControls();
 		}
 
@@ -79,6 +78,14 @@ namespace syneRia.Modules.NotifyPopup.Gui
 
         #region protected methods
 		
+		protected override bool ShowWithoutActivation
+		{
+			get
+			{
+				return true;
+			}
+		}
+
 		protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
 		{
 			base.OnClosing(e);
