@@ -3,9 +3,7 @@ namespace syneRia.Modules.Systray {
     using System.Collections;
     using System.Drawing;
     using System.Windows.Forms;
-    using VALDAVIOLib;
     using syneRia.Framework.Bases;
-    using syneRia.Framework.Constants;
     using syneRia.Framework.Interfaces;
         using syneRia.Modules.Systray.Gui;
     
@@ -544,6 +542,14 @@ namespace syneRia.Modules.Systray {
 		/// module does nothing.
 		/// </summary>
 		public void SetSystrayIcon(IModule module, Icon icon, string tooltip, EventHandler clickEventHandler) {
+			// Tray changes take effect on the base thread, whose message loop gets the icon's clicks.
+			_framework.InvokeOnBaseThread(new delSetSystrayIcon(setSystrayIcon), new object[] {module, icon, tooltip, clickEventHandler});
+		}
+
+		private delegate void delSetSystrayIcon(IModule module, Icon icon, string tooltip, EventHandler clickEventHandler);
+		private delegate void delRemoveSystrayIcon(IModule module);
+
+		private void setSystrayIcon(IModule module, Icon icon, string tooltip, EventHandler clickEventHandler) {
 			if (module != null) {
 				lock (_moduleIconDisplay) {
 					IconDisplay iconDisplay = null;
@@ -588,6 +594,10 @@ namespace syneRia.Modules.Systray {
 		}
 
 		public void RemoveSystrayIcon(IModule module) {
+			_framework.InvokeOnBaseThread(new delRemoveSystrayIcon(removeSystrayIcon), new object[] {module});
+		}
+
+		private void removeSystrayIcon(IModule module) {
 			if (_moduleIconDisplay.ContainsKey(module)) {
 				IconDisplay iconDisplay = (IconDisplay) _moduleIconDisplay[module];
 				iconDisplay.NotifyIcon.Visible = false;

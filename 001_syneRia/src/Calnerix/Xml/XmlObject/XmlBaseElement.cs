@@ -197,7 +197,12 @@ namespace Calnerix.Xml.XmlObject
 				{
 					skipReading=false;
 					if (xmlReader.IsEmptyElement)
-						element._value="";
+					{
+						//empty child element such as <value />: a child with the value ""
+						XmlBaseElement child=new XmlBaseElement(xmlReader.Name);
+						child._value="";
+						element.addChildElement(child.Name, child);
+					}
 					else if (xmlReader.NodeType==XmlNodeType.Text)
 					{
 						// ReadString moves the reader past the text, and the trimmed text replaces
