@@ -17,4 +17,7 @@ if [ -n "${SYNERIA_TRAY:-}" ]; then
 fi
 args=()
 # Stand-ins from stubs/, each with the start argument that points the program at it:
+# Update server (stubs/updateserver: program status, application specification, AutoUpdate.exe):
+python3 -m http.server --bind 127.0.0.1 18008 --directory stubs/updateserver >/dev/null 2>&1 & pids+=($!)
+args+=(-pluginManager_programStatusLocation=http://127.0.0.1:18008/programStatus.xml)
 MONO_IOMAP=all mono bin/syneRia.exe "${args[@]}" "$@"
