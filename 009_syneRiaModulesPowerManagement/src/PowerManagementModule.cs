@@ -6,7 +6,6 @@ using System.Timers;
 using System.Collections;
 using System.Resources;
 
-using syneRia.Framework.Core;
 using syneRia.Framework.Bases;
 using syneRia.Framework.Interfaces;
 using syneRia.Modules.Systray.Interfaces;
@@ -416,6 +415,7 @@ namespace syneRia.Modules.PowerManagement
 			}
 			if(_iconRefresh != null)
 				_iconRefresh.Abort();
+			_iconRefresh = null;
 		}
 
 		private void setSystrayModule(ISystray module)

@@ -367,6 +367,20 @@ namespace syneRia.Modules.PowerManagement
 
 		#region common drag&drop event handlers
 		/// <summary>
+		/// A left press over an item makes this list the drag source; the drag starts in MouseMove
+		/// once the pointer leaves a drag-size area around the press.
+		/// </summary>
+		private void lstBoxPowerSchemeMouseDown(System.Windows.Forms.ListBox lstBox, MouseEventArgs e) {
+			if (e.Button == MouseButtons.Left && lstBox.IndexFromPoint(e.X, e.Y) != ListBox.NoMatches) {
+				_dragDropSourceListBox = lstBox;
+				_dragDropping = false;
+				Size dragSize = SystemInformation.DragSize;
+				_dragDropFreeArea = new Rectangle(new Point(e.X - dragSize.Width / 2, e.Y - dragSize.Height / 2), dragSize);
+			} else {
+				_dragDropSourceListBox = null;
+			}
+		}
+		/// <summary>
 		/// A drag starts only when the left button is down, this list received the press, and the
 		/// pointer has left _dragDropFreeArea. Small jitters while clicking therefore still just
 		/// select an item.
@@ -534,7 +548,6 @@ namespace syneRia.Modules.PowerManagement
 			// imageList1
 			// 
 			this.imageList1.ImageSize = new System.Drawing.Size(16, 16);
-			this.imageList1.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imageList1.ImageStream")));
 			this.imageList1.TransparentColor = System.Drawing.Color.Transparent;
 			// 
 			// gbPowerSchemesInMenu
