@@ -122,15 +122,14 @@ namespace syneRia.Modules.Systray.Gui
 			| System.Windows.Forms.AnchorStyles.Left) 
 			| System.Windows.Forms.AnchorStyles.Right)));
 			this.lstModules.DisplayMember = "Module";
-			this.lstModules.Location = new System.Drawing.Point(0, 0);
+			this.lstModules.Location = new System.Drawing.Point(0, 32);
 			this.lstModules.Name = "lstModules";
-			this.lstModules.Size = new System.Drawing.Size(264, 342);
+			this.lstModules.Size = new System.Drawing.Size(352, 320);
 			this.lstModules.TabIndex = 0;
 			// 
 			// btnUp
 			// 
-			this.btnUp.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-			this.btnUp.Location = new System.Drawing.Point(277, 0);
+			this.btnUp.Location = new System.Drawing.Point(0, 0);
 			this.btnUp.Name = "btnUp";
 			this.btnUp.TabIndex = 1;
 			this.btnUp.Text = "Up";
@@ -138,8 +137,7 @@ namespace syneRia.Modules.Systray.Gui
 			// 
 			// btnDown
 			// 
-			this.btnDown.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-			this.btnDown.Location = new System.Drawing.Point(277, 32);
+			this.btnDown.Location = new System.Drawing.Point(80, 0);
 			this.btnDown.Name = "btnDown";
 			this.btnDown.TabIndex = 2;
 			this.btnDown.Text = "Down";

@@ -19,7 +19,7 @@ namespace syneRia.Modules.Systray.Gui
 			InitializeComponent();
 			this.Icon = icon;
 			picIcon.Image = icon.ToBitmap();
-			lblName.Text = "syneRia " + Application.ProductVersion;
+			lblName.Text = "syneRia " + System.Reflection.Assembly.GetEntryAssembly().GetName().Version;
 		}
 
 		protected override void Dispose( bool disposing )
