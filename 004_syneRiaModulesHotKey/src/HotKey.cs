@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Windows.Forms;
 using syneRia.Framework.Interfaces;
 
@@ -129,6 +130,21 @@ namespace syneRia.Modules.HotKey
 		{
 			this.HotKey = hotKey;
 			this.HotKeyAction = hotKeyAction;
+		}
+	}
+
+	/// <summary>
+	/// The hotkey bindings (HotKeyBinding) of the actions one module registered.
+	/// </summary>
+	public class ModuleHotKeyBinding
+	{
+		public IModule Module;
+		public ArrayList HotKeyBindings;
+
+		public ModuleHotKeyBinding(IModule module)
+		{
+			this.Module = module;
+			this.HotKeyBindings = new ArrayList();
 		}
 	}
 }

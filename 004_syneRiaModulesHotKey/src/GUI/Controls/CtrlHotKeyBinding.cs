@@ -221,6 +221,7 @@ namespace syneRia.Modules.HotKey.GUI.Controls
 			// cboModifier1
 			// 
 			this.cboModifier1.Anchor = ((System.Windows.Forms.AnchorStyles) ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+			this.cboModifier1.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cboModifier1.Location = new System.Drawing.Point(152, 0);
 			this.cboModifier1.Name = "cboModifier1";
 			this.cboModifier1.Size = new System.Drawing.Size(80, 21);
@@ -230,6 +231,7 @@ namespace syneRia.Modules.HotKey.GUI.Controls
 			// cboModifier2
 			// 
 			this.cboModifier2.Anchor = ((System.Windows.Forms.AnchorStyles) ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+			this.cboModifier2.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cboModifier2.Location = new System.Drawing.Point(232, 0);
 			this.cboModifier2.Name = "cboModifier2";
 			this.cboModifier2.Size = new System.Drawing.Size(80, 21);
@@ -239,6 +241,7 @@ namespace syneRia.Modules.HotKey.GUI.Controls
 			// cboKey
 			// 
 			this.cboKey.Anchor = ((System.Windows.Forms.AnchorStyles) ((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+			this.cboKey.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cboKey.Location = new System.Drawing.Point(312, 0);
 			this.cboKey.Name = "cboKey";
 			this.cboKey.Size = new System.Drawing.Size(48, 21);
