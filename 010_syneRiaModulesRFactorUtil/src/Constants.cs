@@ -73,6 +73,10 @@ namespace syneRia.Modules.RFactorUtil
 		public static string MatchUrl="match.rfactor.net";
 		public static int MatchServersQueryPort=34385;
 		public static int MatchBuddyQueryPort=34382;
+		/// <summary>
+		/// Start argument naming the match server host, e.g. -rFactorUtil_matchUrl=127.0.0.1 (replaces MatchUrl).
+		/// </summary>
+		public static string CmdArgMatchUrl="rFactorUtil_matchUrl";
 
 	}
 }

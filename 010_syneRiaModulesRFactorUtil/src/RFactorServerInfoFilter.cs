@@ -906,77 +906,77 @@ namespace syneRia.Modules.RFactorUtil
             // aidAutoShift bit is excluded.
             if (_aidInvulnerability != ThreeState.Ignored)
             {
-                if ((_aidInvulnerability == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidInvulnerability) > 0)
+                if ((_aidInvulnerability == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.Invulnerability) > 0)
                 {
                     return true;
                 }
             }
             if (_aidAutoClutch != ThreeState.Ignored)
             {
-                if ((_aidAutoClutch == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidAutoClutch) > 0)
+                if ((_aidAutoClutch == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.AutoClutch) > 0)
                 {
                     return true;
                 }
             }
             if (_aidAutoShift != ThreeState.Ignored)
             {
-                if ((_aidAutoShift == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidAutoShift) > 0)
+                if ((_aidAutoShift == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.AutoShift) > 0)
                 {
                     return true;
                 }
             }
             if (_aidStabilityControl != ThreeState.Ignored)
             {
-                if ((_aidStabilityControl == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidStabilityControl) > 0)
+                if ((_aidStabilityControl == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.StabilityControl) > 0)
                 {
                     return true;
                 }
             }
             if (_aidAntiLockBraking != ThreeState.Ignored)
             {
-                if ((_aidAntiLockBraking == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidAntiLockBraking) > 0)
+                if ((_aidAntiLockBraking == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.AntiLockBraking) > 0)
                 {
                     return true;
                 }
             }
             if (_aidTractionControl != ThreeState.Ignored)
             {
-                if ((_aidTractionControl == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidTractionControl) > 0)
+                if ((_aidTractionControl == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.TractionControl) > 0)
                 {
                     return true;
                 }
             }
             if (_aidSteeringHelp != ThreeState.Ignored)
             {
-                if ((_aidSteeringHelp == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidSteeringHelp) > 0)
+                if ((_aidSteeringHelp == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.SteeringHelp) > 0)
                 {
                     return true;
                 }
             }
             if (_aidOppositeLock != ThreeState.Ignored)
             {
-                if ((_aidOppositeLock == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidOppositeLock) > 0)
+                if ((_aidOppositeLock == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.OppositeLock) > 0)
                 {
                     return true;
                 }
             }
             if (_aidBrakingHelp != ThreeState.Ignored)
             {
-                if ((_aidBrakingHelp == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidBrakingHelp) > 0)
+                if ((_aidBrakingHelp == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.BrakingHelp) > 0)
                 {
                     return true;
                 }
             }
             if (_aidSpinRecovery != ThreeState.Ignored)
             {
-                if ((_aidSpinRecovery == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidSpinRecovery) > 0)
+                if ((_aidSpinRecovery == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.SpinRecovery) > 0)
                 {
                     return true;
                 }
             }
             if (_aidAutoPitstop != ThreeState.Ignored)
             {
-                if ((_aidAutoPitstop == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorServerInfo.AidsList.aidAutoPitstop) > 0)
+                if ((_aidAutoPitstop == ThreeState.Enabled) != ((int)server.Aids & (int)RFactorAids.AutoPitstop) > 0)
                 {
                     return true;
                 }

@@ -690,6 +690,7 @@ namespace syneRia.Modules.RFactorUtil
 							}
 							else if(!info.Online)
 							{
+								info.Online = true;
 								onRFactorServerInfoAdded(new RFactorServerInfoEventArgs(info));
 							}
 
@@ -709,7 +710,7 @@ namespace syneRia.Modules.RFactorUtil
 				ArrayList serverInfosToRemove = new ArrayList();
 				foreach(RFactorServerInfo info in _servers.Values)
 				{
-					if(!actualServers.ContainsKey(new ServerKey(info.Ip, info.Port)))
+					if(info.Online && !actualServers.ContainsKey(new ServerKey(info.Ip, info.Port)))
 						serverInfosToRemove.Add(info);
 				}
 

@@ -911,6 +911,12 @@ namespace syneRia.Modules.RFactorUtil
 		{
 			_framework = framework;
 
+			string[] matchUrl;
+			if ((matchUrl = ((IFrameworkEnvironment)_framework).GetStartupArgument(Constants.CmdArgMatchUrl)) != null && matchUrl.Length > 0)
+			{
+				Constants.MatchUrl = matchUrl[0];
+			}
+
 			// Start RFactorUtil.
 			_rFactorUtil = new RFactorUtil(_rFactorServerInfoFilters);
 			_rFactorUtil.RFactorBuddyInfoOnlineStatusChanged += new RFactorBuddyInfoEventHandler(rFactorBuddies_RFactorBuddyOnlineStatusChanged);
@@ -1146,7 +1152,7 @@ namespace syneRia.Modules.RFactorUtil
 			// Manage workload.
 			if (e.MessageId == "setUtilisationLevel")
 			{
-				Framework.Enums.UtilisationLevels level = Framework.Enums.UtilisationLevels.Normal;
+				Framework.Enums.UtilisationLevels level = Framework.Enums.UtilisationLevels.normal;
 				try
 				{
 					// A value that is not a utilisation level leaves Normal, which resumes
@@ -1157,7 +1163,7 @@ namespace syneRia.Modules.RFactorUtil
 				{
 				}
 				// Any level other than Normal suspends updates.
-				if (level != Framework.Enums.UtilisationLevels.Normal)
+				if (level != Framework.Enums.UtilisationLevels.normal)
 				{ // Suspend updates.
 					_rFactorUtil.SuspendUpdates = true;
 				}
@@ -1172,13 +1178,13 @@ namespace syneRia.Modules.RFactorUtil
 		private void _rFactorUtil_RFactorStarted(object sender, EventArgs e)
 		{
 			// Ask the framework for a low utilisation level when rFactor has started.
-			_framework.RequestUtilisationLevel(this, Framework.Enums.UtilisationLevels.Low);
+			_framework.RequestUtilisationLevel(this, Framework.Enums.UtilisationLevels.minimum);
 		}
 
 		private void _rFactorUtil_RFactorStopped(object sender, EventArgs e)
 		{
 			// Ask the framework for a normal utilisation level when rFactor has stopped.
-			_framework.RequestUtilisationLevel(this, Framework.Enums.UtilisationLevels.Normal);
+			_framework.RequestUtilisationLevel(this, Framework.Enums.UtilisationLevels.normal);
 		}
 
 		

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Windows.Forms;
-using syneRia.Broadcast.rFactor;
 
 namespace syneRia.Modules.RFactorUtil.Gui
 {

@@ -1045,6 +1045,7 @@ namespace syneRia.Modules.RFactorUtil.Gui {
 
         private void menuItemFilterNewTracksByDefault_Click(object sender, System.EventArgs e) {
             menuItemFilterNewTracksByDefault.Checked = !menuItemFilterNewTracksByDefault.Checked;
+            setFilterChanged();
         }
 
         private void menuItemSelectAllCarClasses_Click(object sender, System.EventArgs e) {
@@ -1061,6 +1062,7 @@ namespace syneRia.Modules.RFactorUtil.Gui {
 
         private void menuItemFilterNewCarClassesByDefault_Click(object sender, System.EventArgs e) {
             menuItemFilterNewCarClassesByDefault.Checked = !menuItemFilterNewCarClassesByDefault.Checked;
+            setFilterChanged();
         }
 
         private void chkRacecast_CheckStateChanged(object sender, System.EventArgs e) {
@@ -1094,6 +1096,7 @@ namespace syneRia.Modules.RFactorUtil.Gui {
 
         private void menuItemFilterNewModsByDefault_Click(object sender, System.EventArgs e) {
             menuItemFilterNewModsByDefault.Checked = !menuItemFilterNewModsByDefault.Checked;
+            setFilterChanged();
 	    }
 
         private void cboFilters_SelectedIndexChanged(object sender, System.EventArgs e) {

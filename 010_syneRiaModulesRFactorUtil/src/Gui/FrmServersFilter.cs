@@ -40,14 +40,6 @@ namespace syneRia.Modules.RFactorUtil.Gui {
 			cboFilters.Items.Clear();
 
 			RFactorServerInfoFilter[] filters = _filters.GetFilters();
-            // A default filter is created and stored only when no filter exists and none is
-            // active. The first time this runs, the collection therefore gains one.
-            if (filters.Length == 0 && _filters.ActiveFilter == null) {
-				_defaultFilter = newFilter;
-                _filters.AddFilter(newFilter);
-				cboFilters.Items.Add(newFilter);
-			}
-
 			foreach(RFactorServerInfoFilter filter in filters) {
 				cboFilters.Items.Add(filter);
 				// The default filter is recognised by its name alone. Any filter saved under that
@@ -57,13 +49,21 @@ namespace syneRia.Modules.RFactorUtil.Gui {
 				}
 			}
 
+            // A default filter is created and stored only when none is stored and none is
+            // active. The first time this runs, the collection therefore gains one.
+            if (_defaultFilter == null && _filters.ActiveFilter == null) {
+				_defaultFilter = newFilter;
+                _filters.AddFilter(newFilter);
+				cboFilters.Items.Add(newFilter);
+			}
+
 			cboFilters.EndUpdate();
 
-			// With no active filter, editing starts on the newly built default. Otherwise it
+			// With no active filter, editing starts on the stored default. Otherwise it
 			// starts on the active filter, so the window opens showing what is in force.
 			if (_filters.ActiveFilter == null) {
-				cboFilters.SelectedItem = newFilter;
-				_editingFilter = newFilter;
+				cboFilters.SelectedItem = _defaultFilter;
+				_editingFilter = _defaultFilter;
 			} else {
 				cboFilters.SelectedItem = _filters.ActiveFilter;
                 _editingFilter = _filters.ActiveFilter;

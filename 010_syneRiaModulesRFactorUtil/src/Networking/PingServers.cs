@@ -45,7 +45,7 @@ namespace syneRia.Modules.RFactorUtil.Networking
 		}
 		/// <summary>
 		/// Only sets a flag; each worker stops after its current ping finishes, and the flag is
-		/// never reset.
+		/// reset when workers are started again.
 		/// </summary>
 		public void stopPings()
 		{
@@ -115,6 +115,7 @@ namespace syneRia.Modules.RFactorUtil.Networking
 		{
 			if(threadsRunning!=amountOfConcurrentPings)
 			{
+				_stopRunning=false;
 				// Starts at most ten threads, and none if the queue is already empty.
 				for(int i=0;queue.Count!=0 && i<amountOfConcurrentPings;i++)
 				{

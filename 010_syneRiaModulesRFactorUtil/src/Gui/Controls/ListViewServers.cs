@@ -1,8 +1,6 @@
 using System;
-using Calnerix.Controls.DataObjects;
 using System.Windows.Forms;
 using syneRia.Modules.RFactorUtil;
-using syneRia.Common.Serialization;
 
 namespace syneRia.Modules.RFactorUtil.Gui.Controls
 {
@@ -219,6 +217,8 @@ namespace syneRia.Modules.RFactorUtil.Gui.Controls
 				server.RemoveTimeLeftChangedEventHandler(_dataChangedEventHandler);
 				server.RemovePasswordedChangedEventHandler(_dataChangedEventHandler);
 				server.RemoveLocalPingInfoChangedEventHandler(_dataChangedEventHandler);
+				server.RemoveSessionChangedEventHandler(_dataChangedEventHandler);
+				server.RemoveGlobalPingChangedEventHandler(_dataChangedEventHandler);
 			}
 		}
 		#endregion
@@ -370,6 +370,8 @@ namespace syneRia.Modules.RFactorUtil.Gui.Controls
 				server.SetTimeLeftChangedEventHandler(_dataChangedEventHandler);
 				server.SetPasswordedChangedEventHandler(_dataChangedEventHandler);
 				server.SetLocalPingInfoChangedEventHandler(_dataChangedEventHandler);
+				server.SetSessionChangedEventHandler(_dataChangedEventHandler);
+				server.SetGlobalPingChangedEventHandler(_dataChangedEventHandler);
 
 				//Create and add listview item
 				System.Windows.Forms.ListViewItem item = createListViewItem(server);
@@ -415,6 +417,8 @@ namespace syneRia.Modules.RFactorUtil.Gui.Controls
 				server.RemoveTimeLeftChangedEventHandler(_dataChangedEventHandler);
 				server.RemovePasswordedChangedEventHandler(_dataChangedEventHandler);
 				server.RemoveLocalPingInfoChangedEventHandler(_dataChangedEventHandler);
+				server.RemoveSessionChangedEventHandler(_dataChangedEventHandler);
+				server.RemoveGlobalPingChangedEventHandler(_dataChangedEventHandler);
 
 				if(sort)
 					this.Sort();
