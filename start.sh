@@ -18,6 +18,10 @@ fi
 args=()
 # Stand-ins from stubs/, each with the start argument that points the program at it:
 # Update server (stubs/updateserver: program status, application specification, AutoUpdate.exe):
-python3 -m http.server --bind 127.0.0.1 18008 --directory stubs/updateserver >/dev/null 2>&1 & pids+=($!)
+# It stops 5 s after the program, so that the updater started at the program's end can still fetch from it.
+(trap 'sleep 5; kill $srv' TERM; python3 -m http.server --bind 127.0.0.1 18008 --directory stubs/updateserver >/dev/null 2>&1 & srv=$!; wait) & pids+=($!)
 args+=(-pluginManager_programStatusLocation=http://127.0.0.1:18008/programStatus.xml)
+# rFactor match server (stubs/rfactor/matchserver.py, 127.0.0.1:34385/34382, data stubs/rfactor/match.json):
+python3 stubs/rfactor/matchserver.py >/dev/null & pids+=($!)
+args+=(-rFactorUtil_matchUrl=127.0.0.1)
 MONO_IOMAP=all mono bin/syneRia.exe "${args[@]}" "$@"
