@@ -1,8 +1,8 @@
 // Stand-in for AutoUpdate.exe, the product's updater, which the plug-in manager downloads into the
 // program folder and starts with -autoUpdateApplicationSpecificationUrl="U1" -waitForShutdown="name"
-// -language="..." [-ignoreModuleId="id" ...]. It fetches U1, waits until no process with a
-// waitForShutdown name runs any more, writes U1 as applicationSpecification.xml beside itself and
-// exits. It updates no module files.
+// -language="..." [-ignoreModuleId="id" ...]. It waits until no process with a waitForShutdown
+// name runs any more, downloads U1 into applicationSpecification.xml beside itself and exits. It
+// updates no module files.
 using System;
 using System.Collections;
 using System.Diagnostics;
@@ -36,8 +36,10 @@ namespace AutoUpdate
 				return 1;
 			}
 
-			// Fetched before the wait: the program that started the update may take its server down
-			// when it ends.
+			foreach (string name in waitForShutdown)
+				while (running(name))
+					Thread.Sleep(250);
+
 			byte[] specification;
 			try
 			{
@@ -49,13 +51,35 @@ namespace AutoUpdate
 				return 1;
 			}
 
-			foreach (string name in waitForShutdown)
-				while (Process.GetProcessesByName(name).Length > 0)
-					Thread.Sleep(250);
-
 			string folder = Path.GetDirectoryName(typeof(Program).Assembly.Location);
 			File.WriteAllBytes(Path.Combine(folder, "applicationSpecification.xml"), specification);
 			return 0;
+		}
+
+		/// <summary>
+		/// A process of that name, or, as Mono names its programs after itself, one whose command line
+		/// runs name.exe.
+		/// </summary>
+		private static bool running(string name)
+		{
+			foreach (Process process in Process.GetProcesses())
+			{
+				if (process.ProcessName == name)
+					return true;
+				try
+				{
+					foreach (string arg in File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0'))
+						if (arg.EndsWith(".exe") && Path.GetFileNameWithoutExtension(arg) == name)
+							return true;
+				}
+				catch (IOException)
+				{
+				}
+				catch (UnauthorizedAccessException)
+				{
+				}
+			}
+			return false;
 		}
 	}
 }
