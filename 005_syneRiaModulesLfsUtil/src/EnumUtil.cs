@@ -320,7 +320,7 @@ namespace syneRia.Modules.LfsUtil
 			// This must test the same flags as CarsToStrings so that index positions line up
 			// between the long and short name arrays.
 			ArrayList carStringArray = new ArrayList();
-			if(((int)cars & (int)LfsCars.FO8) > 0)	carStringArray.Add("F08");
+			if(((int)cars & (int)LfsCars.FO8) > 0)	carStringArray.Add("FO8");
 			if(((int)cars & (int)LfsCars.FOX) > 0)	carStringArray.Add("FOX");
 			if(((int)cars & (int)LfsCars.FXO) > 0)	carStringArray.Add("FXO");
 			if(((int)cars & (int)LfsCars.FXR) > 0)	carStringArray.Add("FXR");
@@ -351,12 +351,12 @@ namespace syneRia.Modules.LfsUtil
 			// Only the listed rule bits are reported, and a zero mask returns an empty array.
 			ArrayList rulesStrings = new ArrayList();
 			if(((int)rules & (int)LfsRules.CanSelect) > 0)		rulesStrings.Add("Can select");
-			if(((int)rules & (int)LfsRules.MayVote) > 0)		rulesStrings.Add("Can vote");
+			if(((int)rules & (int)LfsRules.CanVote) > 0)		rulesStrings.Add("Can vote");
 			if(((int)rules & (int)LfsRules.MidRaceJoin) > 0)	rulesStrings.Add("Mid race join");
-			if(((int)rules & (int)LfsRules.Modded) > 0)			rulesStrings.Add("Modified");
+			if(((int)rules & (int)LfsRules.Modified) > 0)			rulesStrings.Add("Modified");
 			if(((int)rules & (int)LfsRules.MustPit) > 0)		rulesStrings.Add("Must pit");
 			if(((int)rules & (int)LfsRules.Private) > 0)		rulesStrings.Add("Private");
-			if(((int)rules & (int)LfsRules.QualifyingMins) > 0)	rulesStrings.Add("Qualify");
+			if(((int)rules & (int)LfsRules.Qualify) > 0)	rulesStrings.Add("Qualify");
 			return (string[])rulesStrings.ToArray(typeof(string));
 		}
 

@@ -28,6 +28,32 @@ namespace syneRia.Modules.LfsUtil
 		MustPit = 64
 	}
 
+	/// <summary>
+	/// The cars allowed on a server, one bit each as the server list carries them.
+	/// </summary>
+	[Flags]
+	public enum LfsCars
+	{
+		XFG = 1,
+		XRG = 2,
+		XRT = 4,
+		RB4 = 8,
+		FXO = 16,
+		LX4 = 32,
+		LX6 = 64,
+		MRT = 128,
+		UF1 = 256,
+		RAC = 512,
+		FZ5 = 1024,
+		FOX = 2048,
+		XFR = 4096,
+		UFR = 8192,
+		FO8 = 16384,
+		FXR = 32768,
+		XRR = 65536,
+		FZR = 131072
+	}
+
 	public enum LfsServerType
 	{
 		OldS1 = 0,

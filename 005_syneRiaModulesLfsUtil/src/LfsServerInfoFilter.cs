@@ -484,7 +484,7 @@ namespace syneRia.Modules.LfsUtil {
 			if(server.RaceLengthMode == LfsRaceLengthMode.ByTime   && _minimumRaceLengthHours > server.RaceLength) return true;
 			// Same pattern as the car checks: Enabled requires the rule flag to be set, and
 			// Disabled requires it to be clear. Ignored skips the check.
-			if(_ruleCanSelect != ThreeState.Ignored && _ruleCanSelect == ThreeState.Enabled == ((server.Rules & LfsRules.Qualify) == 0)) return true;
+			if(_ruleCanSelect != ThreeState.Ignored && _ruleCanSelect == ThreeState.Enabled == ((server.Rules & LfsRules.CanSelect) == 0)) return true;
 			if(_ruleCanVote   != ThreeState.Ignored && _ruleCanVote   == ThreeState.Enabled == ((server.Rules & LfsRules.CanVote) == 0)) return true;
 			if(_ruleMidRaceJoin      != ThreeState.Ignored && _ruleMidRaceJoin      == ThreeState.Enabled == ((server.Rules & LfsRules.MidRaceJoin) == 0)) return true;
 			if(_ruleModified         != ThreeState.Ignored && _ruleModified          == ThreeState.Enabled == ((server.Rules & LfsRules.Modified) == 0)) return true;

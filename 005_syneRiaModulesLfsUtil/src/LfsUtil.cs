@@ -384,7 +384,7 @@ namespace syneRia.Modules.LfsUtil
 					serverInfo.TestId = serverInfoBuffer[3];
 					serverInfo.Track = LfsTrackInfo.FromRawData(serverInfoBuffer[4],	// track
 																					  serverInfoBuffer[5],	// major version
-																					  serverInfoBuffer[6] == 1 ? LfsTrackDirection.Reverse : LfsTrackDirection.Forward);	// direction
+																					  serverInfoBuffer[6] == 1 ? LfsTrackDirection.Reversed : LfsTrackDirection.Normal);	// direction
 					serverInfo.MaximumPlayers = serverInfoBuffer[7];
 
 					// Bytes are least significant first. For example, 01 02 00 00 gives 1 + 2*256

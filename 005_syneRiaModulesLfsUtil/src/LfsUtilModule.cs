@@ -791,21 +791,21 @@ namespace syneRia.Modules.LfsUtil
         }
 
         /// <summary>
-        /// Any level other than High suspends updates. A value that can't be cast leaves the level
-        /// at High, so updates resume.
+        /// Any level other than normal suspends updates. A value that can't be cast leaves the level
+        /// at normal, so updates resume.
         /// </summary>
         private void framework_BroadcastMessageReceived(object sender, BroadcastMessageEventArgs e)
         {
             if(e.MessageId == "setUtilisationLevel")
             {
-                UtilisationLevels level = UtilisationLevels.High;
+                UtilisationLevels level = UtilisationLevels.normal;
                 try
                 {
                     level = (UtilisationLevels)e.Value;
                 }
                 catch{}
 
-                if(level != UtilisationLevels.High)
+                if(level != UtilisationLevels.normal)
                     _lfsUtil.SuspendUpdates = true;
                 else
                     _lfsUtil.SuspendUpdates = false;
@@ -813,16 +813,16 @@ namespace syneRia.Modules.LfsUtil
         }
 
         /// <summary>
-        /// While LfsUtil runs, this module asks for Normal. After it stops, it asks for High again.
+        /// While LFS runs, this module asks for minimum. After it stops, it asks for normal again.
         /// </summary>
         private void _lfsUtil_LfsStarted(object sender, EventArgs e)
         {
-            _framework.RequestUtilisationLevel(this, UtilisationLevels.Normal);
+            _framework.RequestUtilisationLevel(this, UtilisationLevels.minimum);
         }
 
         private void _lfsUtil_LfsStopped(object sender, EventArgs e)
         {
-            _framework.RequestUtilisationLevel(this, UtilisationLevels.High);
+            _framework.RequestUtilisationLevel(this, UtilisationLevels.normal);
         }
 
         /// <summary>

@@ -1,7 +1,3 @@
-using syneRia.Stuff.Misc;
-using syneRia.Stuff.System.Drawing;
-using syneRia.Stuff.System;
-
 namespace syneRia.Modules.LfsUtil
 {
 	/// <summary>

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using syneRia.Modules.LfsUtil.Utils;
 using syneRia.Modules.LfsUtil.Gui.Controls;
 
 namespace syneRia.Modules.LfsUtil.Gui

@@ -353,75 +353,75 @@ namespace syneRia.Modules.LfsUtil.Gui
         private void refreshCarsAllowed()
         {
             chkCarAllowedFO8.Locked = false;
-            chkCarAllowedFO8.Checked = ((_serverInfo.AllowedCars & LfsCars.Fo8) > 0);
+            chkCarAllowedFO8.Checked = ((_serverInfo.AllowedCars & LfsCars.FO8) > 0);
             chkCarAllowedFO8.Locked = true;
 
             chkCarAllowedFOX.Locked = false;
-            chkCarAllowedFOX.Checked = ((_serverInfo.AllowedCars & LfsCars.Fox) > 0);
+            chkCarAllowedFOX.Checked = ((_serverInfo.AllowedCars & LfsCars.FOX) > 0);
             chkCarAllowedFOX.Locked = true;
 
             chkCarAllowedFXO.Locked = false;
-            chkCarAllowedFXO.Checked = ((_serverInfo.AllowedCars & LfsCars.Fxo) > 0);
+            chkCarAllowedFXO.Checked = ((_serverInfo.AllowedCars & LfsCars.FXO) > 0);
             chkCarAllowedFXO.Locked = true;
 
             chkCarAllowedFXR.Locked = false;
-            chkCarAllowedFXR.Checked = ((_serverInfo.AllowedCars & LfsCars.Fxr) > 0);
+            chkCarAllowedFXR.Checked = ((_serverInfo.AllowedCars & LfsCars.FXR) > 0);
             chkCarAllowedFXR.Locked = true;
 
             chkCarAllowedFZ5.Locked = false;
-            chkCarAllowedFZ5.Checked = ((_serverInfo.AllowedCars & LfsCars.Fz5) > 0);
+            chkCarAllowedFZ5.Checked = ((_serverInfo.AllowedCars & LfsCars.FZ5) > 0);
             chkCarAllowedFZ5.Locked = true;
 
             chkCarAllowedFZR.Locked = false;
-            chkCarAllowedFZR.Checked = ((_serverInfo.AllowedCars & LfsCars.Fzr) > 0);
+            chkCarAllowedFZR.Checked = ((_serverInfo.AllowedCars & LfsCars.FZR) > 0);
             chkCarAllowedFZR.Locked = true;
 
             chkCarAllowedLX4.Locked = false;
-            chkCarAllowedLX4.Checked = ((_serverInfo.AllowedCars & LfsCars.Lx4) > 0);
+            chkCarAllowedLX4.Checked = ((_serverInfo.AllowedCars & LfsCars.LX4) > 0);
             chkCarAllowedLX4.Locked = true;
 
             chkCarAllowedLX6.Locked = false;
-            chkCarAllowedLX6.Checked = ((_serverInfo.AllowedCars & LfsCars.Lx6) > 0);
+            chkCarAllowedLX6.Checked = ((_serverInfo.AllowedCars & LfsCars.LX6) > 0);
             chkCarAllowedLX6.Locked = true;
 
             chkCarAllowedMRT.Locked = false;
-            chkCarAllowedMRT.Checked = ((_serverInfo.AllowedCars & LfsCars.Mrt) > 0);
+            chkCarAllowedMRT.Checked = ((_serverInfo.AllowedCars & LfsCars.MRT) > 0);
             chkCarAllowedMRT.Locked = true;
 
             chkCarAllowedRAC.Locked = false;
-            chkCarAllowedRAC.Checked = ((_serverInfo.AllowedCars & LfsCars.Rac) > 0);
+            chkCarAllowedRAC.Checked = ((_serverInfo.AllowedCars & LfsCars.RAC) > 0);
             chkCarAllowedRAC.Locked = true;
 
             chkCarAllowedRB4.Locked = false;
-            chkCarAllowedRB4.Checked = ((_serverInfo.AllowedCars & LfsCars.Rb4) > 0);
+            chkCarAllowedRB4.Checked = ((_serverInfo.AllowedCars & LfsCars.RB4) > 0);
             chkCarAllowedRB4.Locked = true;
 
             chkCarAllowedUF1.Locked = false;
-            chkCarAllowedUF1.Checked = ((_serverInfo.AllowedCars & LfsCars.Uf1) > 0);
+            chkCarAllowedUF1.Checked = ((_serverInfo.AllowedCars & LfsCars.UF1) > 0);
             chkCarAllowedUF1.Locked = true;
 
             chkCarAllowedUFR.Locked = false;
-            chkCarAllowedUFR.Checked = ((_serverInfo.AllowedCars & LfsCars.Ufr) > 0);
+            chkCarAllowedUFR.Checked = ((_serverInfo.AllowedCars & LfsCars.UFR) > 0);
             chkCarAllowedUFR.Locked = true;
 
             chkCarAllowedXFG.Locked = false;
-            chkCarAllowedXFG.Checked = ((_serverInfo.AllowedCars & LfsCars.Xfg) > 0);
+            chkCarAllowedXFG.Checked = ((_serverInfo.AllowedCars & LfsCars.XFG) > 0);
             chkCarAllowedXFG.Locked = true;
 
             chkCarAllowedXFR.Locked = false;
-            chkCarAllowedXFR.Checked = ((_serverInfo.AllowedCars & LfsCars.Xfr) > 0);
+            chkCarAllowedXFR.Checked = ((_serverInfo.AllowedCars & LfsCars.XFR) > 0);
             chkCarAllowedXFR.Locked = true;
 
             chkCarAllowedXRG.Locked = false;
-            chkCarAllowedXRG.Checked = ((_serverInfo.AllowedCars & LfsCars.Xrg) > 0);
+            chkCarAllowedXRG.Checked = ((_serverInfo.AllowedCars & LfsCars.XRG) > 0);
             chkCarAllowedXRG.Locked = true;
 
             chkCarAllowedXRR.Locked = false;
-            chkCarAllowedXRR.Checked = ((_serverInfo.AllowedCars & LfsCars.Xrr) > 0);
+            chkCarAllowedXRR.Checked = ((_serverInfo.AllowedCars & LfsCars.XRR) > 0);
             chkCarAllowedXRR.Locked = true;
 
             chkCarAllowedXRT.Locked = false;
-            chkCarAllowedXRT.Checked = ((_serverInfo.AllowedCars & LfsCars.Xrt) > 0);
+            chkCarAllowedXRT.Checked = ((_serverInfo.AllowedCars & LfsCars.XRT) > 0);
             chkCarAllowedXRT.Locked = true;
         }
 
