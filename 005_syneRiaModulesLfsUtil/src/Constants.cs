@@ -40,6 +40,7 @@ namespace syneRia.Modules.LfsUtil
 		/// When set, servers whose racer count has reached the maximum are hidden.
 		/// </summary>
 		public static string SettingOptionServerListFilterFilterFullServers = "filterFullServers";
+		public static string SettingOptionServerListFilterMinimumQualifyLength = "minimumQualifyLength";
 		public static string SettingOptionServerListFilterMinimumRaceLengthLaps = "minimumRaceLengthLaps";
 		public static string SettingOptionServerListFilterMinimumRaceLengthHours = "minimumRaceLengthHours";
 		public static string SettingOptionServerListFilterRuleCanSelect = "ruleCanSelect";
@@ -93,6 +94,10 @@ namespace syneRia.Modules.LfsUtil
 		/// hosts or the player info value, and the racer key names a player.
 		/// </summary>
 		public static string StatsUrl = "http://www.lfsworld.net/pubstat/get_stat2.php";
+		/// <summary>
+		/// Start argument that replaces StatsUrl, e.g. -lfsUtil_statsUrl=http://127.0.0.1:8080/get_stat2.php
+		/// </summary>
+		public static string CmdArgStatsUrl = "lfsUtil_statsUrl";
 		public static string StatsUrlKeyAction = "action";
 		public static string StatsUrlActionValueHosts = "hosts";
 		public static string StatsUrlActionValuePlayerInfo = "pst";

@@ -496,8 +496,13 @@ namespace syneRia.Modules.LfsUtil
 				foreach(LfsServerInfo serverInfo in offlineServers)
 				{
 					serverInfo.LastRefresh = DateTime.Now;
-					serverInfo.Online = false;
-					this.onLfsServerInfoRemoved(new LfsServerInfoEventArgs(serverInfo));
+					// A server already offline but still held (e.g. by its open window) was
+					// reported removed when it went offline.
+					if(serverInfo.Online == true)
+					{
+						serverInfo.Online = false;
+						this.onLfsServerInfoRemoved(new LfsServerInfoEventArgs(serverInfo));
+					}
 				}
 
 				// Check for special buddies status

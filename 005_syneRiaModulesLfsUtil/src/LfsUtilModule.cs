@@ -254,6 +254,8 @@ namespace syneRia.Modules.LfsUtil
                                 _lfsServerInfoFilter.MinimumAmountAllowed = int.Parse(setting.Value);
                             else if(setting.Option == Constants.SettingOptionServerListFilterFilterFullServers)
                                 _lfsServerInfoFilter.FilterFullServers = bool.Parse(setting.Value);
+                            else if(setting.Option == Constants.SettingOptionServerListFilterMinimumQualifyLength)
+                                _lfsServerInfoFilter.MinimumQualifyLength = int.Parse(setting.Value);
                             else if(setting.Option == Constants.SettingOptionServerListFilterMinimumRaceLengthLaps)
                                 _lfsServerInfoFilter.MinimumRaceLengthLaps = int.Parse(setting.Value);
                             else if(setting.Option == Constants.SettingOptionServerListFilterMinimumRaceLengthHours)
@@ -395,6 +397,8 @@ namespace syneRia.Modules.LfsUtil
                 // as no entry.
                 if(_lfsServerInfoFilter.FilterFullServers) 
                     _settingsTree.AddSetting(new Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterFilterFullServers, _lfsServerInfoFilter.FilterFullServers.ToString()));
+                if(_lfsServerInfoFilter.MinimumQualifyLength != 0) 
+                    _settingsTree.AddSetting(new Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterMinimumQualifyLength, _lfsServerInfoFilter.MinimumQualifyLength.ToString()));
                 if(_lfsServerInfoFilter.MinimumRaceLengthLaps != 0) 
                     _settingsTree.AddSetting(new Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterMinimumRaceLengthLaps, _lfsServerInfoFilter.MinimumRaceLengthLaps.ToString()));
                 if(_lfsServerInfoFilter.MinimumRaceLengthHours != 0) 
@@ -608,6 +612,11 @@ namespace syneRia.Modules.LfsUtil
         public override void InitializeModule(IFramework framework)
         {
             _framework = framework;
+            string[] statsUrl;
+            if((statsUrl = ((IFrameworkEnvironment)framework).GetStartupArgument(Constants.CmdArgStatsUrl)) != null && statsUrl.Length > 0)
+            {
+                Constants.StatsUrl = statsUrl[0];
+            }
             _lfsUtil = new LfsUtil();
             _lfsUtil.LfsBuddyInfoOnlineStatusChanged += new LfsBuddyInfoEventHandler(lfsBuddies_LfsBuddyOnlineStatusChanged);
             _lfsUtil.LfsBuddyInfoRemoved += new LfsBuddyInfoEventHandler(_lfsUtil_LfsBuddyRemoved);

@@ -377,6 +377,7 @@ namespace syneRia.Modules.LfsUtil.Gui
 			this.chkNoticeWhenBuddyOffline.Size = new System.Drawing.Size(248, 16);
 			this.chkNoticeWhenBuddyOffline.TabIndex = 1;
 			this.chkNoticeWhenBuddyOffline.Text = "Show a notice when a buddy goes offline";
+			this.chkNoticeWhenBuddyOffline.CheckedChanged += new System.EventHandler(this.chkNotice_CheckedChanged);
 			// 
 			// chkNoticeWhenBuddyOnline
 			// 
@@ -385,6 +386,7 @@ namespace syneRia.Modules.LfsUtil.Gui
 			this.chkNoticeWhenBuddyOnline.Size = new System.Drawing.Size(256, 16);
 			this.chkNoticeWhenBuddyOnline.TabIndex = 0;
 			this.chkNoticeWhenBuddyOnline.Text = "Show notice when a buddy comes online";
+			this.chkNoticeWhenBuddyOnline.CheckedChanged += new System.EventHandler(this.chkNotice_CheckedChanged);
 			// 
 			// CtrlConfiguration
 			// 
@@ -455,8 +457,10 @@ namespace syneRia.Modules.LfsUtil.Gui
 						|| modBuddyInfo.DisplayName != frmNewBuddy.DisplayName )
 					{
 						modBuddyInfo.RegisteredName = frmNewBuddy.RegisteredName;
-						// Unlike Add, an empty display name is kept as it is here.
-						modBuddyInfo.DisplayName = frmNewBuddy.DisplayName;
+						// As in Add, an empty display name falls back to the registered name.
+						modBuddyInfo.DisplayName = frmNewBuddy.DisplayName.Length == 0 ?
+							frmNewBuddy.RegisteredName :
+							frmNewBuddy.DisplayName;
 						this.refreshBuddiesData();
 
 						this.TryConfigurationChanged();
@@ -511,6 +515,11 @@ namespace syneRia.Modules.LfsUtil.Gui
 			// "seconds".
 			this.txtPeriodicOnlineBuddiesCheckInterval.Text = this.tbPeriodicOnlineBuddiesCheckInterval.Value.ToString();
 
+			this.TryConfigurationChanged();
+		}
+
+		private void chkNotice_CheckedChanged(object sender, System.EventArgs e)
+		{
 			this.TryConfigurationChanged();
 		}
 

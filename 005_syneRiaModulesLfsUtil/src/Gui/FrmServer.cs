@@ -1013,15 +1013,9 @@ namespace syneRia.Modules.LfsUtil.Gui
 
         private void lnkJoinServer_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e)
         {
-            if (_serverInfo != null)
+            if (_serverInfo != null && _lfsUtil != null)
             {
-                System.Diagnostics.Process.Start(
-                    "lfs://|"
-                    + _serverInfo.Name
-                    + "|0|"
-                    + (_serverInfo.Type.Equals(LfsServerType.S2) ? "S2" : "S1")
-                    + "|"
-                    );
+                _lfsUtil.JoinServer(_serverInfo);
             }
         }
 
