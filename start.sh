@@ -24,4 +24,7 @@ args+=(-pluginManager_programStatusLocation=http://127.0.0.1:18008/programStatus
 # rFactor match server (stubs/rfactor/matchserver.py, 127.0.0.1:34385/34382, data stubs/rfactor/match.json):
 python3 stubs/rfactor/matchserver.py >/dev/null & pids+=($!)
 args+=(-rFactorUtil_matchUrl=127.0.0.1)
+# LFS statistics service (stubs/lfs/statsserver.py, 127.0.0.1:18010, data stubs/lfs/hosts.json); the game stand-in is stubs/lfs/LFS:
+python3 stubs/lfs/statsserver.py 18010 >/dev/null & pids+=($!)
+args+=(-lfsUtil_statsUrl=http://127.0.0.1:18010/pubstat/get_stat2.php)
 MONO_IOMAP=all mono bin/syneRia.exe "${args[@]}" "$@"
