@@ -94,7 +94,7 @@ namespace syneRia.Modules.NotifyPopup
 			{
 				// Forms are hidden, not closed, so the caller can hand them to another handler
 				// together with their display time.
-				df.Form.Visible = false;
+				df.Form.Invoke(new MethodInvoker(df.Form.Hide));
 				list.Add(new PopupForm(df.Form, df.DisplayTime));
 			}
 			foreach (DisplayForm df in _displayFormsToBeShown)
@@ -202,7 +202,7 @@ namespace syneRia.Modules.NotifyPopup
 					// skipped, but it still goes into the displayed list.
 					try
 					{
-						df.Form.Show();
+						df.Form.Invoke(new MethodInvoker(df.Form.Show));
 					}
 					catch (ObjectDisposedException)
 					{
@@ -240,7 +240,7 @@ namespace syneRia.Modules.NotifyPopup
 				// close all forms that have closed. The Closed event handler will remove the forms from the displayForms list
 				foreach (Form f in closingForms)
 				{
-					f.Close();
+					f.Invoke(new MethodInvoker(f.Close));
 				}
 
 				if(!this._currentDisplayedFormsStatic)
@@ -259,11 +259,11 @@ namespace syneRia.Modules.NotifyPopup
 							// Example with 20 px up and 40 px down steps: a gap of 75 px takes 3
 							// steps of 20 px and then snaps the last 15 px.
 							if (diffTarget > movementUpPerInteration)
-								topForm.Form.Top -= movementUpPerInteration;
+								topForm.Form.BeginInvoke(new DelegateChangeTop(changeTop), new object[] {topForm.Form, topForm.Form.Top - movementUpPerInteration});
 							else if (diffTarget < -1 * movementDownPerInteration)
-								topForm.Form.Top += movementDownPerInteration;
+								topForm.Form.BeginInvoke(new DelegateChangeTop(changeTop), new object[] {topForm.Form, topForm.Form.Top + movementDownPerInteration});
 							else
-								topForm.Form.Top = bottomForm.Form.Bottom;
+								topForm.Form.BeginInvoke(new DelegateChangeTop(changeTop), new object[] {topForm.Form, bottomForm.Form.Bottom});
 
 							// there is still an object that has to be moved
 							stationary = false;
@@ -281,16 +281,16 @@ namespace syneRia.Modules.NotifyPopup
 									// remainder snaps straight to the target.
 									if (diff > movementUpPerInteration)
 									{
-										df.Form.Top -= movementUpPerInteration;
+										df.Form.BeginInvoke(new DelegateChangeTop(changeTop), new object[] {df.Form, df.Form.Top - movementUpPerInteration});
 										stationary = false;
 									}
 									else if (diff < -1 * movementDownPerInteration)
 									{
-										df.Form.Top += movementDownPerInteration;
+										df.Form.BeginInvoke(new DelegateChangeTop(changeTop), new object[] {df.Form, df.Form.Top + movementDownPerInteration});
 										stationary = false;
 									}
 									else
-										df.Form.Top = df.TargetBottom - df.Form.Height;
+										df.Form.BeginInvoke(new DelegateChangeTop(changeTop), new object[] {df.Form, df.TargetBottom - df.Form.Height});
 								}
 							}
 					}

@@ -127,6 +127,7 @@ namespace syneRia.Modules.NotifyPopup.Gui
         private void InitializeComponent()
         {
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+			this.AutoScale = false;
 			this.ClientSize = new System.Drawing.Size(152, 152);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
 			this.Name = "FrmPopup";
