@@ -74,7 +74,7 @@ namespace syneRia.Modules.Configuration
 
 		/// <summary>
 		/// Saving takes place only when every panel validates. The first panel that fails is shown
-		/// and the dialog stays open, because the DialogResult is reset to None.
+		/// and the dialog stays open, because the DialogResult is set to OK only after saving.
 		/// </summary>
 		private void btnSave_Click(object sender, System.EventArgs e)
 		{
@@ -86,7 +86,6 @@ namespace syneRia.Modules.Configuration
 				{
 					valid = false;
 					this.SetActivePanel(panel);
-					this.DialogResult = DialogResult.None;
 				}
 			}
 			if (valid)
@@ -95,6 +94,7 @@ namespace syneRia.Modules.Configuration
 				{
 					panel.SaveSettings();
 				}
+				this.DialogResult = DialogResult.OK;
 			}
 		}
 
@@ -132,7 +132,6 @@ namespace syneRia.Modules.Configuration
             // btnSave
             // 
             this.btnSave.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-            this.btnSave.DialogResult = System.Windows.Forms.DialogResult.OK;
             this.btnSave.Enabled = false;
             this.btnSave.Location = new System.Drawing.Point(365, 372);
             this.btnSave.Name = "btnSave";
