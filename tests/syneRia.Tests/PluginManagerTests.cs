@@ -1,0 +1,415 @@
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using syneRia.Framework.Interfaces;
+using syneRia.Modules.Configuration.Interfaces;
+using syneRia.Modules.PluginManager;
+using syneRia.Modules.PluginManager.Gui;
+using Xunit;
+
+namespace syneRia.Tests
+{
+	public class PluginManagerTests
+	{
+		private static readonly string Served = Path.GetFullPath(Path.Combine(Host.Folder, "../../../../stubs/updateserver"));
+		private static readonly string Updater = Path.Combine(Host.Folder, "AutoUpdate.exe");
+		private static readonly string Specification = Path.Combine(Host.Folder, "applicationSpecification.xml");
+
+		/// <summary>
+		/// The update server: the served folder's files on a free local port, with the URLs in
+		/// programStatus.xml pointed at it and one file's version raised (same.xml: none raised).
+		/// Answers for paths in Held wait until Dispose.
+		/// </summary>
+		private sealed class Server : IDisposable
+		{
+			public readonly string Url;
+			public readonly Hashtable Files = new Hashtable();
+			public readonly ArrayList Held = new ArrayList();
+			private readonly ManualResetEvent _release = new ManualResetEvent(false);
+			private readonly HttpListener _listener = new HttpListener();
+
+			public Server(string raiseFile)
+			{
+				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				Url = "http://127.0.0.1:" + ((IPEndPoint) probe.LocalEndpoint).Port + "/";
+				probe.Stop();
+				string status = File.ReadAllText(Path.Combine(Served, "programStatus.xml")).Replace("http://127.0.0.1:18008/", Url);
+				Files["same.xml"] = System.Text.Encoding.UTF8.GetBytes(status);
+				if (raiseFile != null)
+					status = status.Replace(raiseFile + "</definingModuleFile><version>1.0.0.0", raiseFile + "</definingModuleFile><version>1.0.0.1");
+				Files["programStatus.xml"] = System.Text.Encoding.UTF8.GetBytes(status);
+				Files["applicationSpecification.xml"] = File.ReadAllBytes(Path.Combine(Served, "applicationSpecification.xml"));
+				Files["AutoUpdate.exe"] = File.ReadAllBytes(Path.Combine(Served, "AutoUpdate.exe"));
+				_listener.Prefixes.Add(Url);
+				_listener.Start();
+				Thread thread = new Thread(serve);
+				thread.IsBackground = true;
+				thread.Start();
+			}
+
+			public string Arg(string file)
+			{
+				return "-pluginManager_programStatusLocation=" + Url + file;
+			}
+
+			private void serve()
+			{
+				try
+				{
+					while (true)
+					{
+						HttpListenerContext context = _listener.GetContext();
+						string path = context.Request.Url.AbsolutePath.TrimStart('/');
+						if (Held.Contains(path))
+							_release.WaitOne();
+						byte[] data = (byte[]) Files[path];
+						if (data == null)
+							context.Response.StatusCode = 404;
+						else
+							context.Response.OutputStream.Write(data, 0, data.Length);
+						context.Response.Close();
+					}
+				}
+				catch (Exception) { }
+			}
+
+			public void Dispose()
+			{
+				_release.Set();
+				_listener.Close();
+			}
+		}
+
+		/// <summary>A configuration.xml with the plug-in manager's settings only.</summary>
+		private static void WriteConfiguration(bool autoUpdateOnStartup, params string[] loadModules)
+		{
+			string xml = "<configuration><settingsTree><target>pluginManagerModule</target><setting><id>autoUpdateOnStartup</id><value>" + autoUpdateOnStartup + "</value></setting>";
+			foreach (string load in loadModules)
+				xml += "<setting><id>loadModule</id><option>" + load.Split('=')[1] + "</option><value>" + load.Split('=')[0] + "</value></setting>";
+			File.WriteAllText(Path.Combine(Host.Folder, "configuration.xml"), xml + "</settingsTree></configuration>");
+		}
+
+		/// <summary>Every user module saved as off except those given.</summary>
+		private static string[] AllOffBut(params string[] on)
+		{
+			ArrayList loads = new ArrayList();
+			foreach (string id in Host.UserModuleIds)
+				if (Array.IndexOf(on, id) < 0)
+					loads.Add(id + "=False");
+			return (string[]) loads.ToArray(typeof(string));
+		}
+
+		private static Form WaitForForm(string title)
+		{
+			Form found = null;
+			Host.WaitFor(() =>
+			{
+				try
+				{
+					foreach (Form form in Application.OpenForms)
+						if (form.Text == title && form.Visible)
+							found = form;
+				}
+				catch (InvalidOperationException) { }
+				return found != null;
+			});
+			Assert.True(found != null, "No window \"" + title + "\"");
+			return found;
+		}
+
+		private static Control Find(Control parent, string name)
+		{
+			foreach (Control child in parent.Controls)
+			{
+				if (child.Name == name || child.Text == name)
+					return child;
+				Control found = Find(child, name);
+				if (found != null)
+					return found;
+			}
+			return null;
+		}
+
+		private static void Click(Form form, string button)
+		{
+			Control control = Find(form, button);
+			Assert.True(control != null, "No button " + button);
+			if (control is CheckBox)
+				form.Invoke((Action) (() => ((CheckBox) control).Checked = true));
+			else
+				form.Invoke((Action) (() => ((Button) control).PerformClick()));
+		}
+
+		/// <summary>Waits for a message box with that title, answers it and returns its text.</summary>
+		private static string Answer(string title, string button)
+		{
+			Form box = WaitForForm(title);
+			string text = (string) box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+			Click(box, button);
+			return text;
+		}
+
+		/// <summary>Opens the configuration dialog on the plug-in manager's tab, as the tray menu does.</summary>
+		private static Form OpenTab(Host host)
+		{
+			IConfiguration configuration = host.Module<IConfiguration>();
+			IModule pluginManager = host.Module<PluginManagerModule>();
+			host.Framework.BeginInvoke((Action) (() => configuration.ShowConfigurationPanel(pluginManager)));
+			return WaitForForm("Configuration panel");
+		}
+
+		private static void Select(Form dialog, string list, string item)
+		{
+			ListBox box = (ListBox) Find(dialog, list);
+			dialog.Invoke((Action) (() =>
+			{
+				foreach (object entry in box.Items)
+					if (entry.ToString() == item)
+						box.SelectedItem = entry;
+			}));
+			Assert.Equal(item, dialog.Invoke((Func<string>) (() => box.SelectedItem == null ? null : box.SelectedItem.ToString())));
+		}
+
+		private static Hashtable SavedLoadModules()
+		{
+			XmlDocument document = new XmlDocument();
+			document.Load(Path.Combine(Host.Folder, "configuration.xml"));
+			Hashtable saved = new Hashtable();
+			foreach (XmlNode setting in document.SelectNodes("/configuration/settingsTree[target='pluginManagerModule']/setting[id='loadModule']"))
+				saved[setting["value"].InnerText] = setting["option"].InnerText;
+			return saved;
+		}
+
+		private static bool Loaded(Host host, string id)
+		{
+			foreach (IModule module in host.Framework.GetAvailableModules())
+				if (module.GetModuleId() == id)
+					return host.Framework.IsModuleLoaded(module);
+			throw new ArgumentException(id);
+		}
+
+		private static string[] CommandLine(int pid)
+		{
+			try
+			{
+				return File.ReadAllText("/proc/" + pid + "/cmdline").TrimEnd('\0').Split('\0');
+			}
+			catch (IOException)
+			{
+				return new string[0];
+			}
+		}
+
+		/// <summary>The arguments of the running updater that was started from the program folder.</summary>
+		private static ArrayList UpdaterArguments(out Process updater)
+		{
+			Process found = null;
+			ArrayList args = null;
+			Assert.True(Host.WaitFor(() =>
+			{
+				foreach (Process process in Process.GetProcesses())
+				{
+					string[] commandLine = CommandLine(process.Id);
+					int index = Array.IndexOf(commandLine, Updater);
+					if (index >= 0)
+					{
+						found = process;
+						args = new ArrayList(commandLine);
+						args.RemoveRange(0, index + 1);
+						return true;
+					}
+				}
+				return false;
+			}), "The updater was not started");
+			updater = found;
+			return args;
+		}
+
+		private static void Delete(string file)
+		{
+			if (File.Exists(file))
+				File.Delete(file);
+		}
+
+		[Fact]
+		public void UserModulesLoadAtStartUnlessSavedAsOffAndTheChoicesAreSavedAtShutdown()
+		{
+			// displayUtil saved as on, hotKey not saved at all, the others saved as off.
+			ArrayList loads = new ArrayList(AllOffBut("displayUtilModule", "hotKeyModule"));
+			loads.Add("displayUtilModule=True");
+			WriteConfiguration(false, (string[]) loads.ToArray(typeof(string)));
+			using (Host host = new Host(false))
+			{
+				foreach (string id in Host.UserModuleIds)
+					Assert.True(Loaded(host, id) == (id == "displayUtilModule" || id == "hotKeyModule"), id);
+			}
+			Hashtable saved = SavedLoadModules();
+			foreach (string id in Host.UserModuleIds)
+				Assert.Equal(id == "displayUtilModule" || id == "hotKeyModule" ? "True" : "False", saved[id]);
+		}
+
+		[Fact]
+		public void TheTabLoadsAndUnloadsModulesOnSaveAndShowsTheirMetadata()
+		{
+			File.Copy(Path.Combine(Served, "applicationSpecification.xml"), Specification, true);
+			try
+			{
+				using (Server server = new Server(null))
+				using (Host host = new Host(server.Arg("programStatus.xml")))
+				{
+					Form dialog = OpenTab(host);
+					Select(dialog, "lstAvailableModules", "Display utilities");
+					string summary = (string) dialog.Invoke((Func<string>) (() => Find(dialog, "txtModuleSummary").Text));
+					Assert.Contains("Display utilities", summary);
+					Assert.Contains("Display utilities.", summary);
+					Assert.Contains("syneRia.Modules.DisplayUtil.dll (installed version: 1.0.0.0)", summary);
+					Assert.Contains("First version.", summary);
+					Click(dialog, "<< Load");
+					Click(dialog, "Save");
+					Assert.True(Host.WaitFor(() => Loaded(host, "displayUtilModule")));
+
+					dialog = OpenTab(host);
+					Select(dialog, "lstLoadedModules", "Display utilities");
+					Click(dialog, "Unload >>");
+					Click(dialog, "Save");
+					Assert.True(Host.WaitFor(() => !Loaded(host, "displayUtilModule")));
+				}
+			}
+			finally
+			{
+				Delete(Specification);
+			}
+		}
+
+		[Fact]
+		public void SaveIsRefusedWhileALoadedModuleRequiresAnUnloadedOne()
+		{
+			string requires = "<id>hotKeyModule</id>\n\t\t<name>HotKey</name>\n\t\t<dependencies><requires><id>displayUtilModule</id><minimumVersion>1.0</minimumVersion></requires></dependencies>";
+			File.WriteAllText(Specification, File.ReadAllText(Path.Combine(Served, "applicationSpecification.xml")).Replace("<id>hotKeyModule</id>\n\t\t<name>HotKey</name>", requires));
+			try
+			{
+				WriteConfiguration(false, AllOffBut());
+				using (Server server = new Server(null))
+				using (Host host = new Host(false, server.Arg("same.xml")))
+				{
+					// Loading hotKey alone: its requirement has to be loaded too.
+					Form dialog = OpenTab(host);
+					Select(dialog, "lstAvailableModules", "HotKey");
+					Click(dialog, "<< Load");
+					host.Framework.BeginInvoke((Action) (() => Click(dialog, "Save")));
+					Assert.Equal("Because of dependencies the module \"Display utilities\" has to be loaded too.", Answer("Notice", "OK"));
+					Assert.True(dialog.Visible);
+					Assert.False(Loaded(host, "hotKeyModule"));
+
+					Select(dialog, "lstAvailableModules", "Display utilities");
+					Click(dialog, "<< Load");
+					Click(dialog, "Save");
+					Assert.True(Host.WaitFor(() => Loaded(host, "hotKeyModule") && Loaded(host, "displayUtilModule")));
+
+					// Unloading the requirement while hotKey stays loaded is refused.
+					dialog = OpenTab(host);
+					Select(dialog, "lstLoadedModules", "Display utilities");
+					Click(dialog, "Unload >>");
+					host.Framework.BeginInvoke((Action) (() => Click(dialog, "Save")));
+					Assert.StartsWith("The module \"Display utilities\" is required by module \"HotKey\".", Answer("Notice", "OK"));
+					Assert.True(dialog.Visible);
+					Click(dialog, "Cancel");
+					Assert.True(Loaded(host, "displayUtilModule"));
+				}
+			}
+			finally
+			{
+				Delete(Specification);
+			}
+		}
+
+		[Fact]
+		public void TheVersionCheckAnswersNewVersionNoNewVersionAndFailures()
+		{
+			using (Server server = new Server("syneRia.Modules.Configuration.dll"))
+			{
+				server.Files["broken.xml"] = System.Text.Encoding.UTF8.GetBytes("<programStatus><module>x</module></programStatus>");
+				WriteConfiguration(true, AllOffBut());
+				using (Host host = new Host(false, server.Arg("programStatus.xml")))
+					Assert.StartsWith("There is an update available for syneRia.", Answer("AutoUpdate notice", "No"));
+
+				WriteConfiguration(true, AllOffBut());
+				using (Host host = new Host(false, server.Arg("missing.xml")))
+					Assert.StartsWith("Error downloading the current program status.", Answer("AutoUpdate error", "OK"));
+
+				WriteConfiguration(true, AllOffBut());
+				using (Host host = new Host(false, server.Arg("broken.xml")))
+					Assert.StartsWith("Parsing the current program status failed.", Answer("AutoUpdate error", "OK"));
+
+				// No new version: silent at start, said after Save with the second check box on.
+				WriteConfiguration(false, AllOffBut());
+				using (Host host = new Host(false, server.Arg("same.xml")))
+				{
+					Form dialog = OpenTab(host);
+					Click(dialog, "Do an autoupdate check when closing the configuration panel");
+					Click(dialog, "Save");
+					Assert.Equal("There is no new version available.", Answer("AutoUpdate notice", "OK"));
+				}
+			}
+		}
+
+		[Fact]
+		public void TheUpdaterIsFetchedAndStartedAndTheProgramEnds()
+		{
+			try
+			{
+				using (Server server = new Server("syneRia.Modules.Configuration.dll"))
+				{
+					server.Held.Add("applicationSpecification.xml");
+					ArrayList loads = new ArrayList(AllOffBut("displayUtilModule"));
+					loads.Add("displayUtilModule=True");
+					WriteConfiguration(true, (string[]) loads.ToArray(typeof(string)));
+					using (Host host = new Host(false, server.Arg("programStatus.xml")))
+					{
+						Answer("AutoUpdate notice", "Yes");
+						Assert.True(Host.WaitFor(() => host.Framework.IsDisposed), "The program did not end");
+					}
+					Assert.Equal((byte[]) server.Files["AutoUpdate.exe"], File.ReadAllBytes(Updater));
+					Process updater;
+					ArrayList args = UpdaterArguments(out updater);
+					updater.Kill();
+					Assert.True(Host.WaitFor(() => Array.IndexOf(CommandLine(updater.Id), Updater) < 0));
+					Assert.Equal(new object[] { "-autoUpdateApplicationSpecificationUrl=" + server.Url + "applicationSpecification.xml", "-waitForShutdown=syneRia", "-language=english" }, args.GetRange(0, 3).ToArray());
+					ArrayList ignored = args.GetRange(3, args.Count - 3);
+					ignored.Sort();
+					ArrayList expected = new ArrayList();
+					foreach (string id in AllOffBut("displayUtilModule"))
+						expected.Add("-ignoreModuleId=" + id.Split('=')[0]);
+					expected.Sort();
+					Assert.Equal(expected.ToArray(), ignored.ToArray());
+
+					// A forced full update fetches the updater without asking and ignores no module.
+					WriteConfiguration(false, AllOffBut());
+					Delete(Updater);
+					using (Host host = new Host(false, server.Arg("same.xml"), "-pluginManager_forceFullAutoUpdate"))
+						Assert.True(Host.WaitFor(() => host.Framework.IsDisposed), "The program did not end");
+					args = UpdaterArguments(out updater);
+					updater.Kill();
+					Assert.Equal(3, args.Count);
+				}
+
+				// The next start deletes the leftover updater.
+				using (Host host = new Host())
+					Assert.True(Host.WaitFor(() => !File.Exists(Updater)));
+			}
+			finally
+			{
+				Delete(Updater);
+				Delete(Specification);
+			}
+		}
+	}
+}
