@@ -175,7 +175,8 @@ namespace syneRia.Tests
 		{
 			FrmPopup popup;
 			Thread display;
-			using (Host host = new Host())
+			Host host;
+			using (host = new Host())
 			{
 				NotifyPopupModule module = host.Load<NotifyPopupModule>();
 				module.ShowNotifyPopup(null, "Open", "at exit", 0);
@@ -183,7 +184,7 @@ namespace syneRia.Tests
 				object handler = typeof(NotifyPopupModule).GetField("_displayHandler", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(module);
 				display = (Thread) typeof(DisplayHandler).GetField("_thread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(handler);
 			}
-			Assert.True(Host.WaitFor(() => popup.IsDisposed && !display.IsAlive));
+			Assert.True(Host.WaitFor(() => popup.IsDisposed && !display.IsAlive && host.Framework.IsDisposed));
 		}
 	}
 }
