@@ -31,18 +31,17 @@ namespace syneRia.Modules.HotKey
 		private delegate void delHotKeyBinding(HotKeyBinding hotKeyBinding);
 
 		/// <summary>
-		/// Hidden window that owns the registered hotkeys and receives WM_HOTKEY.
+		/// Hidden window (a control without a parent) that owns the registered hotkeys and
+		/// receives WM_HOTKEY.
 		/// </summary>
-		private class HotKeyWindow : NativeWindow
+		private class HotKeyWindow : Control
 		{
 			private HotKeyModule _module;
 
 			public HotKeyWindow(HotKeyModule module)
 			{
 				_module = module;
-				CreateParams createParams = new CreateParams();
-				createParams.Caption = "";
-				CreateHandle(createParams);
+				CreateHandle();
 			}
 
 			protected override void WndProc(ref Message m)
@@ -188,7 +187,7 @@ namespace syneRia.Modules.HotKey
 
 		private void destroyWindow()
 		{
-			_window.DestroyHandle();
+			_window.Dispose();
 		}
 
 		private void registerHotKey(HotKeyBinding hotKeyBinding)
