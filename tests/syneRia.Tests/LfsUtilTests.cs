@@ -244,8 +244,8 @@ namespace syneRia.Tests
 				Assert.Equal(3, actions.Count);
 				servers.Action(servers);
 				Form list = OpenForm(host, f => f is FrmServers);
-				Assert.StartsWith("Servers: 3/3 (latest update: ", host.Ui(() => list.Text));
 				Assert.Equal("Servers: 3/3 Fast Lane,Endurance night,Demo cruise", Shown(host, list));
+				Assert.StartsWith("Servers: 3/3 (latest update: ", host.Ui(() => list.Text));
 				host.Ui(() => Call(Find(list, "lstServers"), "ListViewServers_ColumnClick", null, new ColumnClickEventArgs(0)));
 				Assert.Equal("Servers: 3/3 Demo cruise,Endurance night,Fast Lane", Shown(host, list));
 				WriteData(FastLane, Night);
@@ -267,7 +267,7 @@ namespace syneRia.Tests
 				ChkBase[] boxes = (ChkBase[]) Field(editor, "_threeStateBoxes");
 				Func<string, ChkBase> box = tag => Array.Find(boxes, b => (string) b.Tag == tag);
 				Func<string> shown = () => Shown(host, list);
-				System.Action set = () => host.Ui(() => ((Button) Find(editor, "btnSet")).PerformClick());
+				System.Action set = () => host.Ui(() => ((Button) Field(editor, "btnSet")).PerformClick());
 
 				// Can select, not qualify.
 				host.Ui(() => box("RuleCanSelect").CheckState = CheckState.Checked);
@@ -276,17 +276,17 @@ namespace syneRia.Tests
 				host.Ui(() => { box("RuleCanSelect").CheckState = CheckState.Indeterminate; box("CarFZR").CheckState = CheckState.Checked; });
 				set();
 				Assert.Equal("Servers: 2/3 Endurance night,Demo cruise", shown());
-				host.Ui(() => ((CheckBox) Find(editor, "chkFilterFullServers")).Checked = true);
+				host.Ui(() => ((CheckBox) Field(editor, "chkFilterFullServers")).Checked = true);
 				set();
 				Assert.Equal("Servers: 1/3 Demo cruise", shown());
 
 				// An invalid name is refused with an error box and the filter stays as it was.
-				host.Ui(() => Find(editor, "txtServerName").Text = "[");
+				host.Ui(() => ((Control) Field(editor, "txtServerName")).Text = "[");
 				host.Framework.BeginInvoke(set);
 				Form error = OpenForm(host, f => f.Text == "Error");
 				Press(host, error, "OK");
 				Assert.Null(((LfsServerInfoFilter) Field(module, "_lfsServerInfoFilter")).Name);
-				host.Ui(() => Find(editor, "txtServerName").Text = "^demo");
+				host.Ui(() => ((Control) Field(editor, "txtServerName")).Text = "^demo");
 				set();
 				Assert.Equal("Servers: 1/3 Demo cruise", shown());
 
@@ -305,15 +305,18 @@ namespace syneRia.Tests
 				host.Framework.BeginInvoke((System.Action) (() => configuration.ShowConfigurationPanel((LfsUtilModule) module)));
 				Form dialog = OpenForm(host, f => f is syneRia.Modules.Configuration.ConfigurationPanel);
 
-				// Add checks the name with the service: an unknown one is questioned, a known one is not.
+				// Add checks the name with the service: a known one is taken at once, an unknown one is questioned.
 				host.Framework.BeginInvoke((System.Action) (() => ((Button) Find(dialog, "btnAddBuddy")).PerformClick()));
 				Form add = OpenForm(host, f => f is FrmNewBuddy);
-				host.Ui(() => { Find(add, "txtRegisteredName").Text = "zed"; host.Framework.BeginInvoke((System.Action) (() => ((Button) Find(add, "btnOk")).PerformClick())); });
-				Form question = OpenForm(host, f => f.Text == "Question");
-				Press(host, question, "No");
 				host.Ui(() => { Find(add, "txtRegisteredName").Text = "erin"; Find(add, "txtDisplayName").Text = "Erin"; ((Button) Find(add, "btnOk")).PerformClick(); });
-				Assert.True(Host.WaitFor(() => add.IsDisposed || !add.Visible));
-				Assert.True(Host.WaitFor(() => host.Ui(() => ((ListBox) Find(dialog, "lstBuddies")).Items.Count) == 1));
+				Assert.True(Host.WaitFor(() => host.Ui(() => ((ListBox) Find(dialog, "lstBuddies")).Items.Count) == 1), "erin not added");
+				host.Framework.BeginInvoke((System.Action) (() => ((Button) Find(dialog, "btnAddBuddy")).PerformClick()));
+				add = OpenForm(host, f => f is FrmNewBuddy && f.Visible);
+				host.Ui(() => { Find(add, "txtRegisteredName").Text = "zed"; host.Framework.BeginInvoke((System.Action) (() => ((Button) Find(add, "btnOk")).PerformClick())); });
+				Press(host, OpenForm(host, f => f.Text == "Question"), "No");
+				host.Ui(() => { if (add.Visible) ((Button) Find(add, "btnCancel")).PerformClick(); });
+				Assert.True(Host.WaitFor(() => !host.Ui(() => add.Visible)), "add dialog open");
+				Assert.Equal(1, host.Ui(() => ((ListBox) Find(dialog, "lstBuddies")).Items.Count));
 				host.Ui(() =>
 				{
 					((CheckBox) Find(dialog, "chkNoticeWhenBuddyOffline")).Checked = false;
@@ -351,15 +354,16 @@ namespace syneRia.Tests
 			Process lfs = Process.Start(new ProcessStartInfo(Path.Combine(Stubs, "LFS")) { UseShellExecute = false });
 			try
 			{
-				Assert.True(Host.WaitFor(() => Process.GetProcessesByName("LFS").Length > 0));
+				Assert.True(Host.WaitFor(() => Process.GetProcessesByName("LFS").Length > 0), "no LFS process");
 				using (Host host = new Host(_arg))
 				{
 					object module = host.Load<LfsUtilModule>();
 					LfsUtil util = (LfsUtil) Util(module);
-					Assert.True(Host.WaitFor(() => util.SuspendUpdates));
+					Assert.True(Host.WaitFor(() => util.SuspendUpdates), "not suspended");
 
 					// The game ends (the stand-in ends its LFS process on TERM).
 					Process.Start("kill", "-TERM " + lfs.Id).WaitForExit();
+					Assert.True(lfs.WaitForExit(5000) && Host.WaitFor(() => Process.GetProcessesByName("LFS").Length == 0));
 					// The periodic check looks again at once instead of after its minute.
 					object check = Field(util, "_monitorLfsThreadLock");
 					lock (check)
