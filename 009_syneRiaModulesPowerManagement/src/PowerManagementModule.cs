@@ -149,8 +149,8 @@ namespace syneRia.Modules.PowerManagement
 						PowerScheme scheme = _powerManagement.GetPowerSchemeByIndex(UInt32.Parse(uS.Value));
 						MenuItem item = new MenuItem(scheme.Name);
 						item.Click += new EventHandler(schemeItem_Click);
-						_powerSchemeMenuItems.Add(item);
 						_PowerSchemeToMenuItem.Add(scheme, item);
+						_powerSchemeMenuItems.Add(item);
 					}
 					catch{}
 				}
@@ -298,15 +298,16 @@ namespace syneRia.Modules.PowerManagement
 		{
 			while(true)
 			{
+				// The interval is reread every cycle, so a new value takes effect after the
+				// current sleep. Sleeping first leaves the icon at start to the settings, which
+				// the module is still loading when this thread starts.
+				Thread.Sleep(_iconRefreshInterval * 1000);
 				PowerScheme old = _currentActivePowerScheme;
 				refreshIcon();
 				// A change detected here was not made through this module, since
 				// setActivePowerScheme already updated the cached scheme.
 				if(old != _currentActivePowerScheme && _notifyPopupModule != null)
 					_notifyPopupModule.ShowNotifyPopup(_bitmapPowerManagementBig, GetModuleName(), "An other application changed the power scheme to \""+_currentActivePowerScheme.Name+"\".", 10);
-				// The interval is reread every cycle, so a new value takes effect after the
-				// current sleep.
-				Thread.Sleep(_iconRefreshInterval * 1000);
 			}
 		}
 
