@@ -312,6 +312,11 @@ namespace syneRia.Modules.NotifyPopup
 			}
 		}
 
+		/// <summary>
+		/// Each popup belongs to the thread that runs it, so it is shown, moved, hidden and closed
+		/// through the form's Invoke. Moves use BeginInvoke with the absolute top, because the
+		/// popup's thread may be waiting in form_Closed for the list lock the mover holds.
+		/// </summary>
 		private delegate void DelegateChangeTop(Form form, int top);
 
 		private void changeTop(Form form, int top)
