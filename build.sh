@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Builds everything (the native stand-in, the host, the modules, the stand-ins in stubs/ and the
-# tests) into bin/ and runs all tests under Xvfb, with two screens (the DisplayUtil module needs them). Extra arguments go to the xunit console runner,
-# e.g. `bash build.sh -class syneRia.Tests.HostTests`.
+# tests) into bin/ and runs all tests under Xvfb, on two screens (the DisplayUtil module needs
+# them). Extra arguments go to the xunit console runner, e.g. `bash build.sh -class syneRia.Tests.HostTests`.
 set -euo pipefail
 cd "$(dirname "$0")"
 mkdir -p bin
