@@ -211,6 +211,8 @@ namespace syneRia.Modules.PluginManager {
          if (reader != null) {
             _status = AutoUpdateStatus.ParsingProgramStatus;
             retrieveProgramStatusElement(reader);
+            // Closing the response frees its connection; two left open block every later request to the server.
+            reader.Close();
             if (_programStatusElement != null && _programStatusElement.Name == "programStatus") {
                _applicationSpecificationUrl = null;
                _autoUpdateUrl = null;

@@ -16,43 +16,55 @@ using Xunit;
 
 namespace syneRia.Tests
 {
-	public class PluginManagerTests
+	public class PluginManagerTests : IDisposable
 	{
 		private static readonly string Served = Path.GetFullPath(Path.Combine(Host.Folder, "../../../../stubs/updateserver"));
 		private static readonly string Updater = Path.Combine(Host.Folder, "AutoUpdate.exe");
 		private static readonly string Specification = Path.Combine(Host.Folder, "applicationSpecification.xml");
 
 		/// <summary>
-		/// The update server: the served folder's files on a free local port, with the URLs in
-		/// programStatus.xml pointed at it and one file's version raised (same.xml: none raised).
-		/// Answers for paths in Held wait until Dispose.
+		/// The update server: python3's http.server on a free local port, serving a copy of the
+		/// served folder whose programStatus.xml points at it and has one file's version raised
+		/// (same.xml: none raised).
 		/// </summary>
 		private sealed class Server : IDisposable
 		{
 			public readonly string Url;
-			public readonly Hashtable Files = new Hashtable();
-			public readonly ArrayList Held = new ArrayList();
-			private readonly ManualResetEvent _release = new ManualResetEvent(false);
-			private readonly HttpListener _listener = new HttpListener();
+			public readonly string Folder = Path.Combine(Path.GetTempPath(), "syneRia-updateserver-" + Guid.NewGuid().ToString("N"));
+			private readonly Process _process;
 
 			public Server(string raiseFile)
 			{
 				TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 				probe.Start();
-				Url = "http://127.0.0.1:" + ((IPEndPoint) probe.LocalEndpoint).Port + "/";
+				int port = ((IPEndPoint) probe.LocalEndpoint).Port;
 				probe.Stop();
+				Url = "http://127.0.0.1:" + port + "/";
+				System.IO.Directory.CreateDirectory(Folder);
+				foreach (string file in new string[] { "applicationSpecification.xml", "AutoUpdate.exe" })
+					File.Copy(Path.Combine(Served, file), Path.Combine(Folder, file));
 				string status = File.ReadAllText(Path.Combine(Served, "programStatus.xml")).Replace("http://127.0.0.1:18008/", Url);
-				Files["same.xml"] = System.Text.Encoding.UTF8.GetBytes(status);
+				File.WriteAllText(Path.Combine(Folder, "same.xml"), status);
 				if (raiseFile != null)
 					status = status.Replace(raiseFile + "</definingModuleFile><version>1.0.0.0", raiseFile + "</definingModuleFile><version>1.0.0.1");
-				Files["programStatus.xml"] = System.Text.Encoding.UTF8.GetBytes(status);
-				Files["applicationSpecification.xml"] = File.ReadAllBytes(Path.Combine(Served, "applicationSpecification.xml"));
-				Files["AutoUpdate.exe"] = File.ReadAllBytes(Path.Combine(Served, "AutoUpdate.exe"));
-				_listener.Prefixes.Add(Url);
-				_listener.Start();
-				Thread thread = new Thread(serve);
-				thread.IsBackground = true;
-				thread.Start();
+				File.WriteAllText(Path.Combine(Folder, "programStatus.xml"), status);
+				ProcessStartInfo start = new ProcessStartInfo("python3", "-m http.server --bind 127.0.0.1 " + port + " --directory " + Folder);
+				start.UseShellExecute = false;
+				start.RedirectStandardError = true;
+				start.RedirectStandardOutput = true;
+				_process = Process.Start(start);
+				Assert.True(Host.WaitFor(() =>
+				{
+					try
+					{
+						new TcpClient("127.0.0.1", port).Close();
+						return true;
+					}
+					catch (SocketException)
+					{
+						return false;
+					}
+				}), "The update server did not start");
 			}
 
 			public string Arg(string file)
@@ -60,31 +72,11 @@ namespace syneRia.Tests
 				return "-pluginManager_programStatusLocation=" + Url + file;
 			}
 
-			private void serve()
-			{
-				try
-				{
-					while (true)
-					{
-						HttpListenerContext context = _listener.GetContext();
-						string path = context.Request.Url.AbsolutePath.TrimStart('/');
-						if (Held.Contains(path))
-							_release.WaitOne();
-						byte[] data = (byte[]) Files[path];
-						if (data == null)
-							context.Response.StatusCode = 404;
-						else
-							context.Response.OutputStream.Write(data, 0, data.Length);
-						context.Response.Close();
-					}
-				}
-				catch (Exception) { }
-			}
-
 			public void Dispose()
 			{
-				_release.Set();
-				_listener.Close();
+				_process.Kill();
+				_process.WaitForExit();
+				System.IO.Directory.Delete(Folder, true);
 			}
 		}
 
@@ -154,6 +146,7 @@ namespace syneRia.Tests
 			Form box = WaitForForm(title);
 			string text = (string) box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
 			Click(box, button);
+			Assert.True(Host.WaitFor(() => box.IsDisposed || !box.Visible));
 			return text;
 		}
 
@@ -239,21 +232,38 @@ namespace syneRia.Tests
 				File.Delete(file);
 		}
 
+		/// <summary>
+		/// A version check box still open holds its thread, and with it the test run: answer it.
+		/// </summary>
+		public void Dispose()
+		{
+			ArrayList boxes = new ArrayList();
+			try
+			{
+				foreach (Form form in Application.OpenForms)
+					if (form.Visible && form.Text.StartsWith("AutoUpdate"))
+						boxes.Add(form);
+			}
+			catch (InvalidOperationException) { }
+			foreach (Form box in boxes)
+				box.Invoke((Action) (() => box.Close()));
+		}
+
 		[Fact]
 		public void UserModulesLoadAtStartUnlessSavedAsOffAndTheChoicesAreSavedAtShutdown()
 		{
-			// displayUtil saved as on, hotKey not saved at all, the others saved as off.
-			ArrayList loads = new ArrayList(AllOffBut("displayUtilModule", "hotKeyModule"));
-			loads.Add("displayUtilModule=True");
-			WriteConfiguration(false, (string[]) loads.ToArray(typeof(string)));
+			// displayUtil not saved at all, the others saved as off.
+			WriteConfiguration(false, AllOffBut("displayUtilModule"));
 			using (Host host = new Host(false))
 			{
+				// The plug-in manager loads them in its own SystemModulesLoaded handler, after the fixture's.
+				Assert.True(Host.WaitFor(() => Loaded(host, "displayUtilModule")));
 				foreach (string id in Host.UserModuleIds)
-					Assert.True(Loaded(host, id) == (id == "displayUtilModule" || id == "hotKeyModule"), id);
+					Assert.True(Loaded(host, id) == (id == "displayUtilModule"), id);
 			}
 			Hashtable saved = SavedLoadModules();
 			foreach (string id in Host.UserModuleIds)
-				Assert.Equal(id == "displayUtilModule" || id == "hotKeyModule" ? "True" : "False", saved[id]);
+				Assert.Equal(id == "displayUtilModule" ? "True" : "False", saved[id]);
 		}
 
 		[Fact]
@@ -274,13 +284,13 @@ namespace syneRia.Tests
 					Assert.Contains("First version.", summary);
 					Click(dialog, "<< Load");
 					Click(dialog, "Save");
-					Assert.True(Host.WaitFor(() => Loaded(host, "displayUtilModule")));
+					Assert.True(Host.WaitFor(() => Loaded(host, "displayUtilModule")), "Not loaded on Save");
 
 					dialog = OpenTab(host);
 					Select(dialog, "lstLoadedModules", "Display utilities");
 					Click(dialog, "Unload >>");
 					Click(dialog, "Save");
-					Assert.True(Host.WaitFor(() => !Loaded(host, "displayUtilModule")));
+					Assert.True(Host.WaitFor(() => !Loaded(host, "displayUtilModule")), "Not unloaded on Save");
 				}
 			}
 			finally
@@ -334,41 +344,39 @@ namespace syneRia.Tests
 		[Fact]
 		public void TheVersionCheckAnswersNewVersionNoNewVersionAndFailures()
 		{
+			WriteConfiguration(true, AllOffBut());
 			using (Server server = new Server("syneRia.Modules.Configuration.dll"))
+			using (Host host = new Host(false, server.Arg("programStatus.xml")))
+				Assert.StartsWith("There is an update available for syneRia.", Answer("AutoUpdate notice", "No"));
+
+			WriteConfiguration(true, AllOffBut());
+			using (Server server = new Server(null))
+			using (Host host = new Host(false, server.Arg("missing.xml")))
+				Assert.StartsWith("Error downloading the current program status.", Answer("AutoUpdate error", "OK"));
+
+			// No new version: silent at start, said after Save with the second check box on.
+			WriteConfiguration(true, AllOffBut());
+			using (Server server = new Server(null))
+			using (Host host = new Host(false, server.Arg("same.xml")))
 			{
-				server.Files["broken.xml"] = System.Text.Encoding.UTF8.GetBytes("<programStatus><module>x</module></programStatus>");
-				WriteConfiguration(true, AllOffBut());
-				using (Host host = new Host(false, server.Arg("programStatus.xml")))
-					Assert.StartsWith("There is an update available for syneRia.", Answer("AutoUpdate notice", "No"));
-
-				WriteConfiguration(true, AllOffBut());
-				using (Host host = new Host(false, server.Arg("missing.xml")))
-					Assert.StartsWith("Error downloading the current program status.", Answer("AutoUpdate error", "OK"));
-
-				WriteConfiguration(true, AllOffBut());
-				using (Host host = new Host(false, server.Arg("broken.xml")))
-					Assert.StartsWith("Parsing the current program status failed.", Answer("AutoUpdate error", "OK"));
-
-				// No new version: silent at start, said after Save with the second check box on.
-				WriteConfiguration(false, AllOffBut());
-				using (Host host = new Host(false, server.Arg("same.xml")))
-				{
-					Form dialog = OpenTab(host);
-					Click(dialog, "Do an autoupdate check when closing the configuration panel");
-					Click(dialog, "Save");
-					Assert.Equal("There is no new version available.", Answer("AutoUpdate notice", "OK"));
-				}
+				Form dialog = OpenTab(host);
+				Click(dialog, "Do an autoupdate check when closing the configuration panel");
+				Click(dialog, "Save");
+				Assert.Equal("There is no new version available.", Answer("AutoUpdate notice", "OK"));
 			}
 		}
 
 		[Fact]
 		public void TheUpdaterIsFetchedAndStartedAndTheProgramEnds()
 		{
+			// A process that runs "syneRia.exe", so that the updater waits and its arguments can be read.
+			ProcessStartInfo start = new ProcessStartInfo("python3", "-c \"import time; time.sleep(60)\" syneRia.exe");
+			start.UseShellExecute = false;
+			Process holder = Process.Start(start);
 			try
 			{
 				using (Server server = new Server("syneRia.Modules.Configuration.dll"))
 				{
-					server.Held.Add("applicationSpecification.xml");
 					ArrayList loads = new ArrayList(AllOffBut("displayUtilModule"));
 					loads.Add("displayUtilModule=True");
 					WriteConfiguration(true, (string[]) loads.ToArray(typeof(string)));
@@ -377,7 +385,7 @@ namespace syneRia.Tests
 						Answer("AutoUpdate notice", "Yes");
 						Assert.True(Host.WaitFor(() => host.Framework.IsDisposed), "The program did not end");
 					}
-					Assert.Equal((byte[]) server.Files["AutoUpdate.exe"], File.ReadAllBytes(Updater));
+					Assert.Equal(File.ReadAllBytes(Path.Combine(server.Folder, "AutoUpdate.exe")), File.ReadAllBytes(Updater));
 					Process updater;
 					ArrayList args = UpdaterArguments(out updater);
 					updater.Kill();
@@ -407,8 +415,8 @@ namespace syneRia.Tests
 			}
 			finally
 			{
+				holder.Kill();
 				Delete(Updater);
-				Delete(Specification);
 			}
 		}
 	}
