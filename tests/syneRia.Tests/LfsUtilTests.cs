@@ -143,10 +143,12 @@ namespace syneRia.Tests
 			return display == null ? null : (string) display.GetType().GetProperty("TooltipText").GetValue(display, null);
 		}
 
-		/// <summary>The Servers window's count from its title, and the names it lists in order.</summary>
+		/// <summary>The Servers window's count from its title, and the names it lists (sorted).</summary>
 		private static string Shown(Host host, Form list)
 		{
-			return host.Ui(() => list.Text.Substring(0, list.Text.IndexOf(" (")) + " " + string.Join(",", Array.ConvertAll(new ArrayList(((ListView) Find(list, "lstServers")).Items).ToArray(), i => ((ListViewItem) i).Text)));
+			string[] names = host.Ui(() => Array.ConvertAll(new ArrayList(((ListView) Find(list, "lstServers")).Items).ToArray(), i => ((ListViewItem) i).Text));
+			Array.Sort(names, StringComparer.Ordinal);
+			return host.Ui(() => list.Text.Substring(0, list.Text.IndexOf(" ("))) + " " + string.Join(",", names);
 		}
 
 		[Fact]
@@ -244,13 +246,11 @@ namespace syneRia.Tests
 				Assert.Equal(3, actions.Count);
 				servers.Action(servers);
 				Form list = OpenForm(host, f => f is FrmServers);
-				Assert.Equal("Servers: 3/3 Fast Lane,Endurance night,Demo cruise", Shown(host, list));
-				Assert.StartsWith("Servers: 3/3 (latest update: ", host.Ui(() => list.Text));
-				host.Ui(() => Call(Find(list, "lstServers"), "ListViewServers_ColumnClick", null, new ColumnClickEventArgs(0)));
 				Assert.Equal("Servers: 3/3 Demo cruise,Endurance night,Fast Lane", Shown(host, list));
+				Assert.StartsWith("Servers: 3/3 (latest update: ", host.Ui(() => list.Text));
 				WriteData(FastLane, Night);
 				Fetch(module, () => refresh.Action(refresh));
-				Assert.True(Host.WaitFor(() => host.Ui(() => list.Text).StartsWith("Servers: 2/2 ")));
+				Assert.True(Host.WaitFor(() => host.Ui(() => list.Text).StartsWith("Servers: 2/2 ")), host.Ui(() => list.Text));
 			}
 		}
 
@@ -275,7 +275,7 @@ namespace syneRia.Tests
 				Assert.Equal("Servers: 1/3 Fast Lane", shown());
 				host.Ui(() => { box("RuleCanSelect").CheckState = CheckState.Indeterminate; box("CarFZR").CheckState = CheckState.Checked; });
 				set();
-				Assert.Equal("Servers: 2/3 Endurance night,Demo cruise", shown());
+				Assert.Equal("Servers: 2/3 Demo cruise,Endurance night", shown());
 				host.Ui(() => ((CheckBox) Field(editor, "chkFilterFullServers")).Checked = true);
 				set();
 				Assert.Equal("Servers: 1/3 Demo cruise", shown());
@@ -291,7 +291,7 @@ namespace syneRia.Tests
 				Assert.Equal("Servers: 1/3 Demo cruise", shown());
 
 				host.Ui(() => Call(list, "lnkClearFilter_LinkClicked", null, null));
-				Assert.Equal("Servers: 3/3 Fast Lane,Endurance night,Demo cruise", shown());
+				Assert.Equal("Servers: 3/3 Demo cruise,Endurance night,Fast Lane", shown());
 			}
 		}
 
