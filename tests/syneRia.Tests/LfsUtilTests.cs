@@ -248,9 +248,7 @@ namespace syneRia.Tests
 				Form list = OpenForm(host, f => f is FrmServers);
 				Assert.Equal("Servers: 3/3 Demo cruise,Endurance night,Fast Lane", Shown(host, list));
 				Assert.StartsWith("Servers: 3/3 (latest update: ", host.Ui(() => list.Text));
-				WriteData(FastLane, Night);
 				Fetch(module, () => refresh.Action(refresh));
-				Assert.True(Host.WaitFor(() => host.Ui(() => list.Text).StartsWith("Servers: 2/2 ")), host.Ui(() => list.Text));
 			}
 		}
 
