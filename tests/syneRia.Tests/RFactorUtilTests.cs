@@ -231,7 +231,7 @@ namespace syneRia.Tests
 				RFactorBuddyInfo alice = Array.Find(util.GetBuddyInfos(), b => b.RegisteredName == "Alice");
 				RFactorBuddyInfo carl = Array.Find(util.GetBuddyInfos(), b => b.RegisteredName == "Carl");
 				Assert.Equal(new object[] { true, Server<RFactorServerInfo>(util, "Sunday league"), false, null }, new object[] { alice.IsOnline, alice.Server, carl.IsOnline, carl.Server });
-				FrmPopup popup = (FrmPopup) OpenForm(host, f => f is FrmPopup, true);
+				FrmPopup popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && Field<string>(((FrmPopup) f).CtrlContainer, "_title") == "rFactor buddies", true);
 				Assert.Equal(new object[] { "rFactor buddies", "Your buddy \"Alice\" is online at \"Sunday league\"." },
 					new object[] { Field<string>(popup.CtrlContainer, "_title"), Field<string>(popup.CtrlContainer, "_text") });
 				Assert.True(Host.WaitFor(() => (string) TrayIcon(host, module, "TooltipText") == "1 buddy is online."));
