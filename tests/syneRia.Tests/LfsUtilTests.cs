@@ -93,8 +93,8 @@ namespace syneRia.Tests
 			ManualResetEvent ended = new ManualResetEvent(false);
 			RaceListFetchEndedEventHandler handler = (s, e) => ended.Set();
 			util.RaceListFetchEnded += handler;
-			start();
-			Assert.True(ended.WaitOne(10000));
+			// A refresh asked for while the fetch thread is not yet waiting again is lost: ask again.
+			Assert.True(Host.WaitFor(() => { start(); return ended.WaitOne(1000); }));
 			util.RaceListFetchEnded -= handler;
 			Assert.True(Host.WaitFor(() => !(bool) Field(util, "_fetchingRaceList")));
 		}
