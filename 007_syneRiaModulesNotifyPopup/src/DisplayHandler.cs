@@ -90,7 +90,13 @@ namespace syneRia.Modules.NotifyPopup
 			Monitor.Exit(this._threadLock);
 			
 			ArrayList list = new ArrayList();
-			foreach (DisplayForm df in _displayForms)
+			// A copy, because popups that close meanwhile remove themselves from the list.
+			ArrayList shownForms;
+			lock(_displayForms)
+			{
+				shownForms = (ArrayList) _displayForms.Clone();
+			}
+			foreach (DisplayForm df in shownForms)
 			{
 				// Forms are hidden, not closed, so the caller can hand them to another handler
 				// together with their display time.
