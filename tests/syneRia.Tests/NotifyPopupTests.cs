@@ -78,7 +78,7 @@ namespace syneRia.Tests
 
 				// A newer popup takes the bottom place and pushes the earlier one up; when it
 				// times out, the earlier one moves down again and then times out itself.
-				module.ShowNotifyPopup(null, "Second", "second text", 1);
+				module.ShowNotifyPopup(null, "Second", "second text", 2);
 				Form second = Placed(module, "Second");
 				Assert.True(Host.WaitFor(() => first.Bottom == second.Top));
 				Assert.True(Host.WaitFor(() => Popup(module, "Second") == null));
@@ -108,7 +108,7 @@ namespace syneRia.Tests
 				Assert.Equal("double click object", doubleClicks[0]);
 
 				// A popup shown later with a timeout comes and goes; the one without stays.
-				module.ShowNotifyPopup(null, "Goes", "after a second", 1);
+				module.ShowNotifyPopup(null, "Goes", "after two seconds", 2);
 				Placed(module, "Goes");
 				Assert.True(Host.WaitFor(() => Popup(module, "Goes") == null));
 				Assert.Same(popup, Placed(module, "Stays"));
