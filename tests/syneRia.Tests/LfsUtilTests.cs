@@ -191,7 +191,7 @@ namespace syneRia.Tests
 				host.Load<INotifyPopup>();
 				object module = LoadModule(host);
 				host.Ui(() => ((LfsUtil) Util(module)).AddBuddy(new LfsBuddyInfo("carol", "^3Carol")));
-				FrmPopup popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && f.Visible);
+				FrmPopup popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && f.Visible && (string) Field(((FrmPopup) f).CtrlContainer, "_title") == "Lfs buddies");
 				Assert.Equal(new object[] { "Lfs buddies", "Your buddy \"Carol\" is online at \"Endurance night\"." },
 					new object[] { Field(popup.CtrlContainer, "_title"), Field(popup.CtrlContainer, "_text") });
 				Assert.True(Host.WaitFor(() => TrayTooltip(host, module) == "1 buddy is online."));
@@ -208,7 +208,7 @@ namespace syneRia.Tests
 				host.Ui(() => popup.Close());
 				WriteData(FastLane, Night.Replace("\"carol\", ", ""), Demo);
 				Fetch(module, () => ((LfsUtil) Util(module)).Refresh());
-				popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && f.Visible && ((string) Field(((FrmPopup) f).CtrlContainer, "_text")).Contains("offline"));
+				popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && f.Visible && (string) Field(((FrmPopup) f).CtrlContainer, "_title") == "Lfs buddies" && ((string) Field(((FrmPopup) f).CtrlContainer, "_text")).Contains("offline"));
 				Assert.Equal("Your buddy \"Carol\"  has gone offline.", Field(popup.CtrlContainer, "_text"));
 				Assert.True(Host.WaitFor(() => TrayTooltip(host, module) == null));
 				Assert.Equal("\"dave\"", host.Ui(() => Find(server, "txtRacers").Text.Trim()));

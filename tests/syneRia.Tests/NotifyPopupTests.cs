@@ -68,7 +68,7 @@ namespace syneRia.Tests
 				settings.TextFont = font;
 				settings.TitleColor = Color.Red;
 				settings.BackgroundStyle = PopupBackgroundStyle.Flat;
-				module.ShowNotifyPopup(new Bitmap(16, 16), "First", "first text", 3, settings);
+				module.ShowNotifyPopup(new Bitmap(16, 16), "First", "first text", 6, settings);
 				FrmPopup first = (FrmPopup) Placed(module, "First");
 				Assert.Equal(new Size(152, 152), first.Size);
 				Assert.Same(font, first.CtrlContainer.TextFont);
