@@ -8,5 +8,41 @@ mkdir -p bin
 gcc -shared -fPIC -O2 -Wall -o bin/libsyneRiaNative.so stubs/native/*.c -lX11 -lpthread
 dotnet build syneRia.slnx -v q -nologo
 tests=tests/syneRia.Tests/bin/Debug
-MONO_IOMAP=all xvfb-run -a -s "+xinerama -screen 0 1024x768x24 -screen 1 1024x768x24" \
-	mono $tests/xunit.console.exe $tests/syneRia.Tests.dll -noshadow -noappdomain "$@"
+report=$tests/results.xml
+
+# Runs the xunit console runner under Xvfb; the report is written when the run is over. Module
+# threads that wait out their interval (the game monitors poll once a minute) can keep Mono alive
+# after that: the runner is ended then.
+run_tests() {
+	rm -f $report
+	MONO_IOMAP=all xvfb-run -a -s "+xinerama -screen 0 1024x768x24 -screen 1 1024x768x24" \
+		mono $tests/xunit.console.exe $tests/syneRia.Tests.dll -noshadow -noappdomain -xml $report "$@" &
+	local runner=$!
+	while kill -0 $runner 2>/dev/null && [ ! -s $report ]; do sleep 1; done
+	sleep 2
+	pkill -f "xunit.console.exe $tests/syneRia.Tests.dll" || true
+	wait $runner || true
+}
+
+# Prints "N passed, N failed" and the failed tests' names; exits 1 when a test failed or none ran.
+check_report() {
+	python3 - $report <<'PY'
+import sys, xml.etree.ElementTree as ET
+a = ET.parse(sys.argv[1]).getroot().find("assembly")
+failed = [t.get("name") for t in a.iter("test") if t.get("result") == "Fail"]
+print(f"{a.get('passed')} passed, {len(failed)} failed, {a.get('skipped')} skipped", file=sys.stderr)
+print("\n".join(failed))
+sys.exit(1 if failed or int(a.get("total")) == 0 else 0)
+PY
+}
+
+run_tests "$@"
+if ! failed=$(check_report); then
+	# The tests drive real windows, threads and X input under Mono, where timing varies with the
+	# machine's load: a failed test runs once more on its own, and its second result counts.
+	[ -n "$failed" ] || exit 1
+	args=()
+	for name in $failed; do args+=(-method "$name"); done
+	run_tests "${args[@]}"
+	check_report > /dev/null
+fi

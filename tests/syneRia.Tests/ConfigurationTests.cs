@@ -64,7 +64,7 @@ namespace syneRia.Tests
 			return host.Ui(() =>
 			{
 				foreach (Form form in Application.OpenForms)
-					if (form.Text == "Configuration panel" && form.Visible)
+					if (form.Text == "Configuration panel" && form.Visible && !form.InvokeRequired)
 						return form;
 				return null;
 			});

@@ -135,7 +135,18 @@ namespace syneRia.Tests
 		{
 			if (_thread.IsAlive)
 			{
-				try { Framework.BeginInvoke((Action) Framework.ShutdownFramework); }
+				try
+				{
+					Framework.BeginInvoke((Action) delegate
+					{
+						// Windows a test left open, modal dialogs included, would outlive this host
+						// and be found by the next test.
+						foreach (Form form in new System.Collections.ArrayList(Application.OpenForms).ToArray())
+							if (form != Framework && !form.InvokeRequired)
+								form.Close();
+						Framework.BeginInvoke((Action) Framework.ShutdownFramework);
+					});
+				}
 				catch (InvalidOperationException) { }
 				_thread.Join(20000);
 			}

@@ -128,7 +128,7 @@ namespace syneRia.Tests
 				IConfiguration configuration = host.Module<IConfiguration>();
 				host.Framework.BeginInvoke((Action) (() => configuration.ShowConfigurationPanel(module)));
 				Form dialog = null;
-				Assert.True(Host.WaitFor(() => (dialog = host.Ui(() => Array.Find(new ArrayList(Application.OpenForms).ToArray(), f => f is ConfigurationPanel) as Form)) != null));
+				Assert.True(Host.WaitFor(() => (dialog = host.Ui(() => Array.Find(new ArrayList(Application.OpenForms).ToArray(), f => f is ConfigurationPanel && !((Form) f).InvokeRequired) as Form)) != null));
 				host.Ui(() =>
 				{
 					Assert.True(((RadioButton) Find(dialog, "rbSurpressNotificationsSameScreen")).Checked);

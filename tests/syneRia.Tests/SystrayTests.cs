@@ -96,7 +96,7 @@ namespace syneRia.Tests
 			return host.Ui(() =>
 			{
 				foreach (Form form in Application.OpenForms)
-					if (form.Text == text && form.Visible)
+					if (form.Text == text && form.Visible && !form.InvokeRequired)
 						return form;
 				return null;
 			});
