@@ -20,7 +20,7 @@ run_tests() {
 	local runner=$!
 	while kill -0 $runner 2>/dev/null && [ ! -s $report ]; do sleep 1; done
 	sleep 2
-	pkill -f "xunit.console.exe $tests/syneRia.Tests.dll" || true
+	pkill -f "^mono $tests/xunit.console.exe $tests/syneRia.Tests.dll" || true
 	wait $runner || true
 }
 
