@@ -16,11 +16,11 @@ report=$tests/results.xml
 run_tests() {
 	rm -f $report
 	MONO_IOMAP=all xvfb-run -a -s "+xinerama -screen 0 1024x768x24 -screen 1 1024x768x24" \
-		mono $tests/xunit.console.exe $tests/syneRia.Tests.dll -noshadow -noappdomain -xml $report "$@" &
+		mono --debug $tests/xunit.console.exe $tests/syneRia.Tests.dll -noshadow -noappdomain -xml $report "$@" &
 	local runner=$!
 	while kill -0 $runner 2>/dev/null && [ ! -s $report ]; do sleep 1; done
 	sleep 2
-	pkill -f "^mono $tests/xunit.console.exe $tests/syneRia.Tests.dll" || true
+	pkill -f "^mono --debug $tests/xunit.console.exe $tests/syneRia.Tests.dll" || true
 	wait $runner || true
 }
 
@@ -37,6 +37,8 @@ PY
 }
 
 run_tests "$@"
+# A crash of Mono itself leaves no report: the whole run goes once more.
+[ -s $report ] || run_tests "$@"
 if ! failed=$(check_report); then
 	# The tests drive real windows, threads and X input under Mono, where timing varies with the
 	# machine's load: a failed test runs once more on its own, and its second result counts.

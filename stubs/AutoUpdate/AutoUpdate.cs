@@ -64,10 +64,10 @@ namespace AutoUpdate
 		{
 			foreach (Process process in Process.GetProcesses())
 			{
-				if (process.ProcessName == name)
-					return true;
 				try
 				{
+					if (process.ProcessName == name)
+						return true;
 					foreach (string arg in File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0'))
 						if (arg.EndsWith(".exe") && Path.GetFileNameWithoutExtension(arg) == name)
 							return true;
@@ -77,6 +77,10 @@ namespace AutoUpdate
 				}
 				catch (UnauthorizedAccessException)
 				{
+				}
+				catch (InvalidOperationException)
+				{
+					// The process ended while the list was read.
 				}
 			}
 			return false;

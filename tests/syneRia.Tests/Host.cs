@@ -49,17 +49,26 @@ namespace syneRia.Tests
 			CmdArgsStore store = new CmdArgsStore();
 			store.ParseArguments(args);
 			ManualResetEvent loaded = new ManualResetEvent(false);
+			Exception failure = null;
 			_thread = new Thread(() =>
 			{
-				Framework = new syneRia.Framework.Framework(store);
-				Framework.SystemModulesLoaded += (s, e) => loaded.Set();
-				Application.Run(Framework);
+				try
+				{
+					Framework = new syneRia.Framework.Framework(store);
+					Framework.SystemModulesLoaded += (s, e) => loaded.Set();
+					Application.Run(Framework);
+				}
+				catch (Exception e)
+				{
+					failure = e;
+					loaded.Set();
+				}
 			});
 			_thread.SetApartmentState(ApartmentState.STA);
 			_thread.IsBackground = true;
 			_thread.Start();
-			if (!loaded.WaitOne(30000))
-				throw new TimeoutException("The host did not load its modules.");
+			if (!loaded.WaitOne(30000) || failure != null)
+				throw new TimeoutException("The host did not load its modules. " + failure);
 		}
 
 		public static void WriteConfiguration()

@@ -102,7 +102,7 @@ namespace syneRia.Tests
 		private static Form OpenForm(Host host, Predicate<Form> match)
 		{
 			Form form = null;
-			Assert.True(Host.WaitFor(() => (form = host.Ui(() => (Form) Array.Find(new ArrayList(Application.OpenForms).ToArray(), f => match((Form) f)))) != null));
+			Assert.True(Host.WaitFor(() => (form = host.Ui(() => (Form) Array.Find(new ArrayList(Application.OpenForms).ToArray(), f => ((Form) f).Visible && match((Form) f)))) != null));
 			return form;
 		}
 
@@ -171,15 +171,18 @@ namespace syneRia.Tests
 				Assert.Equal("All - XRT FXR XRR", EnumUtil.CarsToString(demo.AllowedCars & ~(LfsCars.FXR | LfsCars.XRR | LfsCars.XRT)));
 
 				// A server that goes offline while something still watches it is reported removed
-				// once, not again on every later fetch.
+				// once, not again on every later fetch, so the Servers window keeps its count.
 				int removed = 0;
 				((LfsUtil) Util(module)).LfsServerInfoRemoved += (s, e) => removed++;
 				demo.SetRacersChangedEventHandler((s, e) => { });
+				host.Ui(() => MenuItem(host, "Servers...").PerformClick());
+				Form list = OpenForm(host, f => f is FrmServers);
 				WriteData(FastLane, Night);
 				Fetch(module, () => host.Ui(() => MenuItem(host, "Refresh").PerformClick()));
 				Assert.Equal(new object[] { 2, false, 1 }, new object[] { ((LfsUtil) Util(module)).GetServerInfos().Length, demo.Online, removed });
 				Fetch(module, () => ((LfsUtil) Util(module)).Refresh());
 				Assert.Equal(1, removed);
+				Assert.Equal("Servers: 2/2 Endurance night,Fast Lane", Shown(host, list));
 			}
 		}
 
@@ -191,7 +194,8 @@ namespace syneRia.Tests
 				host.Load<INotifyPopup>();
 				object module = LoadModule(host);
 				host.Ui(() => ((LfsUtil) Util(module)).AddBuddy(new LfsBuddyInfo("carol", "^3Carol")));
-				FrmPopup popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && f.Visible && (string) Field(((FrmPopup) f).CtrlContainer, "_title") == "Lfs buddies");
+				// The popup slides in: it is clicked once it stands at the bottom of the screen.
+				FrmPopup popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && f.Visible && f.Bottom == Screen.PrimaryScreen.WorkingArea.Bottom && (string) Field(((FrmPopup) f).CtrlContainer, "_title") == "Lfs buddies");
 				Assert.Equal(new object[] { "Lfs buddies", "Your buddy \"Carol\" is online at \"Endurance night\"." },
 					new object[] { Field(popup.CtrlContainer, "_title"), Field(popup.CtrlContainer, "_text") });
 				Assert.True(Host.WaitFor(() => TrayTooltip(host, module) == "1 buddy is online."));
@@ -248,6 +252,17 @@ namespace syneRia.Tests
 				Form list = OpenForm(host, f => f is FrmServers);
 				Assert.Equal("Servers: 3/3 Demo cruise,Endurance night,Fast Lane", Shown(host, list));
 				Assert.StartsWith("Servers: 3/3 (latest update: ", host.Ui(() => list.Text));
+
+				// A click on a column's header sorts by it, a second click the other way round.
+				ListView view = (ListView) Find(list, "lstServers");
+				Func<string> order = () => string.Join(",", host.Ui(() => Array.ConvertAll(new ArrayList(view.Items).ToArray(), i => ((ListViewItem) i).Text)));
+				Assert.Equal("Fast Lane,Endurance night,Demo cruise", order());
+				System.Drawing.Point header = host.Ui(() => view.PointToScreen(new System.Drawing.Point(view.Columns[0].Width + 20, 8)));
+				foreach (string expected in new string[] { "Endurance night,Fast Lane,Demo cruise", "Demo cruise,Fast Lane,Endurance night" })
+				{
+					Process.Start(new ProcessStartInfo("xdotool", "mousemove " + header.X + " " + header.Y + " click 1") { UseShellExecute = false }).WaitForExit();
+					Assert.True(Host.WaitFor(() => order() == expected), order());
+				}
 				Fetch(module, () => refresh.Action(refresh));
 			}
 		}

@@ -140,6 +140,16 @@ namespace syneRia.Tests
 				form.Invoke((Action) (() => ((Button) control).PerformClick()));
 		}
 
+		/// <summary>
+		/// Waits for the end of the silent version check that follows a load, so that it ends
+		/// while its server is still there and leaves no error box open for later tests.
+		/// </summary>
+		private static void CheckEnded(Host host)
+		{
+			AutoUpdate update = (AutoUpdate) typeof(PluginManagerModule).GetField("_autoUpdate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(host.Module<PluginManagerModule>());
+			Assert.True(Host.WaitFor(() => update.Status == AutoUpdate.AutoUpdateStatus.Idle));
+		}
+
 		/// <summary>Waits for a message box with that title, answers it and returns its text.</summary>
 		private static string Answer(string title, string button)
 		{
@@ -285,6 +295,7 @@ namespace syneRia.Tests
 					Click(dialog, "<< Load");
 					Click(dialog, "Save");
 					Assert.True(Host.WaitFor(() => Loaded(host, "displayUtilModule")), "Not loaded on Save");
+					CheckEnded(host);
 
 					dialog = OpenTab(host);
 					Select(dialog, "lstLoadedModules", "Display utilities");
@@ -323,6 +334,7 @@ namespace syneRia.Tests
 					Click(dialog, "<< Load");
 					Click(dialog, "Save");
 					Assert.True(Host.WaitFor(() => Loaded(host, "hotKeyModule") && Loaded(host, "displayUtilModule")));
+					CheckEnded(host);
 
 					// Unloading the requirement while hotKey stays loaded is refused.
 					dialog = OpenTab(host);

@@ -183,9 +183,10 @@ namespace syneRia.Tests
 			ManualResetEvent ended = new ManualResetEvent(false);
 			RaceListFetchEndedEventHandler handler = (s, e) => ended.Set();
 			((RFactorUtil) util).RaceListFetchEnded += handler;
-			start();
-			Assert.True(ended.WaitOne(10000));
+			// A refresh asked for while the fetch thread is not yet waiting again is lost: ask again.
+			Assert.True(Host.WaitFor(() => { start(); return ended.WaitOne(1000); }));
 			((RFactorUtil) util).RaceListFetchEnded -= handler;
+			Assert.True(Host.WaitFor(() => !Field<bool>(util, "_fetchingRaceList")));
 		}
 
 		[Fact]
@@ -231,7 +232,8 @@ namespace syneRia.Tests
 				RFactorBuddyInfo alice = Array.Find(util.GetBuddyInfos(), b => b.RegisteredName == "Alice");
 				RFactorBuddyInfo carl = Array.Find(util.GetBuddyInfos(), b => b.RegisteredName == "Carl");
 				Assert.Equal(new object[] { true, Server<RFactorServerInfo>(util, "Sunday league"), false, null }, new object[] { alice.IsOnline, alice.Server, carl.IsOnline, carl.Server });
-				FrmPopup popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && Field<string>(((FrmPopup) f).CtrlContainer, "_title") == "rFactor buddies", true);
+				// The popup slides in: it is clicked once it stands at the bottom of the screen.
+				FrmPopup popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && f.Bottom == Screen.PrimaryScreen.WorkingArea.Bottom && Field<string>(((FrmPopup) f).CtrlContainer, "_title") == "rFactor buddies", true);
 				Assert.Equal(new object[] { "rFactor buddies", "Your buddy \"Alice\" is online at \"Sunday league\"." },
 					new object[] { Field<string>(popup.CtrlContainer, "_title"), Field<string>(popup.CtrlContainer, "_text") });
 				Assert.True(Host.WaitFor(() => (string) TrayIcon(host, module, "TooltipText") == "1 buddy is online."));
