@@ -151,6 +151,7 @@ namespace syneRia.Modules.Configuration
             // ConfigurationPanel
             // 
             this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
+            this.AutoScale = false;
             this.ClientSize = new System.Drawing.Size(450, 403);
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnSave);

@@ -157,6 +157,8 @@ namespace syneRia.Tests
 				host.Framework.BeginInvoke((Action) (() => shown = configuration.ShowConfigurationPanel(module)));
 				Form dialog = WaitForDialog(host);
 				Assert.Equal("Second", Selected(host, dialog));
+				// The panel stands inside its tab page, so that its controls on the right can be reached.
+				Assert.True(host.Ui(() => second.Right <= second.Parent.ClientSize.Width), host.Ui(() => second.Bounds + " in " + second.Parent.ClientSize));
 
 				host.Ui(() => first.OnConfigurationChanged());
 				Press(host, dialog, "btnCancel");

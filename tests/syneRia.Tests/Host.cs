@@ -30,6 +30,12 @@ namespace syneRia.Tests
 		public syneRia.Framework.Framework Framework;
 		private readonly Thread _thread;
 
+		/// <summary>
+		/// Set when a host did not start: Mono's windowing is then stuck for the rest of the run, and
+		/// later hosts fail at once instead of each waiting out its time.
+		/// </summary>
+		private static bool _stuck;
+
 		/// <summary>User modules of the program, by id.</summary>
 		public static readonly string[] UserModuleIds = { "hotKeyModule", "notifyPopupModule", "displayUtilModule", "powerManagementModule", "lfsUtilModule", "rFactorUtilModule" };
 
@@ -44,6 +50,8 @@ namespace syneRia.Tests
 		/// <param name="fresh">False keeps the configuration.xml that the previous host wrote.</param>
 		public Host(bool fresh, params string[] args)
 		{
+			if (_stuck)
+				throw new TimeoutException("An earlier host did not load its modules.");
 			if (fresh)
 				WriteConfiguration();
 			CmdArgsStore store = new CmdArgsStore();
@@ -68,7 +76,10 @@ namespace syneRia.Tests
 			_thread.IsBackground = true;
 			_thread.Start();
 			if (!loaded.WaitOne(30000) || failure != null)
+			{
+				_stuck = failure == null;
 				throw new TimeoutException("The host did not load its modules. " + failure);
+			}
 		}
 
 		public static void WriteConfiguration()
