@@ -19,18 +19,6 @@ namespace syneRia.Tests
 	/// </summary>
 	public class ConfigurationTests
 	{
-		private class TestModule : ModuleBase
-		{
-			private string _id;
-			public TestModule(string id) { _id = id; }
-			public override void InitializeModule(IFramework framework) { }
-			public override void IModuleLoaded(string requestedInterface, IModule module) { }
-			public override void IModuleUnloaded(string requestedInterface, IModule module) { }
-			public override void ShutdownModule(bool frameworkShutdown) { }
-			public override string GetModuleId() { return _id; }
-			public override string GetModuleName() { return _id; }
-		}
-
 		/// <summary>A settings tab that counts the dialog's calls.</summary>
 		private class TestPanel : PanelBase
 		{

@@ -29,19 +29,6 @@ namespace syneRia.Tests
 			RuntimeHelpers.RunClassConstructor(typeof(Host).TypeHandle);
 		}
 
-		/// <summary>A module of the test's own that owns hotkey actions.</summary>
-		private class Owner : ModuleBase
-		{
-			private string _id;
-			public Owner(string id) { _id = id; }
-			public override void InitializeModule(IFramework framework) { }
-			public override void IModuleLoaded(string requestedInterface, IModule module) { }
-			public override void IModuleUnloaded(string requestedInterface, IModule module) { }
-			public override void ShutdownModule(bool frameworkShutdown) { }
-			public override string GetModuleId() { return _id; }
-			public override string GetModuleName() { return _id + " name"; }
-		}
-
 		/// <summary>What the actions ran, as "owner/id@thread".</summary>
 		private readonly ArrayList _ran = ArrayList.Synchronized(new ArrayList());
 
@@ -174,7 +161,7 @@ namespace syneRia.Tests
 			using (Host host = new Host())
 			{
 				IHotKey hotKey = host.Load<HotKeyModule>();
-				Owner first = new Owner("first"), second = new Owner("second");
+				TestModule first = new TestModule("first", "first name"), second = new TestModule("second", "second name");
 				host.Ui(() =>
 				{
 					hotKey.RegisterAction(first, NewAction(first, "one"));
@@ -188,7 +175,7 @@ namespace syneRia.Tests
 		[Fact]
 		public void KeyBoundInTheTabIsStoredRunsItsActionOnTheBaseThreadAndComesBackAtTheNextStart()
 		{
-			Owner owner = new Owner("owner");
+			TestModule owner = new TestModule("owner", "owner name");
 			string expected;
 			using (Host host = new Host())
 			{
@@ -221,7 +208,7 @@ namespace syneRia.Tests
 			using (Host host = new Host(false))
 			{
 				HotKeyModule hotKey = host.Load<HotKeyModule>();
-				Owner alpha = new Owner("alpha"), beta = new Owner("beta");
+				TestModule alpha = new TestModule("alpha", "alpha name"), beta = new TestModule("beta", "beta name");
 				host.Ui(() =>
 				{
 					hotKey.RegisterAction(alpha, NewAction(alpha, "refresh"));
@@ -250,7 +237,7 @@ namespace syneRia.Tests
 			using (Host host = new Host(false))
 			{
 				HotKeyModule hotKey = host.Load<HotKeyModule>();
-				Owner owner = new Owner("owner");
+				TestModule owner = new TestModule("owner", "owner name");
 				HotKeyAction a = NewAction(owner, "a"), b = NewAction(owner, "b");
 				host.Ui(() =>
 				{

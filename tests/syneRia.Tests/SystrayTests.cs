@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using syneRia.Framework.Bases;
 using syneRia.Framework.Interfaces;
 using syneRia.Modules.Configuration.Interfaces;
 using syneRia.Modules.Systray.Interfaces;
@@ -18,18 +17,6 @@ namespace syneRia.Tests
 	/// </summary>
 	public class SystrayTests
 	{
-		private class TestModule : ModuleBase
-		{
-			private string _id;
-			public TestModule(string id) { _id = id; }
-			public override void InitializeModule(IFramework framework) { }
-			public override void IModuleLoaded(string requestedInterface, IModule module) { }
-			public override void IModuleUnloaded(string requestedInterface, IModule module) { }
-			public override void ShutdownModule(bool frameworkShutdown) { }
-			public override string GetModuleId() { return _id; }
-			public override string GetModuleName() { return "Module " + _id; }
-		}
-
 		private const int WM_LBUTTONUP = 0x202, WM_MBUTTONUP = 0x208;
 
 		private static object Field(object o, string name)
@@ -108,7 +95,7 @@ namespace syneRia.Tests
 			using (Host host = new Host())
 			{
 				ISystray systray = host.Module<ISystray>();
-				TestModule a = new TestModule("a"), b = new TestModule("b");
+				TestModule a = new TestModule("a", "Module a"), b = new TestModule("b", "Module b");
 				host.Ui(() =>
 				{
 					systray.SetSystrayMenu(a, new MenuItem[] { new MenuItem("a1"), new MenuItem("a2") });
@@ -157,7 +144,7 @@ namespace syneRia.Tests
 				Assert.True(defaultIcon.Visible);
 				Assert.Equal("syneRia", defaultIcon.Text);
 
-				TestModule module = new TestModule("a");
+				TestModule module = new TestModule("a", "Module a");
 				Icon icon = (Icon) SystemIcons.Information.Clone();
 				ArrayList buttons = new ArrayList();
 				Thread worker = new Thread(() => systray.SetSystrayIcon(module, icon, "tip", (s, e) => buttons.Add(((MouseEventArgs) e).Button)));
@@ -185,7 +172,7 @@ namespace syneRia.Tests
 		[Fact]
 		public void SystrayTabReordersTheEntriesAndTheOrderComesBackNextRun()
 		{
-			TestModule a = new TestModule("a"), b = new TestModule("b");
+			TestModule a = new TestModule("a", "Module a"), b = new TestModule("b", "Module b");
 			using (Host host = new Host())
 			{
 				ISystray systray = host.Module<ISystray>();
