@@ -144,7 +144,7 @@ namespace syneRia.Modules.PowerManagement
 		private void refreshPeriodicPowerSchemeCheck() {
 			// set default values
 			bool enabled = true;
-			int interval = 20;
+			int interval = 30;
 
 			IEnumerator psc = _settingsTree[Constants.SettingPeriodicPowerSchemeCheck];
 			if (psc != null) {

@@ -310,7 +310,7 @@ namespace syneRia.Modules.Systray {
 									if (currModuleMenuItemOrderRef.Module == module) {
 										moduleMenuItemOrderRef = currModuleMenuItemOrderRef;
 									}
-									if (currModuleMenuItemOrderRef.Position > order) {
+									if (insertPos == -1 && currModuleMenuItemOrderRef.Position > order) {
 										insertPos = count;
 									}
 									count++;
@@ -465,7 +465,7 @@ namespace syneRia.Modules.Systray {
 				if (moduleMenuItemOrderRef.Module == module) {
 					moduleMenuItemOrderFound = true;
 				}
-				if (moduleMenuItemOrderRef.Position > feasibleOrder) {
+				if (insertPos == -1 && moduleMenuItemOrderRef.Position > feasibleOrder) {
 					insertPos = count;
 				}
 				count++;

@@ -172,7 +172,7 @@ namespace syneRia.Tests
 		[Fact]
 		public void SystrayTabReordersTheEntriesAndTheOrderComesBackNextRun()
 		{
-			TestModule a = new TestModule("a", "Module a"), b = new TestModule("b", "Module b");
+			TestModule a = new TestModule("a", "Module a"), b = new TestModule("b", "Module b"), c = new TestModule("c", "Module c");
 			using (Host host = new Host())
 			{
 				ISystray systray = host.Module<ISystray>();
@@ -180,6 +180,7 @@ namespace syneRia.Tests
 				{
 					systray.SetSystrayMenu(a, null);
 					systray.SetSystrayMenu(b, null);
+					systray.SetSystrayMenu(c, null);
 				});
 				host.Framework.BeginInvoke((Action) (() => host.Module<IConfiguration>().ShowConfigurationPanel((IModule) systray)));
 				Form dialog = null;
@@ -189,14 +190,16 @@ namespace syneRia.Tests
 					Control tab = ((TabControl) Field(dialog, "tabCtrl")).SelectedTab.Controls[0];
 					ListBox list = (ListBox) Field(tab, "lstModules");
 					Assert.Equal(new object[] { "Module a", "Module b" }, new object[] { list.GetItemText(list.Items[0]), list.GetItemText(list.Items[1]) });
-					list.SelectedIndex = 1;
+					list.SelectedIndex = 2;
+					((Button) Field(tab, "btnUp")).PerformClick();
 					((Button) Field(tab, "btnUp")).PerformClick();
 					((Button) Field(dialog, "btnSave")).PerformClick();
 				});
 				Assert.True(Host.WaitFor(() => OpenForm(host, "Configuration panel") == null));
-				Assert.Equal(new string[] { "Module b", "Module a" }, new ArrayList(MenuTexts(host)).GetRange(0, 2).ToArray());
+				Assert.Equal(new string[] { "Module c", "Module a", "Module b" }, new ArrayList(MenuTexts(host)).GetRange(0, 3).ToArray());
 			}
 
+			// The modules load again in an order other than the saved one.
 			using (Host host = new Host(false))
 			{
 				ISystray systray = host.Module<ISystray>();
@@ -204,8 +207,9 @@ namespace syneRia.Tests
 				{
 					systray.SetSystrayMenu(a, null);
 					systray.SetSystrayMenu(b, null);
+					systray.SetSystrayMenu(c, null);
 				});
-				Assert.Equal(new string[] { "Module b", "Module a" }, new ArrayList(MenuTexts(host)).GetRange(0, 2).ToArray());
+				Assert.Equal(new string[] { "Module c", "Module a", "Module b" }, new ArrayList(MenuTexts(host)).GetRange(0, 3).ToArray());
 			}
 		}
 	}
