@@ -217,9 +217,12 @@ namespace syneRia.Modules.LfsUtil
 					_online = value;
 					onOnlineChanged(new EventArgs());
 
-					// Any change of online state drops all racers, which raises RacersChanged if
-					// any were listed.
-					RemoveRacers(GetRacers());
+					// Going offline drops all racers, which raises RacersChanged if any were
+					// listed; a server back online keeps the racers of the fetch that brought it back.
+					if (!value)
+					{
+						RemoveRacers(GetRacers());
+					}
 
 					// Only checked after listeners have run, since going offline with no
 					// subscribers left makes the object removable.

@@ -416,9 +416,7 @@ namespace syneRia.Modules.LfsUtil {
 		public void SetDefaults() {
 			BeginEdit();
 			Name = null;
-			// These three are assigned to the fields directly, so unlike the other assignments
-			// here they do not mark the filter as updated.
-			_serverTypeS1Old = _serverTypeS1New = _serverTypeS2 = ThreeState.Ignored;
+			ServerTypeS1Old = ServerTypeS1New = ServerTypeS2 = ThreeState.Ignored;
 			Track = LfsTrack.Unknown;
 			TrackConfiguration = 99;
 			TrackDirection = LfsTrackDirection.Unknown;

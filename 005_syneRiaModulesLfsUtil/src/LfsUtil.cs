@@ -514,7 +514,7 @@ namespace syneRia.Modules.LfsUtil
 					if(serversInfoSpecialBuddies.ContainsKey(buddy.RegisteredName))
 					{
 						LfsBuddyInfo newInfo = (LfsBuddyInfo)serversInfoSpecialBuddies[buddy.RegisteredName];
-						if(buddy.IsOnline != newInfo.IsOnline)
+						if(buddy.IsOnline != newInfo.IsOnline || (newInfo.IsOnline && buddy.Server != newInfo.Server))
 						{
 							buddy.IsOnline = newInfo.IsOnline;
 							if(buddy.IsOnline == true)

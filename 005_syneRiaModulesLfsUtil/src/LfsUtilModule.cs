@@ -81,8 +81,9 @@ namespace syneRia.Modules.LfsUtil
         }
 
         /// <summary>
-        /// Runs for every buddy whose online state flips. Each flip may raise a popup, and the tray
-        /// icon is rebuilt from a fresh count of all buddies, not from this event alone.
+        /// Runs for every buddy whose online state flips or who moves to another server. Each
+        /// may raise a popup, and the tray icon is rebuilt from a fresh count of all buddies, not
+        /// from this event alone.
         /// </summary>
         private void lfsBuddies_LfsBuddyOnlineStatusChanged(object sender, LfsBuddyInfoEventArgs e)
         {

@@ -183,6 +183,11 @@ namespace syneRia.Tests
 				Fetch(module, () => ((LfsUtil) Util(module)).Refresh());
 				Assert.Equal(1, removed);
 				Assert.Equal("Servers: 2/2 Endurance night,Fast Lane", Shown(host, list));
+
+				// Back online, it has the racers of the fetch that brought it back.
+				WriteData(FastLane, Night, Demo.Replace("\"racers\": []", "\"racers\": [\"erin\"]"));
+				Fetch(module, () => ((LfsUtil) Util(module)).Refresh());
+				Assert.Equal(new object[] { true, "erin" }, new object[] { demo.Online, string.Join(",", demo.GetRacers()) });
 			}
 		}
 
@@ -215,7 +220,7 @@ namespace syneRia.Tests
 				popup = (FrmPopup) OpenForm(host, f => f is FrmPopup && f.Visible && (string) Field(((FrmPopup) f).CtrlContainer, "_title") == "Lfs buddies" && ((string) Field(((FrmPopup) f).CtrlContainer, "_text")).Contains("offline"));
 				Assert.Equal("Your buddy \"Carol\"  has gone offline.", Field(popup.CtrlContainer, "_text"));
 				Assert.True(Host.WaitFor(() => TrayTooltip(host, module) == null));
-				Assert.Equal("\"dave\"", host.Ui(() => Find(server, "txtRacers").Text.Trim()));
+				Assert.Equal(new string[] { "\"dave\"", "1 / 2" }, host.Ui(() => new string[] { Find(server, "txtRacers").Text.Trim(), Find(server, "txtOccupation").Text }));
 			}
 		}
 
@@ -263,7 +268,10 @@ namespace syneRia.Tests
 					Process.Start(new ProcessStartInfo("xdotool", "mousemove " + header.X + " " + header.Y + " click 1") { UseShellExecute = false }).WaitForExit();
 					Assert.True(Host.WaitFor(() => order() == expected), order());
 				}
+				// Bob moves to another server: the Buddies window follows.
+				WriteData(FastLane.Replace(", \"bob\"", ""), Night.Replace("\"dave\"", "\"dave\", \"bob\""), Demo);
 				Fetch(module, () => refresh.Action(refresh));
+				Assert.Equal("Bob Yes Endurance night", host.Ui(() => { ListViewItem i = ((ListView) Find(buddies, "lstBuddies")).Items[0]; return i.SubItems[0].Text + " " + i.SubItems[1].Text + " " + i.SubItems[2].Text; }));
 			}
 		}
 
@@ -303,6 +311,16 @@ namespace syneRia.Tests
 				set();
 				Assert.Equal("Servers: 1/3 Demo cruise", shown());
 
+				host.Ui(() => Call(list, "lnkClearFilter_LinkClicked", null, null));
+				Assert.Equal("Servers: 3/3 Demo cruise,Endurance night,Fast Lane", shown());
+
+				// Clearing a filter of server types alone refreshes the window too.
+				host.Ui(() => { editor.Close(); Call(list, "lnkFilter_LinkClicked", null, null); });
+				editor = (FrmServersFilter) OpenForm(host, f => f is FrmServersFilter);
+				boxes = (ChkBase[]) Field(editor, "_threeStateBoxes");
+				host.Ui(() => box("ServerTypeS2").CheckState = CheckState.Unchecked);
+				set();
+				Assert.Equal("Servers: 1/3 Demo cruise", shown());
 				host.Ui(() => Call(list, "lnkClearFilter_LinkClicked", null, null));
 				Assert.Equal("Servers: 3/3 Demo cruise,Endurance night,Fast Lane", shown());
 			}

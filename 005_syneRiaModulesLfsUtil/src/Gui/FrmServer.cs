@@ -470,8 +470,6 @@ namespace syneRia.Modules.LfsUtil.Gui
             EventArgs args
             )
         {
-            // Only the maximum player count raises an event here; the racer count in this box is
-            // refreshed when this event fires or at Initialise, not by racersChanged.
             refreshOccupation();
         }
         private void _serverInfo_allowedCarsChanged(
@@ -509,6 +507,7 @@ namespace syneRia.Modules.LfsUtil.Gui
             EventArgs args
             )
         {
+            refreshOccupation();
             refreshRacers();
         }
         private void _serverInfo_onlineChanged(
