@@ -345,7 +345,8 @@ namespace syneRia.Tests
 				add = OpenForm(host, f => f is FrmNewBuddy && f.Visible);
 				host.Ui(() => { Find(add, "txtRegisteredName").Text = "zed"; host.Framework.BeginInvoke((System.Action) (() => ((Button) Find(add, "btnOk")).PerformClick())); });
 				Press(host, OpenForm(host, f => f.Text == "Question"), "No");
-				host.Ui(() => { if (add.Visible) ((Button) Find(add, "btnCancel")).PerformClick(); });
+				Assert.False(Host.WaitFor(() => !host.Ui(() => add.Visible), 1000), "refused name closed the dialog");
+				host.Ui(() => ((Button) Find(add, "btnCancel")).PerformClick());
 				Assert.True(Host.WaitFor(() => !host.Ui(() => add.Visible)), "add dialog open");
 				Assert.Equal(1, host.Ui(() => ((ListBox) Find(dialog, "lstBuddies")).Items.Count));
 				host.Ui(() =>

@@ -511,10 +511,16 @@ namespace syneRia.Tests
 				};
 				Assert.True(Closed(add("Sunday league")));
 				Assert.True(Closed(add("Gone server")));
-				// An empty or taken name is not taken (on Mono the dialog closes as cancelled
-				// instead of staying open).
-				Assert.True(Closed(add("")));
-				Assert.True(Closed(add("Gone server")));
+				// An empty or taken name keeps the dialog open with its error.
+				Form open = add("");
+				foreach (string[] entry in new string[][] { new string[] { "", "This field is required." }, new string[] { "Gone server", "This name already exists." } })
+				{
+					host.Ui(() => { Field<TextBox>(open, "txtName").Text = entry[0]; Field<Button>(open, "btnOk").PerformClick(); });
+					Assert.False(Host.WaitFor(() => !open.Visible, 1000));
+					Assert.Equal(entry[1], host.Ui(() => Field<ErrorProvider>(open, "errorProvider").GetError(Field<TextBox>(open, "txtName"))));
+				}
+				host.Ui(() => Field<Button>(open, "btnCancel").PerformClick());
+				Assert.True(Closed(open));
 				Assert.Equal(2, favorites.GetFavorites().Length);
 				Assert.Equal(new string[] { "|Sunday league|Monza|F1 Season|7(2)/20|R (25m/18L)", "-|Gone server|-|-|-|-" },
 					Array.ConvertAll(Rows(host, list), r => r.Substring(0, r.LastIndexOf('|', r.LastIndexOf('|') - 1))));
@@ -588,22 +594,20 @@ namespace syneRia.Tests
 			using (Host host = new Host(Arg))
 			{
 				object module = LoadModule<object>(host);
-				// An invalid address or port is not taken: no join, nothing kept (on Mono the dialog
-				// closes as cancelled instead of staying open).
-				Func<string, string, string[]> ok = (ip, port) =>
+				// An invalid address or port keeps the dialog open with its error: no join, nothing kept.
+				Later(host, () => MenuItem(host, "Join by IP...").PerformClick());
+				Form dialog = OpenForm(host, f => f is FrmNewIpServer);
+				Assert.Equal(new string[] { "", "34297" }, host.Ui(() => new string[] { Field<TextBox>(dialog, "txtIp").Text, Field<TextBox>(dialog, "txtPort").Text }));
+				System.Action<string, string> ok = (ip, port) => Later(host, () => { Field<TextBox>(dialog, "txtIp").Text = ip; Field<TextBox>(dialog, "txtPort").Text = port; Field<Button>(dialog, "btnOk").PerformClick(); });
+				foreach (string[] entry in new string[][] { new string[] { "300.1.2.3", "34297", "txtIp" }, new string[] { "127.0.0.2", "0", "txtPort" }, new string[] { "127.0.0.2", "65536", "txtPort" } })
 				{
-					Later(host, () => MenuItem(host, "Join by IP...").PerformClick());
-					Form dialog = OpenForm(host, f => f is FrmNewIpServer);
-					string[] shown = host.Ui(() => new string[] { Field<TextBox>(dialog, "txtIp").Text, Field<TextBox>(dialog, "txtPort").Text });
-					Later(host, () => { Field<TextBox>(dialog, "txtIp").Text = ip; Field<TextBox>(dialog, "txtPort").Text = port; Field<Button>(dialog, "btnOk").PerformClick(); });
-					Assert.True(Closed(dialog));
-					return shown;
-				};
-				Assert.Equal(new string[] { "", "34297" }, ok("no address", "34297"));
-				Assert.Equal(new string[] { "", "34297" }, ok("127.0.0.2", "0"));
-				Assert.Equal(new string[] { "", "34297" }, ok("127.0.0.2", "65536"));
+					ok(entry[0], entry[1]);
+					Assert.False(Host.WaitFor(() => !dialog.Visible, 1000));
+					Assert.NotEqual("", host.Ui(() => Field<ErrorProvider>(dialog, "errorProvider").GetError(Field<TextBox>(dialog, entry[2]))));
+				}
 				Assert.Null(Field<IPAddress>(module, "_joinByIpIp"));
 				ok("127.0.0.2", "34300");
+				Assert.True(Closed(dialog));
 				Assert.StartsWith("An exception occured when trying to start rFactor.", Answer(host, "Error", DialogResult.OK));
 			}
 			using (Host host = new Host(false, Arg))

@@ -128,7 +128,6 @@ namespace syneRia.Modules.LfsUtil.Gui
 			// 
 			// btnOk
 			// 
-			this.btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btnOk.Location = new System.Drawing.Point(192, 88);
 			this.btnOk.Name = "btnOk";
 			this.btnOk.TabIndex = 4;
@@ -186,16 +185,12 @@ namespace syneRia.Modules.LfsUtil.Gui
 			{
 				// No registered name entered, show error.
 				errorProvider.SetError(txtRegisteredName, "This field is required.");
-				// Setting DialogResult to None keeps the dialog open even though the button's
-				// DialogResult is OK.
-				DialogResult = DialogResult.None;
 			}
 
 			else if(_usedRegisteredNames!=null && _usedRegisteredNames.Contains(txtRegisteredName.Text))
 			{
 				// Buddy already added
 				errorProvider.SetError(txtRegisteredName, "This name is already added.");
-				DialogResult = DialogResult.None;
 			}
 
 			else
@@ -257,10 +252,7 @@ namespace syneRia.Modules.LfsUtil.Gui
 				{
 					_registeredName = txtRegisteredName.Text;
 					_displayName = txtDisplayName.Text;
-				}
-				else
-				{
-					DialogResult = DialogResult.None;
+					DialogResult = DialogResult.OK;
 				}
 			}
 		}

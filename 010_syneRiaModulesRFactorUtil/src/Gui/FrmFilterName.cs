@@ -100,7 +100,6 @@ namespace syneRia.Modules.RFactorUtil.Gui
 			// 
 			// btnOk
 			// 
-			this.btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btnOk.Location = new System.Drawing.Point(192, 64);
 			this.btnOk.Name = "btnOk";
 			this.btnOk.TabIndex = 4;
@@ -154,9 +153,6 @@ namespace syneRia.Modules.RFactorUtil.Gui
 			if( txtName.Text.Length == 0 )
 			{
 				errorProvider.SetError( txtName, "This field is required." );
-				// DialogResult.None keeps the dialog open despite btnOk's OK result, letting the
-				// user correct the name.
-				DialogResult = DialogResult.None;
 				return;
 			}
 
@@ -165,12 +161,12 @@ namespace syneRia.Modules.RFactorUtil.Gui
 			if( _usedNames != null && _usedNames.Contains( txtName.Text ) )
 			{
 				errorProvider.SetError( txtName, "This name already exists." );
-				DialogResult = DialogResult.None;
 				return;
 			}
 		
 			// FilterName only takes the typed text when validation passes.
 			_name = txtName.Text;
+			DialogResult = DialogResult.OK;
 		}
 
 		private void txtName_TextChanged(object sender, EventArgs e)

@@ -20,8 +20,6 @@ namespace syneRia.Modules.RFactorUtil.Gui
 		public FrmNewFavorite(RFactorFavorites favorites) : base(getServerNames(favorites))
 		{
 			this.Text = "New favorite";
-			// Game names run up to 28 characters.
-			((System.Windows.Forms.TextBox)this.Controls["txtName"]).MaxLength = 28;
 		}
 
 		private static ArrayList getServerNames(RFactorFavorites favorites)

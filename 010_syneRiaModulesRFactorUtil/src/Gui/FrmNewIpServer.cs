@@ -102,7 +102,6 @@ namespace syneRia.Modules.RFactorUtil.Gui
 			// 
 			// btnOk
 			// 
-			this.btnOk.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.btnOk.Location = new System.Drawing.Point(192, 88);
 			this.btnOk.Name = "btnOk";
 			this.btnOk.Text = "Join";
@@ -144,8 +143,8 @@ namespace syneRia.Modules.RFactorUtil.Gui
 		#endregion
 
 		/// <summary>
-		/// Keeps the dialog open (DialogResult.None) until the address parses and the port lies in
-		/// 1..65535; only then are IP and Port taken over.
+		/// Keeps the dialog open until the address parses and the port lies in 1..65535; only then
+		/// are IP and Port taken over and the dialog closes with OK.
 		/// </summary>
 		private void btnOk_Click(object sender, EventArgs e)
 		{
@@ -155,11 +154,11 @@ namespace syneRia.Modules.RFactorUtil.Gui
 			errorProvider.SetError(txtPort, int.TryParse(txtPort.Text, out port) && port >= 1 && port <= 65535 ? "" : "The port must lie between 1 and 65535.");
 			if (errorProvider.GetError(txtIp).Length > 0 || errorProvider.GetError(txtPort).Length > 0)
 			{
-				DialogResult = DialogResult.None;
 				return;
 			}
 			_ip = ip;
 			_port = port;
+			DialogResult = DialogResult.OK;
 		}
 	}
 }
