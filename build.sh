@@ -10,22 +10,23 @@ dotnet build syneRia.slnx -v q -nologo
 tests=tests/syneRia.Tests/bin/Debug
 report=$tests/results.xml
 
-# Runs the xunit console runner under Xvfb; the report is written when the run is over. Module
-# threads that wait out their interval (the game monitors poll once a minute) can keep Mono alive
-# after that: the runner is ended then. The tests run many hosts, each with its own UI thread, in one
-# process, where Mono's X input method handling (XFilterEvent) now and then crashed the run: it is
-# off, as Xvfb has no input method anyway.
+# Runs the xunit console runner under Xvfb, in a process group of its own; the report is written
+# when the run is over. Module threads that wait out their interval (the game monitors poll once a
+# minute) can keep Mono alive after that: the runner is ended then, so that xvfb-run ends its Xvfb,
+# and then what is left of the group (stand-ins that a test started, should Mono have crashed before
+# its fixture ended them). The tests run many hosts, each with its own UI thread, in one process,
+# where Mono's X input method handling (XFilterEvent) now and then crashed the run: it is off, as
+# Xvfb has no input method anyway.
 run_tests() {
 	rm -f $report
-	MONO_IOMAP=all MONO_WINFORMS_XIM_STYLE=disabled xvfb-run -a -s "+xinerama -screen 0 1024x768x24 -screen 1 1024x768x24" \
+	MONO_IOMAP=all MONO_WINFORMS_XIM_STYLE=disabled setsid xvfb-run -a -s "+xinerama -screen 0 1024x768x24 -screen 1 1024x768x24" \
 		mono --debug $tests/xunit.console.exe $tests/syneRia.Tests.dll -noshadow -noappdomain -xml $report "$@" &
-	local runner=$!
-	while kill -0 $runner 2>/dev/null && [ ! -s $report ]; do sleep 1; done
+	local group=$!
+	while kill -0 $group 2>/dev/null && [ ! -s $report ]; do sleep 1; done
 	sleep 2
-	pkill -f "^mono --debug $tests/xunit.console.exe $tests/syneRia.Tests.dll" || true
-	wait $runner || true
-	# What the tests started from stubs/ (stand-in servers and games) ends with the run, even when Mono crashed.
-	pkill -f "(^| )$PWD/stubs/" || true
+	pkill -g $group -f xunit.console.exe || true
+	wait $group || true
+	kill -- -$group 2>/dev/null || true
 }
 
 # Prints "N passed, N failed" and the failed tests' names; exits 1 when a test failed or none ran.

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using syneRia.Framework.Interfaces;
@@ -61,14 +63,27 @@ namespace syneRia.Tests
 		public void TheKeyOfScreenOneMakesItPrimaryAtTheOriginAndKeepsTheOtherAtItsOffset()
 		{
 			HotKeyTests.WriteConfiguration("displayUtilModule[&&]setPrimaryScreen1", "3 68");
-			using (Host host = new Host(false))
+			// Screen 1 stands right of screen 0. Xvfb puts both Xinerama heads at 0,0, so the layout
+			// is set where Mono keeps it, and the stand-in's devices are written to match.
+			Screen right = Screen.AllScreens[1];
+			FieldInfo bounds = typeof(Screen).GetField("bounds", BindingFlags.Instance | BindingFlags.NonPublic);
+			Rectangle old = right.Bounds;
+			bounds.SetValue(right, new Rectangle(1024, 0, 1024, 768));
+			File.WriteAllText(_state, "\\\\.\\DISPLAY1 0 0 1024 768 32 60 1\n\\\\.\\DISPLAY2 1024 0 1024 768 32 60 0\n");
+			try
 			{
-				host.Load<HotKeyModule>();
-				host.Load<DisplayUtilModule>();
-				HotKeyTests.Press("ctrl+shift+d");
-				// Xvfb puts both Xinerama heads at 0,0, so the old offset of screen 0 from screen 1 is 0,0.
-				string expected = "\\\\.\\DISPLAY1 0 0 1024 768 32 60 0\n\\\\.\\DISPLAY2 0 0 1024 768 32 60 1\n";
-				Assert.True(Host.WaitFor(() => File.Exists(_state) && File.ReadAllText(_state) == expected), File.Exists(_state) ? File.ReadAllText(_state) : "no state");
+				using (Host host = new Host(false))
+				{
+					host.Load<HotKeyModule>();
+					host.Load<DisplayUtilModule>();
+					HotKeyTests.Press("ctrl+shift+d");
+					string expected = "\\\\.\\DISPLAY1 -1024 0 1024 768 32 60 0\n\\\\.\\DISPLAY2 0 0 1024 768 32 60 1\n";
+					Assert.True(Host.WaitFor(() => File.ReadAllText(_state) == expected), File.ReadAllText(_state));
+				}
+			}
+			finally
+			{
+				bounds.SetValue(right, old);
 			}
 		}
 	}

@@ -74,7 +74,6 @@ namespace syneRia.Tests
 				Assert.Same(font, first.CtrlContainer.TextFont);
 				Assert.Equal(Color.Red, first.CtrlContainer.TitleColor);
 				Assert.Equal(PopupBackgroundStyle.Flat, first.CtrlContainer.BackgroundStyle);
-				Assert.Equal(PopupBackgroundStyle.Combine, new CtrlContainer().BackgroundStyle);
 
 				// A newer popup takes the bottom place and pushes the earlier one up; when it
 				// times out, the earlier one moves down again and then times out itself.

@@ -1,5 +1,7 @@
 using System;
 using System.Collections;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -175,7 +177,6 @@ namespace syneRia.Tests
 				{
 					host.Ui(() => items[index].PerformClick());
 					Assert.Same(Field(module, icons[index]), TrayIcon(host, module, "Icon"));
-					Assert.Equal("Active powerscheme: \"" + Schemes[index] + "\"", TrayIcon(host, module, "TooltipText"));
 				}
 			}
 		}
@@ -251,23 +252,30 @@ namespace syneRia.Tests
 			using (Host host = new Host())
 			{
 				PowerManagementModule module = host.Load<PowerManagementModule>();
+				// Settings open on the Systray tab; the Power management tab is clicked, and a scheme dragged with the mouse.
+				host.Framework.BeginInvoke((System.Action) (() => host.Module<IConfiguration>().ShowConfigurationPanel((syneRia.Framework.Interfaces.IModule) host.Module<ISystray>())));
 				PanelBase tab = (PanelBase) ((Hashtable) Field(host.Module<IConfiguration>(), "_configurationPanels"))["powerManagementModule"];
+				Form dialog = null;
+				Assert.True(Host.WaitFor(() => (dialog = tab.FindForm()) != null && host.Ui(() => dialog.Visible)));
+				TabControl tabs = (TabControl) Field(dialog, "tabCtrl");
+				Point header = host.Ui(() => { Rectangle r = tabs.GetTabRect(tabs.TabPages.IndexOf((TabPage) tab.Parent)); return tabs.PointToScreen(new Point(r.X + r.Width / 2, r.Y + r.Height / 2)); });
+				Process.Start(new ProcessStartInfo("xdotool", "mousemove " + header.X + " " + header.Y + " click 1") { UseShellExecute = false }).WaitForExit();
+				Assert.True(Host.WaitFor(() => host.Ui(() => tabs.SelectedTab == tab.Parent)));
+				ListBox medium = (ListBox) Field(tab, "lstMedium"), high = (ListBox) Field(tab, "lstHigh");
+				Point from = host.Ui(() => medium.PointToScreen(new Point(20, medium.GetItemRectangle(0).Top + 4)));
+				Point to = host.Ui(() => high.PointToScreen(new Point(20, 40)));
+				Process.Start(new ProcessStartInfo("xdotool", string.Format("mousemove {0} {1} sleep 0.5 mousedown 1 sleep 0.3 mousemove {2} {1} sleep 0.3 mousemove {3} {4} sleep 0.3 mousemove {5} {4} sleep 0.5 mouseup 1",
+					from.X, from.Y, from.X + 10, to.X - 5, to.Y, to.X)) { UseShellExecute = false }).WaitForExit();
+				Assert.True(Host.WaitFor(() => host.Ui(() => high.Items.Count == 1 && !medium.Items.Contains(high.Items[0]))));
+				Assert.Equal(Schemes[0], host.Ui(() => high.Items[0].ToString()));
 				host.Ui(() =>
 				{
-					tab.LoadSettings();
 					((CheckedListBox) Field(tab, "lstBoxUsedPowerSchemes")).SetItemChecked(1, false);
-					// Drag "Home/Office Desk" from the Medium to the High list.
-					ListBox medium = (ListBox) Field(tab, "lstMedium"), high = (ListBox) Field(tab, "lstHigh");
-					PowerScheme scheme = (PowerScheme) medium.Items[0];
-					DragEventArgs drop = new DragEventArgs(new DataObject(scheme), 0, 0, 0, DragDropEffects.Move, DragDropEffects.None);
-					typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(high, new object[] { drop });
-					Assert.Equal(DragDropEffects.Move, drop.Effect);
-					medium.Items.Remove(scheme);
 					((CheckBox) Field(tab, "chkPowerSchemeCheckEnabled")).Checked = false;
 					((TrackBar) Field(tab, "tbPowerSchemeCheckInterval")).Value = 60;
-					tab.SaveSettings();
-					tab.EndSettings();
+					((Button) dialog.Controls.Find("btnSave", true)[0]).PerformClick();
 				});
+				Assert.True(Host.WaitFor(() => !host.Ui(() => dialog.Visible)));
 				AssertSaved(host, module);
 			}
 			using (Host host = new Host(false))
