@@ -138,6 +138,13 @@ namespace syneRia.Tests
 			Framework.Invoke(call);
 		}
 
+		/// <summary>Runs an xdotool command on the X display (pointer, keys), as a person would, and waits for it.</summary>
+		public static void Xdotool(string command)
+		{
+			using (System.Diagnostics.Process xdotool = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", command) { UseShellExecute = false }))
+				xdotool.WaitForExit();
+		}
+
 		/// <summary>Waits until the condition holds, letting other threads work.</summary>
 		public static bool WaitFor(Func<bool> condition, int milliseconds = 10000)
 		{

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.IO;
 using System.Runtime.CompilerServices;
 using System.Reflection;
@@ -69,10 +68,7 @@ namespace syneRia.Tests
 
 		internal static void Press(string keys)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("xdotool", "key " + keys);
-			info.UseShellExecute = false;
-			using (Process process = Process.Start(info))
-				process.WaitForExit();
+			Host.Xdotool("key " + keys);
 		}
 
 		/// <summary>The HotKey tab as the module handed it to the configuration module.</summary>

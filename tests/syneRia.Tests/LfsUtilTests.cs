@@ -205,7 +205,7 @@ namespace syneRia.Tests
 					new object[] { Field(popup.CtrlContainer, "_title"), Field(popup.CtrlContainer, "_text") });
 				Assert.True(Host.WaitFor(() => TrayTooltip(host, module) == "1 buddy is online."));
 
-				Process.Start(new ProcessStartInfo("xdotool", "mousemove " + (popup.Left + 76) + " " + (popup.Top + 76) + " click 1") { UseShellExecute = false }).WaitForExit();
+				Host.Xdotool("mousemove " + (popup.Left + 76) + " " + (popup.Top + 76) + " click 1");
 				Form server = OpenForm(host, f => f is FrmServer);
 				Assert.Equal(new string[] { "Endurance night", "S2 - 0.5Z", "Aston Grand prix Reversed", "2 / 2", "2 hours / 20 minutes" },
 					host.Ui(() => Array.ConvertAll(new string[] { "txtServerName", "txtServerVersion", "txtTrack", "txtOccupation", "txtRaceQuallyLength" }, n => Find(server, n).Text)));
@@ -239,8 +239,8 @@ namespace syneRia.Tests
 				host.Ui(() => MenuItem(host, "Buddies...").PerformClick());
 				Form buddies = OpenForm(host, f => f is FrmBuddies);
 				Assert.StartsWith("Buddies (latest update: ", host.Ui(() => buddies.Text));
-				Assert.Equal(new string[] { "Bob Yes Fast Lane", "Erin No " },
-					host.Ui(() => Array.ConvertAll(new ArrayList(((ListView) Find(buddies, "lstBuddies")).Items).ToArray(), i => ((ListViewItem) i).SubItems[0].Text + " " + ((ListViewItem) i).SubItems[1].Text + " " + ((ListViewItem) i).SubItems[2].Text)));
+				Func<string[]> rows = () => host.Ui(() => Array.ConvertAll(new ArrayList(((ListView) Find(buddies, "lstBuddies")).Items).ToArray(), i => ((ListViewItem) i).SubItems[0].Text + " " + ((ListViewItem) i).SubItems[1].Text + " " + ((ListViewItem) i).SubItems[2].Text));
+				Assert.Equal(new string[] { "Bob Yes Fast Lane", "Erin No " }, rows());
 
 				ArrayList actions = new ArrayList();
 				IEnumerator registered = hotKey.GetRegisteredActions((syneRia.Framework.Interfaces.IModule) module);
@@ -265,13 +265,13 @@ namespace syneRia.Tests
 				System.Drawing.Point header = host.Ui(() => view.PointToScreen(new System.Drawing.Point(view.Columns[0].Width + 20, 8)));
 				foreach (string expected in new string[] { "Endurance night,Fast Lane,Demo cruise", "Demo cruise,Fast Lane,Endurance night" })
 				{
-					Process.Start(new ProcessStartInfo("xdotool", "mousemove " + header.X + " " + header.Y + " click 1") { UseShellExecute = false }).WaitForExit();
+					Host.Xdotool("mousemove " + header.X + " " + header.Y + " click 1");
 					Assert.True(Host.WaitFor(() => order() == expected), order());
 				}
 				// Bob moves to another server: the Buddies window follows.
 				WriteData(FastLane.Replace(", \"bob\"", ""), Night.Replace("\"dave\"", "\"dave\", \"bob\""), Demo);
 				Fetch(module, () => refresh.Action(refresh));
-				Assert.Equal("Bob Yes Endurance night", host.Ui(() => { ListViewItem i = ((ListView) Find(buddies, "lstBuddies")).Items[0]; return i.SubItems[0].Text + " " + i.SubItems[1].Text + " " + i.SubItems[2].Text; }));
+				Assert.Equal(new string[] { "Bob Yes Endurance night", "Erin No " }, rows());
 			}
 		}
 

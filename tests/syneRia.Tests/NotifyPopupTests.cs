@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.Drawing;
 using System.Reflection;
 using System.Threading;
@@ -48,8 +47,7 @@ namespace syneRia.Tests
 		/// <summary>Clicks with the X pointer in the middle of the popup, as a person would.</summary>
 		private static void Click(Form popup, params string[] click)
 		{
-			Process xdotool = Process.Start(new ProcessStartInfo("xdotool", "mousemove " + (popup.Left + 76) + " " + (popup.Top + 76) + " " + string.Join(" ", click)) { UseShellExecute = false });
-			xdotool.WaitForExit();
+			Host.Xdotool("mousemove " + (popup.Left + 76) + " " + (popup.Top + 76) + " " + string.Join(" ", click));
 		}
 
 		private static Control Find(Control parent, string name)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -259,13 +258,13 @@ namespace syneRia.Tests
 				Assert.True(Host.WaitFor(() => (dialog = tab.FindForm()) != null && host.Ui(() => dialog.Visible)));
 				TabControl tabs = (TabControl) Field(dialog, "tabCtrl");
 				Point header = host.Ui(() => { Rectangle r = tabs.GetTabRect(tabs.TabPages.IndexOf((TabPage) tab.Parent)); return tabs.PointToScreen(new Point(r.X + r.Width / 2, r.Y + r.Height / 2)); });
-				Process.Start(new ProcessStartInfo("xdotool", "mousemove " + header.X + " " + header.Y + " click 1") { UseShellExecute = false }).WaitForExit();
+				Host.Xdotool("mousemove " + header.X + " " + header.Y + " click 1");
 				Assert.True(Host.WaitFor(() => host.Ui(() => tabs.SelectedTab == tab.Parent)));
 				ListBox medium = (ListBox) Field(tab, "lstMedium"), high = (ListBox) Field(tab, "lstHigh");
 				Point from = host.Ui(() => medium.PointToScreen(new Point(20, medium.GetItemRectangle(0).Top + 4)));
 				Point to = host.Ui(() => high.PointToScreen(new Point(20, 40)));
-				Process.Start(new ProcessStartInfo("xdotool", string.Format("mousemove {0} {1} sleep 0.5 mousedown 1 sleep 0.3 mousemove {2} {1} sleep 0.3 mousemove {3} {4} sleep 0.3 mousemove {5} {4} sleep 0.5 mouseup 1",
-					from.X, from.Y, from.X + 10, to.X - 5, to.Y, to.X)) { UseShellExecute = false }).WaitForExit();
+				Host.Xdotool(string.Format("mousemove {0} {1} sleep 0.5 mousedown 1 sleep 0.3 mousemove {2} {1} sleep 0.3 mousemove {3} {4} sleep 0.3 mousemove {5} {4} sleep 0.5 mouseup 1",
+					from.X, from.Y, from.X + 10, to.X - 5, to.Y, to.X));
 				Assert.True(Host.WaitFor(() => host.Ui(() => high.Items.Count == 1 && !medium.Items.Contains(high.Items[0]))));
 				Assert.Equal(Schemes[0], host.Ui(() => high.Items[0].ToString()));
 				host.Ui(() =>

@@ -239,7 +239,7 @@ namespace syneRia.Tests
 				Assert.True(Host.WaitFor(() => (string) TrayIcon(host, module, "TooltipText") == "1 buddy is online."));
 
 				// A click on the popup opens the window of the buddy's server.
-				Process.Start(new ProcessStartInfo("xdotool", "mousemove " + (popup.Left + 76) + " " + (popup.Top + 76) + " click 1") { UseShellExecute = false }).WaitForExit();
+				Host.Xdotool("mousemove " + (popup.Left + 76) + " " + (popup.Top + 76) + " click 1");
 				Form server = OpenForm(host, f => f is FrmServer);
 				Assert.Equal("Sunday league", host.Ui(() => Field<TextBox>(server, "txtGameName").Text));
 
