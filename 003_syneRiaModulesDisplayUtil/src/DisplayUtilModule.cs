@@ -34,6 +34,8 @@ namespace syneRia.Modules.DisplayUtil {
             public int dmFields;
 
             public POINTL dmPosition;
+            public int dmDisplayOrientation;
+            public int dmDisplayFixedOutput;
 
             public short dmColor;
             public short dmDuplex;
@@ -43,7 +45,7 @@ namespace syneRia.Modules.DisplayUtil {
             [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 32)]
             public string dmFormName;
             public short dmLogPixels;
-            public short dmBitsPerPel;
+            public int dmBitsPerPel;
             public int dmPelsWidth;
             public int dmPelsHeight;
             public int dmDisplayFlags;
@@ -84,7 +86,8 @@ namespace syneRia.Modules.DisplayUtil {
 
 
         /// <summary>
-        /// Raw buffer passed to EnumDisplayDevices. Field offsets follow one after another:
+        /// Raw buffer passed to EnumDisplayDevices, laid out as the wide (two bytes a character)
+        /// DISPLAY_DEVICE that the Unicode call fills. Field offsets follow one after another:
         /// 4+64=68, 68+256=324, 324+4=328, 328+256=584, 584+256=840, which is the buffer length.
         /// </summary>
         public class DisplayDevice {
@@ -106,7 +109,7 @@ namespace syneRia.Modules.DisplayUtil {
             }
             public string DeviceName {
                 // Fixed-size fields are padded with nulls, so these are trimmed off.
-                get { return System.Text.Encoding.ASCII.GetString(Data, 4, 64).TrimEnd('\0'); }
+                get { return System.Text.Encoding.Unicode.GetString(Data, 4, 64).TrimEnd('\0'); }
             }
             public string DeviceString {
                 get { return System.Text.Encoding.Unicode.GetString(Data, 68, 256).TrimEnd('\0'); }
@@ -126,7 +129,7 @@ namespace syneRia.Modules.DisplayUtil {
             }
         }
 
-        [DllImport("user32.dll", EntryPoint = "EnumDisplayDevices")]
+        [DllImport("user32.dll", EntryPoint = "EnumDisplayDevices", CharSet = CharSet.Unicode)]
         public static extern bool EnumDisplayDevices(string lpDevice, int iDevNum, byte[] lpDisplayDevice, int dwFlags);
 
         private const int DISPLAY_DEVICE_ATTACHED_TO_DESKTOP = 0x1;
@@ -228,6 +231,7 @@ namespace syneRia.Modules.DisplayUtil {
             if(doChange) {
                 string deviceName = getDisplayDeviceName(screenId);
                 DEVMODE vDevMode = new DEVMODE();
+                vDevMode.dmSize = (short) Marshal.SizeOf(typeof(DEVMODE));
                 EnumDisplaySettings(deviceName, ENUM_CURRENT_SETTINGS, ref vDevMode);
                 // The chosen monitor keeps its current mode and is only marked primary.
                 ChangeDisplaySettingsEx(deviceName, ref vDevMode, null, CDS_SET_PRIMARY, null);
@@ -238,6 +242,7 @@ namespace syneRia.Modules.DisplayUtil {
                     if (i != screenId) {
                         deviceName = getDisplayDeviceName(i);
                         vDevMode = new DEVMODE();
+                        vDevMode.dmSize = (short) Marshal.SizeOf(typeof(DEVMODE));
                         EnumDisplaySettings(deviceName, ENUM_CURRENT_SETTINGS, ref vDevMode);
 
 

@@ -1,5 +1,5 @@
 /*
- * Native stand-in for user32 EnumDisplayDevices / EnumDisplaySettings / ChangeDisplaySettingsEx
+ * Native stand-in for user32 EnumDisplayDevicesW / EnumDisplaySettingsA / ChangeDisplaySettingsExA
  * (Windows' display devices and their settings), used by the DisplayUtil module. One device per
  * monitor of the X display (its Xinerama screens, as Mono's Screen.AllScreens counts them), named
  * \\.\DISPLAY1, \\.\DISPLAY2, ... The devices' state lives in a small text file, so that a person
@@ -25,18 +25,29 @@
 #define DISPLAY_DEVICE_PRIMARY_DEVICE 0x4
 #define DISP_CHANGE_BADPARAM -5
 
-/* DEVMODE as the DisplayUtil module declares it (not Windows' own layout). */
+/* Windows' DEVMODEA, with the display part of the union after dmFields. */
 typedef struct {
 	char dmDeviceName[32];
-	short dmSpecVersion, dmDriverVersion, dmSize, dmDriverExtra;
-	int dmFields;
+	unsigned short dmSpecVersion, dmDriverVersion, dmSize, dmDriverExtra;
+	unsigned int dmFields;
 	int dmPositionX, dmPositionY;
+	unsigned int dmDisplayOrientation, dmDisplayFixedOutput;
 	short dmColor, dmDuplex, dmYResolution, dmTTOption, dmCollate;
 	char dmFormName[32];
-	short dmLogPixels, dmBitsPerPel;
-	int dmPelsWidth, dmPelsHeight, dmDisplayFlags, dmDisplayFrequency, dmICMMethod, dmICMIntent;
-	int dmMediaType, dmDitherType, dmReserved1, dmReserved2, dmPanningWidth, dmPanningHeight;
-} DEVMODE;
+	unsigned short dmLogPixels;
+	unsigned int dmBitsPerPel, dmPelsWidth, dmPelsHeight, dmDisplayFlags, dmDisplayFrequency, dmICMMethod, dmICMIntent;
+	unsigned int dmMediaType, dmDitherType, dmReserved1, dmReserved2, dmPanningWidth, dmPanningHeight;
+} DEVMODEA;
+_Static_assert(sizeof(DEVMODEA) == 156, "DEVMODEA");
+
+/* Windows' DISPLAY_DEVICEW (WCHAR is two bytes). */
+typedef struct {
+	unsigned int cb;
+	unsigned short DeviceName[32], DeviceString[128];
+	unsigned int StateFlags;
+	unsigned short DeviceID[128], DeviceKey[128];
+} DISPLAY_DEVICEW;
+_Static_assert(sizeof(DISPLAY_DEVICEW) == 840, "DISPLAY_DEVICEW");
 
 typedef struct { char name[32]; int x, y, width, height, bpp, frequency, primary; } Device;
 typedef struct { int screen_number; short x_org, y_org, width, height; } XineramaScreenInfo;
@@ -134,25 +145,25 @@ static Device *find_device(const char *name)
 	return NULL;
 }
 
-/* Fills DeviceName (bytes 4-67) and StateFlags (bytes 324-327) of the 840-byte DISPLAY_DEVICE. */
-int EnumDisplayDevices(const char *device, int index, unsigned char *displayDevice, int flags)
+/* Fills DeviceName and StateFlags of the adapter at index; only adapters are listed (device NULL). */
+int EnumDisplayDevicesW(const unsigned short *device, int index, DISPLAY_DEVICEW *displayDevice, int flags)
 {
 	(void) flags;
 	pthread_mutex_lock(&display_lock);
 	load();
 	int found = device == NULL && index >= 0 && index < device_count;
 	if (found) {
-		memset(displayDevice + 4, 0, 64);
-		strncpy((char *) displayDevice + 4, devices[index].name, 63);
-		int state = DISPLAY_DEVICE_ATTACHED_TO_DESKTOP | (devices[index].primary ? DISPLAY_DEVICE_PRIMARY_DEVICE : 0);
-		memcpy(displayDevice + 324, &state, sizeof state);
+		memset(displayDevice->DeviceName, 0, sizeof displayDevice->DeviceName);
+		for (int i = 0; i < 31 && devices[index].name[i]; i++)
+			displayDevice->DeviceName[i] = (unsigned char) devices[index].name[i];
+		displayDevice->StateFlags = DISPLAY_DEVICE_ATTACHED_TO_DESKTOP | (devices[index].primary ? DISPLAY_DEVICE_PRIMARY_DEVICE : 0);
 	}
 	pthread_mutex_unlock(&display_lock);
 	return found;
 }
 
 /* Each device has one mode, its current one: modeNum -1 (current), -2 (registry) or 0. */
-int EnumDisplaySettings(const char *deviceName, int modeNum, DEVMODE *devMode)
+int EnumDisplaySettingsA(const char *deviceName, int modeNum, DEVMODEA *devMode)
 {
 	pthread_mutex_lock(&display_lock);
 	load();
@@ -175,7 +186,7 @@ int EnumDisplaySettings(const char *deviceName, int modeNum, DEVMODE *devMode)
 
 /* CDS_SET_PRIMARY makes the device the primary one, which sits at 0,0; otherwise it moves to the
  * position the mode gives (DM_POSITION). */
-long ChangeDisplaySettingsEx(const char *deviceName, DEVMODE *devMode, void *hwnd, int flags, void *lParam)
+int ChangeDisplaySettingsExA(const char *deviceName, DEVMODEA *devMode, void *hwnd, int flags, void *lParam)
 {
 	(void) hwnd;
 	(void) lParam;
