@@ -178,13 +178,18 @@ namespace syneRia.Modules.DisplayUtil {
         }
 
         /// <summary>
-        /// The caller passes a Screen.AllScreens index, which is used here as the
-        /// EnumDisplayDevices adapter position.
+        /// The caller passes a Screen.AllScreens index. Adapters that are not attached to the
+        /// desktop have no screen, so only the attached ones are counted up to that index. Gives
+        /// null when there is no such adapter.
         /// </summary>
         private string getDisplayDeviceName(int id) {
             DisplayDevice device = new DisplayDevice();
-            bool r = EnumDisplayDevices(null, id, device.Data, 0);
-            string deviceName = device.DeviceName;
+            bool r = EnumDisplayDevices(null, 0, device.Data, 0);
+            for (int i = 1; r && ((device.StateFlags & DisplayDeviceState.DISPLAY_DEVICE_ATTACHED_TO_DESKTOP) == 0 || id-- > 0); i++) {
+                device = new DisplayDevice();
+                r = EnumDisplayDevices(null, i, device.Data, 0);
+            }
+            string deviceName = r ? device.DeviceName : null;
 
             return deviceName;
         }
@@ -228,8 +233,8 @@ namespace syneRia.Modules.DisplayUtil {
                 }
             }
 
-            if(doChange) {
-                string deviceName = getDisplayDeviceName(screenId);
+            string deviceName = null;
+            if(doChange && (deviceName = getDisplayDeviceName(screenId)) != null) {
                 DEVMODE vDevMode = new DEVMODE();
                 vDevMode.dmSize = (short) Marshal.SizeOf(typeof(DEVMODE));
                 EnumDisplaySettings(deviceName, ENUM_CURRENT_SETTINGS, ref vDevMode);
@@ -239,8 +244,7 @@ namespace syneRia.Modules.DisplayUtil {
 
                 // Every other monitor is placed at its old offset from the new primary.
                 for (int i = 0; i < Screen.AllScreens.Length; i++) {
-                    if (i != screenId) {
-                        deviceName = getDisplayDeviceName(i);
+                    if (i != screenId && (deviceName = getDisplayDeviceName(i)) != null) {
                         vDevMode = new DEVMODE();
                         vDevMode.dmSize = (short) Marshal.SizeOf(typeof(DEVMODE));
                         EnumDisplaySettings(deviceName, ENUM_CURRENT_SETTINGS, ref vDevMode);

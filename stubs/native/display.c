@@ -5,7 +5,8 @@
  * \\.\DISPLAY1, \\.\DISPLAY2, ... The devices' state lives in a small text file, so that a person
  * or a test can read what was changed: $SYNERIA_DISPLAYS, else /tmp/syneRia-displays<DISPLAY>,
  * one line per device: "name x y width height bitsPerPixel frequency primary". Without the file
- * the state is read from the X display.
+ * the state is read from the X display. A device 0 wide and 0 high is not attached to the desktop
+ * (Windows detaches a device given a mode of that size).
  */
 #include <stdio.h>
 #include <stdlib.h>
@@ -156,7 +157,8 @@ int EnumDisplayDevicesW(const unsigned short *device, int index, DISPLAY_DEVICEW
 		memset(displayDevice->DeviceName, 0, sizeof displayDevice->DeviceName);
 		for (int i = 0; i < 31 && devices[index].name[i]; i++)
 			displayDevice->DeviceName[i] = (unsigned char) devices[index].name[i];
-		displayDevice->StateFlags = DISPLAY_DEVICE_ATTACHED_TO_DESKTOP | (devices[index].primary ? DISPLAY_DEVICE_PRIMARY_DEVICE : 0);
+		displayDevice->StateFlags = (devices[index].width > 0 && devices[index].height > 0 ? DISPLAY_DEVICE_ATTACHED_TO_DESKTOP : 0)
+			| (devices[index].primary ? DISPLAY_DEVICE_PRIMARY_DEVICE : 0);
 	}
 	pthread_mutex_unlock(&display_lock);
 	return found;
