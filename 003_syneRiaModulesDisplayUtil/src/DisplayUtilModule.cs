@@ -19,6 +19,8 @@ namespace syneRia.Modules.DisplayUtil {
 
         [DllImport("User32.dll", EntryPoint = "ChangeDisplaySettingsEx")]
         private static extern unsafe long ChangeDisplaySettingsEx(string deviceName, ref DEVMODE devMode, void* hwnd, int flags, void* lParam);
+        [DllImport("User32.dll", EntryPoint = "ChangeDisplaySettingsEx")]
+        private static extern unsafe long ChangeDisplaySettingsEx(string deviceName, void* devMode, void* hwnd, int flags, void* lParam);
         /// <summary>
         /// Fields are marshalled in declaration order, so reordering or resizing any field shifts
         /// every later one. The two ByValTStr fields are fixed 32-character inline arrays.
@@ -238,8 +240,14 @@ namespace syneRia.Modules.DisplayUtil {
                 DEVMODE vDevMode = new DEVMODE();
                 vDevMode.dmSize = (short) Marshal.SizeOf(typeof(DEVMODE));
                 EnumDisplaySettings(deviceName, ENUM_CURRENT_SETTINGS, ref vDevMode);
-                // The chosen monitor keeps its current mode and is only marked primary.
-                ChangeDisplaySettingsEx(deviceName, ref vDevMode, null, CDS_SET_PRIMARY, null);
+                // The chosen monitor keeps its current mode and moves to the desktop origin, where
+                // the primary one sits. This and the changes below are only staged (CDS_NORESET)
+                // and take effect together with the last call.
+                if ((DM_POSITION & vDevMode.dmFields) != 0) {
+                    vDevMode.dmPosition.x = 0;
+                    vDevMode.dmPosition.y = 0;
+                }
+                ChangeDisplaySettingsEx(deviceName, ref vDevMode, null, CDS_SET_PRIMARY | CDS_UPDATEREGISTRY | CDS_NORESET, null);
 
 
                 // Every other monitor is placed at its old offset from the new primary.
@@ -258,12 +266,12 @@ namespace syneRia.Modules.DisplayUtil {
                             vDevMode.dmPosition.x = relPosition.x;
                             vDevMode.dmPosition.y = relPosition.y;
                         }
-                        ChangeDisplaySettingsEx(deviceName, ref vDevMode, null, CDS_RESET, null);
+                        ChangeDisplaySettingsEx(deviceName, ref vDevMode, null, CDS_UPDATEREGISTRY | CDS_NORESET, null);
 
 
 
-                        // The mode is read back after the first change, so the second call starts
-                        // from the settings the system now holds.
+                        // The mode is read back, but the first change is only staged, so this is
+                        // still the mode in use and the second call stages the same position.
                         EnumDisplaySettings(deviceName, ENUM_CURRENT_SETTINGS, ref vDevMode);
 
 
@@ -278,9 +286,11 @@ namespace syneRia.Modules.DisplayUtil {
                             vDevMode.dmPosition.x = relPosition.x;
                             vDevMode.dmPosition.y = relPosition.y;
                         }
-                        ChangeDisplaySettingsEx(deviceName, ref vDevMode, null, CDS_RESET, null);
+                        ChangeDisplaySettingsEx(deviceName, ref vDevMode, null, CDS_UPDATEREGISTRY | CDS_NORESET, null);
                     }
                 }
+                // With no device and no mode, the staged settings of every device take effect.
+                ChangeDisplaySettingsEx(null, null, null, 0, null);
             }
         }
 

@@ -22,6 +22,7 @@
 #define DM_PELSHEIGHT 0x100000
 #define DM_DISPLAYFREQUENCY 0x400000
 #define CDS_SET_PRIMARY 0x10
+#define CDS_NORESET 0x10000000
 #define DISPLAY_DEVICE_ATTACHED_TO_DESKTOP 0x1
 #define DISPLAY_DEVICE_PRIMARY_DEVICE 0x4
 #define DISP_CHANGE_BADPARAM -5
@@ -54,7 +55,10 @@ typedef struct { char name[32]; int x, y, width, height, bpp, frequency, primary
 typedef struct { int screen_number; short x_org, y_org, width, height; } XineramaScreenInfo;
 
 static Device devices[MAX_DEVICES];
-static int device_count;
+/* The registry's settings: changes made with CDS_NORESET wait here (staged is set) until a call
+ * with no device and no mode makes them the devices' settings. */
+static Device registry[MAX_DEVICES];
+static int device_count, staged;
 static pthread_mutex_t display_lock = PTHREAD_MUTEX_INITIALIZER;
 
 static const char *state_file(void)
@@ -125,6 +129,8 @@ static void load(void)
 	}
 	if (device_count == 0)
 		read_x_display();
+	if (!staged)
+		memcpy(registry, devices, sizeof registry);
 }
 
 static void save(void)
@@ -138,11 +144,11 @@ static void save(void)
 	fclose(file);
 }
 
-static Device *find_device(const char *name)
+static Device *find_device(Device *list, const char *name)
 {
 	for (int i = 0; name && i < device_count; i++)
-		if (strcmp(devices[i].name, name) == 0)
-			return &devices[i];
+		if (strcmp(list[i].name, name) == 0)
+			return &list[i];
 	return NULL;
 }
 
@@ -164,12 +170,12 @@ int EnumDisplayDevicesW(const unsigned short *device, int index, DISPLAY_DEVICEW
 	return found;
 }
 
-/* Each device has one mode, its current one: modeNum -1 (current), -2 (registry) or 0. */
+/* Each device has one mode: modeNum -1 (current), -2 (registry) or 0 (the current one). */
 int EnumDisplaySettingsA(const char *deviceName, int modeNum, DEVMODEA *devMode)
 {
 	pthread_mutex_lock(&display_lock);
 	load();
-	Device *device = find_device(deviceName);
+	Device *device = find_device(modeNum == -2 ? registry : devices, deviceName);
 	if (device && modeNum <= 0) {
 		memset(devMode, 0, sizeof *devMode);
 		memcpy(devMode->dmDeviceName, device->name, sizeof devMode->dmDeviceName);
@@ -187,18 +193,20 @@ int EnumDisplaySettingsA(const char *deviceName, int modeNum, DEVMODEA *devMode)
 }
 
 /* CDS_SET_PRIMARY makes the device the primary one, which sits at 0,0; otherwise it moves to the
- * position the mode gives (DM_POSITION). */
+ * position the mode gives (DM_POSITION). With CDS_NORESET the change goes to the registry only;
+ * no device and no mode make the registry's settings those of the devices. */
 int ChangeDisplaySettingsExA(const char *deviceName, DEVMODEA *devMode, void *hwnd, int flags, void *lParam)
 {
 	(void) hwnd;
 	(void) lParam;
 	pthread_mutex_lock(&display_lock);
 	load();
-	Device *device = find_device(deviceName);
+	Device *list = flags & CDS_NORESET ? registry : devices;
+	Device *device = find_device(list, deviceName);
 	if (device) {
 		if (flags & CDS_SET_PRIMARY) {
 			for (int i = 0; i < device_count; i++)
-				devices[i].primary = 0;
+				list[i].primary = 0;
 			device->primary = 1;
 			device->x = 0;
 			device->y = 0;
@@ -206,8 +214,14 @@ int ChangeDisplaySettingsExA(const char *deviceName, DEVMODEA *devMode, void *hw
 			device->x = devMode->dmPositionX;
 			device->y = devMode->dmPositionY;
 		}
+		staged |= list == registry;
+		if (list == devices)
+			save();
+	} else if (deviceName == NULL && devMode == NULL) {
+		memcpy(devices, registry, sizeof devices);
+		staged = 0;
 		save();
 	}
 	pthread_mutex_unlock(&display_lock);
-	return device ? 0 : DISP_CHANGE_BADPARAM;
+	return device || (deviceName == NULL && devMode == NULL) ? 0 : DISP_CHANGE_BADPARAM;
 }
