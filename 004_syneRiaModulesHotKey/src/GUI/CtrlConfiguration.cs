@@ -42,6 +42,11 @@ namespace syneRia.Modules.HotKey.GUI
 
 		private void buildGui()
 		{
+			// The groups of an earlier LoadSettings are disposed, which frees their window handles.
+			for (int i = pnlContents.Controls.Count - 1; i >= 0; i--)
+			{
+				pnlContents.Controls[i].Dispose();
+			}
 			pnlContents.Controls.Clear();
 
 			int controlTop = 0;
