@@ -163,7 +163,10 @@ namespace syneRia.Modules.LfsUtil
 			if(buddy != null
 				&& _buddies.ContainsKey(buddy.RegisteredName) == false)
 			{
-				_buddies.Add(buddy.RegisteredName, buddy);
+				lock(_buddies)
+				{
+					_buddies.Add(buddy.RegisteredName, buddy);
+				}
 
 				buddy.DisplayNameChanged += buddyDisplayNameChanged;
 				buddy.RegisteredNameChanged += buddyRegisteredNameChanged;
@@ -188,7 +191,10 @@ namespace syneRia.Modules.LfsUtil
 			if(buddy != null
 				&& _buddies.ContainsKey(buddy.RegisteredName) == true)
 			{
-				_buddies.Remove(buddy.RegisteredName);
+				lock(_buddies)
+				{
+					_buddies.Remove(buddy.RegisteredName);
+				}
 
 				buddy.DisplayNameChanged -= buddyDisplayNameChanged;
 				buddy.RegisteredNameChanged -= buddyRegisteredNameChanged;
@@ -199,15 +205,22 @@ namespace syneRia.Modules.LfsUtil
 
 		public LfsBuddyInfo[] GetBuddyInfos()
 		{
-			// A snapshot array, so callers can enumerate it while the update thread changes the
-			// table.
-			return (LfsBuddyInfo[])(new ArrayList(_buddies.Values)).ToArray(typeof(LfsBuddyInfo));
+			// A snapshot array, taken under the table's lock, so callers can enumerate it while
+			// another thread adds or removes buddies.
+			lock(_buddies)
+			{
+				return (LfsBuddyInfo[])(new ArrayList(_buddies.Values)).ToArray(typeof(LfsBuddyInfo));
+			}
 		}
 
 		public LfsServerInfo[] GetServerInfos()
 		{
 			// return a copy because server infos can be removed from the Hashtable
-			ArrayList list = new ArrayList(_servers.Values);
+			ArrayList list;
+			lock(_servers)
+			{
+				list = new ArrayList(_servers.Values);
+			}
 			// Offline servers stay in _servers until they are marked obsolete, so they are
 			// filtered out here.
 			ArrayList indicesToRemove = new ArrayList();
@@ -286,16 +299,21 @@ namespace syneRia.Modules.LfsUtil
 		/// <returns></returns>
 		private LfsServerInfo getBuddyServer(LfsBuddyInfo buddy)
 		{	// we don't use Hashtable here because we want to the buddy's server info set in the info of that buddy
-			foreach(LfsServerInfo server in _servers.Values)
+			// The update thread adds and removes servers meanwhile, so the table is looked through
+			// under its lock.
+			lock(_servers)
 			{
-				if(server.Online == true)
+				foreach(LfsServerInfo server in _servers.Values)
 				{
-					string[] racers = server.GetRacers();
-					for(int i=0; i<racers.Length; i++)
+					if(server.Online == true)
 					{
-						if(racers[i].Equals(buddy.RegisteredName) == true)
+						string[] racers = server.GetRacers();
+						for(int i=0; i<racers.Length; i++)
 						{
-							return server;
+							if(racers[i].Equals(buddy.RegisteredName) == true)
+							{
+								return server;
+							}
 						}
 					}
 				}
@@ -312,7 +330,7 @@ namespace syneRia.Modules.LfsUtil
 			BinaryReader reader = getHostsFile();			
 			
 			Hashtable serversInfoSpecialBuddies = new Hashtable();
-			foreach(LfsBuddyInfo buddy in _buddies.Values)
+			foreach(LfsBuddyInfo buddy in GetBuddyInfos())
 			{	// copy buddies into new Hashtable with all their IsOnline values set to false
 				// Every copy starts offline, so only buddies seen in this fetch end up online.
 				// Comparing these copies with the live objects afterwards detects status changes.
@@ -466,7 +484,10 @@ namespace syneRia.Modules.LfsUtil
 					// this pass keep their new values.
 					if(_servers.ContainsKey(serverInfo.Name) == false)
 					{
-						_servers.Add(serverInfo.Name, serverInfo);
+						lock(_servers)
+						{
+							_servers.Add(serverInfo.Name, serverInfo);
+						}
 
 						this.onLfsServerInfoAdded(new LfsServerInfoEventArgs(serverInfo));
 					}
@@ -482,11 +503,14 @@ namespace syneRia.Modules.LfsUtil
 
 				// now handle serverInfos removed
 				ArrayList offlineServers = new ArrayList();
-				foreach(LfsServerInfo serverInfo in _servers.Values)
+				lock(_servers)
 				{
-					if(currentServers.ContainsKey(serverInfo.Name) == false)
+					foreach(LfsServerInfo serverInfo in _servers.Values)
 					{
-						offlineServers.Add(serverInfo);
+						if(currentServers.ContainsKey(serverInfo.Name) == false)
+						{
+							offlineServers.Add(serverInfo);
+						}
 					}
 				}
 
@@ -506,7 +530,7 @@ namespace syneRia.Modules.LfsUtil
 				}
 
 				// Check for special buddies status
-				foreach(LfsBuddyInfo buddy in _buddies.Values)
+				foreach(LfsBuddyInfo buddy in GetBuddyInfos())
 				{
 					// Every buddy is marked as checked, including those whose status did not
 					// change.
@@ -818,7 +842,10 @@ namespace syneRia.Modules.LfsUtil
 			{	// permanently remove
 				// Obsolete servers leave the table, so a later list with the same name creates a
 				// fresh object.
-				_servers.Remove(serverInfo.Name);
+				lock(_servers)
+				{
+					_servers.Remove(serverInfo.Name);
+				}
 			}
 		}
 	}

@@ -188,6 +188,18 @@ namespace syneRia.Tests
 				WriteData(FastLane, Night, Demo.Replace("\"racers\": []", "\"racers\": [\"erin\"]"));
 				Fetch(module, () => ((LfsUtil) Util(module)).Refresh());
 				Assert.Equal(new object[] { true, "erin" }, new object[] { demo.Online, string.Join(",", demo.GetRacers()) });
+
+				// Buddies are added on the UI thread while a fetch adds many new servers.
+				host.Ui(() => list.Close());
+				string[] many = new string[2000];
+				for (int i = 0; i < many.Length; i++)
+					many[i] = Demo.Replace("Demo cruise", "Cruise " + i);
+				WriteData(many);
+				LfsUtil util = (LfsUtil) Util(module);
+				DateTime fetched = util.LatestUpdateTime;
+				int added = 0;
+				Fetch(module, () => { util.Refresh(); host.Ui(() => { for (DateTime end = DateTime.Now.AddSeconds(2); DateTime.Now < end && util.LatestUpdateTime == fetched; ) util.AddBuddy(new LfsBuddyInfo("zed" + added++, "Zed")); }); });
+				Assert.Equal(new int[] { 2000, added }, new int[] { util.GetServerInfos().Length, util.GetBuddyInfos().Length });
 			}
 		}
 
