@@ -823,7 +823,7 @@ namespace syneRia.Modules.LfsUtil
                                                            + '&' +
                                                           Constants.StatsUrlKeyRacer
 																													 + '='
-																													 + name);
+																													 + Uri.EscapeDataString(name));
 			statsUrlRequest.Method = "GET";
 			// Timeout is in milliseconds, so this is 3 seconds.
 			statsUrlRequest.Timeout = 3000; // prevent taking too long if url has changed (don't want to send 20MB just to check if this url worked again)

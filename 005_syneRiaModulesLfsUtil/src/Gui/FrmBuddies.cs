@@ -372,10 +372,10 @@ namespace syneRia.Modules.LfsUtil.Gui
 			if(selectedIndex != -1)
 			{
 				LfsBuddyInfo selectedBuddy = (LfsBuddyInfo)lstBuddies.Items[selectedIndex].Tag;
-				// The buddy's registered name goes in place of the {{name}} placeholder in the
-				// stats URL, and the page opens in the default browser.
+				// The buddy's registered name, escaped, goes in place of the {{name}} placeholder in
+				// the stats URL, and the page opens in the default browser.
 				System.Diagnostics.Process.Start(
-					Constants.StatsUrlLfsWorld.Replace("{{name}}", selectedBuddy.RegisteredName));
+					Constants.StatsUrlLfsWorld.Replace("{{name}}", Uri.EscapeDataString(selectedBuddy.RegisteredName)));
 			}
 		}			
 		
