@@ -149,25 +149,23 @@ namespace syneRia.Modules.LfsUtil.Gui
         /// </summary>
         public void Initialise(LfsUtilModule module, LfsServerInfo serverInfo, LfsUtil lfsUtil)
         {
-            _lfsUtil = lfsUtil;
             if (module != null)
             {
                 this.Icon = module.IconLfs;
             }
             // Rebinding is skipped when the same server info is passed again, so repeated calls
             // neither double-subscribe nor repaint needlessly. A null server info keeps the
-            // current binding but still replaces the stored LfsUtil.
+            // current binding, LfsUtil included.
             if (serverInfo != null && serverInfo != _serverInfo)
             {
-                // Handlers must come off the old server info before the field is replaced, because
-                // removeEventHandlers works on whatever _serverInfo holds at the time of the call.
+                // Handlers must come off the old server info and LfsUtil before the fields are
+                // replaced, because removeEventHandlers works on whatever they hold at the time of
+                // the call.
                 if (_serverInfo != null)
                 {
-                    // removeEventHandlers also unsubscribes the fetch events from _lfsUtil, which
-                    // at this point already holds the new instance, so those removals go to the
-                    // new object rather than the one subscribed earlier.
                     removeEventHandlers();
                 }
+                _lfsUtil = lfsUtil;
                 _serverInfo = serverInfo;
                 // Handlers are attached before the first paint, so a change that arrives during
                 // the refresh calls below is not missed.
@@ -180,6 +178,7 @@ namespace syneRia.Modules.LfsUtil.Gui
                 refreshRules();
                 refreshCarsAllowed();
                 refreshRacers();
+                this.lnkJoinServer.Enabled = _serverInfo.Online;
             }
         }
         private void setEventHandlers()
@@ -515,8 +514,7 @@ namespace syneRia.Modules.LfsUtil.Gui
             EventArgs args
             )
         {
-            // The join link follows the online state only from the first change onward; Initialise
-            // does not set it.
+            // As in Initialise, the join link follows the online state.
             refreshServerName();
             this.lnkJoinServer.Enabled = _serverInfo.Online;
         }
