@@ -87,11 +87,12 @@ namespace syneRia.Modules.LfsUtil
 
 		/// <summary>
 		/// Compares registered names only, so two buddies with different display names are equal;
-		/// obj must be an LfsBuddyInfo or the cast throws.
+		/// null or an object of another type is never equal.
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			return _registeredName.Equals(((LfsBuddyInfo)obj)._registeredName);
+			LfsBuddyInfo other = obj as LfsBuddyInfo;
+			return other != null && _registeredName.Equals(other._registeredName);
 		}
 
 		public override int GetHashCode()

@@ -666,7 +666,8 @@ namespace syneRia.Modules.LfsUtil
 
         /// <summary>
         /// On a framework shutdown the helper modules are not detached. That also skips the final
-        /// settingsToSettingsTree in setConfigurationModule. LfsUtil is stopped in both cases.
+        /// settingsToSettingsTree in setConfigurationModule. LfsUtil is stopped and the broadcast
+        /// messages are no longer listened to in both cases.
         /// </summary>
         public override void ShutdownModule(bool frameworkShutdown)
         {
@@ -677,6 +678,7 @@ namespace syneRia.Modules.LfsUtil
                 setSystrayModule(null);
                 setHotKeyModule(null);
             }
+            _framework.BroadcastMessageReceived -= new BroadcastMessageEventHandler(framework_BroadcastMessageReceived);
             _lfsUtil.Stop();
         }
 

@@ -433,6 +433,7 @@ namespace syneRia.Modules.LfsUtil.Gui
 
 				this.TryConfigurationChanged();
 			}
+			frmNewBuddy.Dispose();
 		}
 
 		private void btnModifyBuddy_Click(object sender, System.EventArgs e)
@@ -466,6 +467,7 @@ namespace syneRia.Modules.LfsUtil.Gui
 						this.TryConfigurationChanged();
 					}
 				}
+				frmNewBuddy.Dispose();
 			}
 		}
 

@@ -94,6 +94,7 @@ public class FrmServers : System.Windows.Forms.Form
 			else
 			{
 				lstServers.AddServers(_lfsUtil.GetServerInfos());
+				_totalAmountOfServers = lstServers.Items.Count;
 			}
 		}
 

@@ -36,7 +36,7 @@ namespace syneRia.Modules.LfsUtil.Gui.Controls
                 }
             }
         }
-        private int _currentColumnClicked = 0;
+        private int _currentColumnClicked = SubItemIndexOccupation;
         private SortOrder _currentSortOrder = SortOrder.Ascending;
         
         public ListViewServers()
@@ -97,11 +97,18 @@ namespace syneRia.Modules.LfsUtil.Gui.Controls
         }
 
         /// <summary>
-        /// Rows and map are cleared but the servers' change handlers stay attached;
-        /// lfsServerInfo_dataChanged ignores them since the server is no longer in the map.
+        /// Rows and map are cleared and the servers' change handlers removed, as RemoveServer does
+        /// for one server.
         /// </summary>
         public void ClearServers()
         {
+            foreach (LfsServerInfo server in this._serverToListViewItem.Keys)
+            {
+                server.RemoveTrackChangedEventHandler(this._dataChangedEventHandler);
+                server.RemoveAllowedCarsChangedEventHandler(this._dataChangedEventHandler);
+                server.RemoveRacersChangedEventHandler(this._dataChangedEventHandler);
+                server.RemoveMaximumPlayersChangedEventHandler(this._dataChangedEventHandler);
+            }
             this.Items.Clear();
             this._serverToListViewItem.Clear();
 
