@@ -103,9 +103,12 @@ namespace syneRia.Modules.NotifyPopup
 				df.Form.Invoke(new MethodInvoker(df.Form.Hide));
 				list.Add(new PopupForm(df.Form, df.DisplayTime));
 			}
-			foreach (DisplayForm df in _displayFormsToBeShown)
+			lock(_displayFormsToBeShown)
 			{
-				list.Add(new PopupForm(df.Form, df.DisplayTime));
+				foreach (DisplayForm df in _displayFormsToBeShown)
+				{
+					list.Add(new PopupForm(df.Form, df.DisplayTime));
+				}
 			}
 			// Both lists are cleared after they are copied, so the display thread sees a count of
 			// zero and ends its loop.
