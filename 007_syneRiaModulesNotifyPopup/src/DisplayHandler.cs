@@ -197,30 +197,38 @@ namespace syneRia.Modules.NotifyPopup
 					}
 
 					// the bottom must be relative to the bottom in all other forms
-					foreach (DisplayForm fr in this._displayForms)
+					lock (this._displayForms)
 					{
-						// they all build on top of its parents
-						fr.TargetBottom -= df.Form.Height;
+						foreach (DisplayForm fr in this._displayForms)
+						{
+							// they all build on top of its parents
+							fr.TargetBottom -= df.Form.Height;
+						}
 					}
 					
 					// The screen list is read again before each show, so a changed monitor setup
 					// is picked up; forms already shown keep their position.
 					refreshScreen();
 
-					// The form may have been disposed while it sat in the queue; it is then
-					// skipped, but it still goes into the displayed list.
+					// The form may have been disposed while it sat in the queue (Invoke then throws);
+					// it is then skipped: it goes into the displayed list only to be taken out again
+					// as if it had closed, so the forms above move back down.
+					bool disposed = false;
 					try
 					{
 						df.Form.Invoke(new MethodInvoker(df.Form.Show));
 					}
-					catch (ObjectDisposedException)
+					catch (InvalidOperationException)
 					{
+						disposed = true;
 					}
 						
 					lock (this._displayForms)
 					{
 						this._displayForms.Add(df);
 					}
+					if (disposed)
+						form_Closed(df.Form, EventArgs.Empty);
 
 					// the states of the displayed forms changed and we need to iterate through it to move the forms
 					this._currentDisplayedFormsStatic = false;
@@ -302,10 +310,11 @@ namespace syneRia.Modules.NotifyPopup
 										df.Form.BeginInvoke(new DelegateChangeTop(changeTop), new object[] {df.Form, df.TargetBottom - df.Form.Height});
 								}
 							}
-					}
 
-					// if all forms are marked as stationary, we can sleep with a bigger refresh rate, thus preventing the cpu from running when nothing's happening
-					this._currentDisplayedFormsStatic = stationary;
+						// if all forms are marked as stationary, we can sleep with a bigger refresh rate, thus preventing the cpu from running when nothing's happening.
+						// It is set under the lock, so it does not undo the restart by a form_Closed that moved forms meanwhile.
+						this._currentDisplayedFormsStatic = stationary;
+					}
 				}
 
 
