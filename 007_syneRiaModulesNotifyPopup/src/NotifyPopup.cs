@@ -99,10 +99,14 @@ namespace syneRia.Modules.NotifyPopup
                         if(id >= 0 && id < Screen.AllScreens.Length && _displayHandler.Screen != Screen.AllScreens[id])
                         {
                             // The old handler hides its forms and is then dropped; forms it still
-                            // held are not moved to the new handler.
-                            _displayHandler.Close();
-                            _currentScreenIndex = id;
-                            _displayHandler = new DisplayHandler(id);
+                            // held are not moved to the new handler. The lock keeps a popup made
+                            // meanwhile from going to the old handler after it closed.
+                            lock (this)
+                            {
+                                _displayHandler.Close();
+                                _currentScreenIndex = id;
+                                _displayHandler = new DisplayHandler(id);
+                            }
                         }
                     }
                     catch (Exception)
@@ -397,7 +401,8 @@ namespace syneRia.Modules.NotifyPopup
             }
 
             // Timeout is in seconds; for example 12 becomes a TimeSpan of 00:00:12.
-            this._displayHandler.AddForm(new DisplayHandler.PopupForm(f, new TimeSpan(0, 0, timeout)));
+            lock (this)
+                this._displayHandler.AddForm(new DisplayHandler.PopupForm(f, new TimeSpan(0, 0, timeout)));
             // Application.Run blocks this pool thread until the popup closes, whether through its
             // timeout or through DisplayHandler.Close.
             Application.Run(f);
@@ -474,7 +479,9 @@ namespace syneRia.Modules.NotifyPopup
             foreach(System.Diagnostics.Process proc in System.Diagnostics.Process.GetProcesses())
             {
                 RECT rect = new RECT();
-                if (GetWindowRect(proc.MainWindowHandle, ref rect) != 0)
+                IntPtr mainWindowHandle = proc.MainWindowHandle;
+                proc.Dispose();
+                if (GetWindowRect(mainWindowHandle, ref rect) != 0)
                 {        
                     foreach(Rectangle r in screens)
                     {
