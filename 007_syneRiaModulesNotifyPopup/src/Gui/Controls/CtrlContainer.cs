@@ -107,6 +107,10 @@ namespace syneRia.Modules.NotifyPopup.Gui.Controls
 
 		private void refreshBackgroundBrushes()
 		{
+			// The brushes made before are released; they are null only on the first call.
+			if (_backgroundBrush1 != null) _backgroundBrush1.Dispose();
+			if (_backgroundBrush2 != null) _backgroundBrush2.Dispose();
+			if (_backgroundBrush3 != null) _backgroundBrush3.Dispose();
 			switch (_backgroundStyle)
 			{
 				case PopupBackgroundStyle.Flat:
@@ -217,11 +221,14 @@ namespace syneRia.Modules.NotifyPopup.Gui.Controls
 					// text starts at the top and is clipped by the draw rectangle height.
 					_cacheTextTop = (int)(top + ((sizeText.Height < textAreaHeight) ? (textAreaHeight - sizeText.Height) / 2 : 0));
 					_cacheTextWidth = (int)sizeText.Width;
-					_cacheTextHeight = (int)sizeText.Height;
+					// As for the title, one pixel more so the last line is not clipped.
+					_cacheTextHeight = (int)sizeText.Height + 1;
 					_textInfoCached = true;
 				}
 				g.DrawString(_text, _textFont, _textBrush, new RectangleF(_virtualBorderWidth, _cacheTextTop, Width - 2 * _virtualBorderWidth, _cacheTextHeight), StringFormat.GenericDefault);
 			}
+
+			base.OnPaint(e);
 		}
 
         #endregion
@@ -239,14 +246,17 @@ namespace syneRia.Modules.NotifyPopup.Gui.Controls
 		}
 
 		/// <summary>
-		/// Replacing content does not reset the layout caches, so positions measured for the
-		/// previous title or text are reused until the size or a font changes.
+		/// Replacing content resets the layout caches, so the new title and text are measured
+		/// again on the next paint.
 		/// </summary>
 		public void Initialise(Bitmap icon, string title, string text)
 		{
 			setIcon(icon);
 			setTitle(title);
 			setText(text);
+			_titleInfoCached = false;
+			_textInfoCached = false;
+			Invalidate();
 		}
 
         #endregion
