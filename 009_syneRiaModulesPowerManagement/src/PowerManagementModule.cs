@@ -306,8 +306,9 @@ namespace syneRia.Modules.PowerManagement
 				refreshIcon();
 				// A change detected here was not made through this module, since
 				// setActivePowerScheme already updated the cached scheme.
-				if(old != _currentActivePowerScheme && _notifyPopupModule != null)
-					_notifyPopupModule.ShowNotifyPopup(_bitmapPowerManagementBig, GetModuleName(), "An other application changed the power scheme to \""+_currentActivePowerScheme.Name+"\".", 10);
+				INotifyPopup notifyPopupModule = _notifyPopupModule;
+				if(old != _currentActivePowerScheme && notifyPopupModule != null)
+					notifyPopupModule.ShowNotifyPopup(_bitmapPowerManagementBig, GetModuleName(), "An other application changed the power scheme to \""+_currentActivePowerScheme.Name+"\".", 10);
 			}
 		}
 
@@ -321,8 +322,10 @@ namespace syneRia.Modules.PowerManagement
 			// The tray icon is replaced only when it differs from the one recorded as current.
 			if(_currentIconInSystray == null || _currentIconInSystray != icon)
 			{
-				if(_systrayModule != null)
-					_systrayModule.SetSystrayIcon(this, icon, "Active powerscheme: \"" + powerScheme.Name + "\"", null);
+				// Read once, as the UI thread clears it when the tray module unloads.
+				ISystray systrayModule = _systrayModule;
+				if(systrayModule != null)
+					systrayModule.SetSystrayIcon(this, icon, "Active powerscheme: \"" + powerScheme.Name + "\"", null);
 			}
 		}
 
