@@ -307,7 +307,7 @@ namespace syneRia.Modules.PowerManagement
 				// A change detected here was not made through this module, since
 				// setActivePowerScheme already updated the cached scheme.
 				INotifyPopup notifyPopupModule = _notifyPopupModule;
-				if(old != _currentActivePowerScheme && notifyPopupModule != null)
+				if(old != _currentActivePowerScheme && _currentActivePowerScheme != null && notifyPopupModule != null)
 					notifyPopupModule.ShowNotifyPopup(_bitmapPowerManagementBig, GetModuleName(), "An other application changed the power scheme to \""+_currentActivePowerScheme.Name+"\".", 10);
 			}
 		}
@@ -336,7 +336,10 @@ namespace syneRia.Modules.PowerManagement
 
 		private void refreshIcon()
 		{
-			setIcon(refreshPowerScheme());
+			// An active scheme that is none of the enumerated ones leaves the icon as it is.
+			PowerScheme powerScheme = refreshPowerScheme();
+			if(powerScheme != null)
+				setIcon(powerScheme);
 		}
 
 		private void setPeriodicPowerSchemeCheck(bool doCheck, int interval)

@@ -177,6 +177,10 @@ namespace syneRia.Tests
 					host.Ui(() => items[index].PerformClick());
 					Assert.Same(Field(module, icons[index]), TrayIcon(host, module, "Icon"));
 				}
+				// Another application activates a scheme made after the list was read: the icon stays.
+				SetActive(Schemes.Length);
+				ChangeSettings(host, module, new Setting("iconPowerScheme", "6", "low"));
+				Assert.Same(Field(module, icons[3]), TrayIcon(host, module, "Icon"));
 			}
 		}
 
