@@ -40,17 +40,15 @@ namespace syneRia.Modules.PowerManagement
 
 		public override bool Equals(object obj)
 		{
-			// Equality uses the index only, and a non-PowerScheme argument throws
-			// InvalidCastException.
-			PowerScheme pS = (PowerScheme)obj;
-			return _index.Equals(pS._index);
+			// Equality uses the index only; null or a non-PowerScheme argument is not equal.
+			PowerScheme pS = obj as PowerScheme;
+			return pS != null && _index.Equals(pS._index);
 		}
 
 		public override int GetHashCode()
 		{
-			// The hash includes name and description, so schemes equal by index hash alike only
-			// when these also match; a null name or description throws here.
-			return _index.GetHashCode() + _name.GetHashCode() + _description.GetHashCode();
+			// The hash uses the index only, as Equals does, so equal schemes hash alike.
+			return _index.GetHashCode();
 		}
 	}
 }

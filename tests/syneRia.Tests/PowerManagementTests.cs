@@ -129,6 +129,9 @@ namespace syneRia.Tests
 				host.Ui(() => items[2].PerformClick());
 				Assert.Equal("2", Active());
 				Assert.Equal("Active powerscheme: \"Presentation\"", TrayIcon(host, module, "TooltipText"));
+				// A scheme is equal to no null and no other kind of object.
+				PowerScheme active = (PowerScheme) Field(module, "_currentActivePowerScheme");
+				Assert.False(active.Equals(null) || active.Equals(active.Name));
 			}
 		}
 
