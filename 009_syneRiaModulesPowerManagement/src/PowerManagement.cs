@@ -113,7 +113,7 @@ namespace syneRia.Modules.PowerManagement
 		private ArrayList _powerSchemes;
 
 		/// <summary>
-		/// Enumerates the cache, filling it on first access; returns null when enumeration threw,
+		/// Enumerates the cache, filling it on first access; returns null when enumeration failed,
 		/// and the next access tries again.
 		/// </summary>
 		public IEnumerator PowerSchemes
@@ -161,9 +161,9 @@ namespace syneRia.Modules.PowerManagement
 
 		public PowerScheme GetPowerSchemeByIndex(uint index)
 		{
-			// This assumes PowerSchemes is not null; if enumeration failed, MoveNext throws here.
+			// If enumeration failed, PowerSchemes is null and no scheme is found.
 			IEnumerator pS = PowerSchemes;
-			while(pS.MoveNext())
+			while(pS != null && pS.MoveNext())
 			{
 				PowerScheme scheme = (PowerScheme)(pS.Current);
 				if(scheme.Index == index)
@@ -175,7 +175,7 @@ namespace syneRia.Modules.PowerManagement
 		public PowerScheme GetPowerSchemeByName(String name)
 		{
 			IEnumerator pS = PowerSchemes;
-			while(pS.MoveNext())
+			while(pS != null && pS.MoveNext())
 			{
 				PowerScheme scheme = (PowerScheme)(pS.Current);
 				// Matching is case-insensitive, so two schemes differing only in case both resolve
@@ -207,8 +207,8 @@ namespace syneRia.Modules.PowerManagement
 				_powerSchemes.Clear();
 				// The delegate lives only for this call, which is enough because EnumPwrSchemes
 				// invokes the callback synchronously.
-				EnumPwrSchemes(new delEnumPwrSchemesCallback(enumPwrSchemesCallback), new IntPtr());
-				_powerSchemesRetrieved = true;
+				if(EnumPwrSchemes(new delEnumPwrSchemesCallback(enumPwrSchemesCallback), new IntPtr()))
+					_powerSchemesRetrieved = true;
 			}
 			catch
 			{

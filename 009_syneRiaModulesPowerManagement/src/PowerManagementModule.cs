@@ -269,9 +269,10 @@ namespace syneRia.Modules.PowerManagement
 			if(powerScheme != null)
 			{
 				if(_powerManagement.SetActivePowerScheme(powerScheme))
+				{
 					_currentActivePowerScheme = powerScheme;
-
-				setIcon(powerScheme);
+					setIcon(powerScheme);
+				}
 			}
 		}
 

@@ -180,6 +180,7 @@ namespace syneRia.Modules.PowerManagement
 			// The handlers are not attached yet, so the text box is set by hand to match the track
 			// bar.
 			this.tbPowerSchemeCheckInterval.Value = interval;
+			this.tbPowerSchemeCheckInterval.Enabled = enabled;
 		}
 		#endregion
 		#region utility methods
