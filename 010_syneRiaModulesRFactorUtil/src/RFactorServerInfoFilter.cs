@@ -834,20 +834,18 @@ namespace syneRia.Modules.RFactorUtil
             // This line uses the setter, so it counts towards the one notice that EndEdit sends.
             Passworded = ThreeState.Ignored;
             FilterFullServers = false;
-            // Racecast and the aids are assigned straight to their fields. These resets do not
-            // mark the edit as updated by themselves.
-            _racecast = ThreeState.Ignored;
-            _aidInvulnerability = ThreeState.Ignored;
-            _aidAutoClutch = ThreeState.Ignored;
-            _aidAutoShift = ThreeState.Ignored;
-            _aidStabilityControl = ThreeState.Ignored;
-            _aidAntiLockBraking = ThreeState.Ignored;
-            _aidTractionControl = ThreeState.Ignored;
-            _aidSteeringHelp = ThreeState.Ignored;
-            _aidOppositeLock = ThreeState.Ignored;
-            _aidBrakingHelp = ThreeState.Ignored;
-            _aidSpinRecovery = ThreeState.Ignored;
-            _aidAutoPitstop = ThreeState.Ignored;
+            Racecast = ThreeState.Ignored;
+            AidInvulnerability = ThreeState.Ignored;
+            AidAutoClutch = ThreeState.Ignored;
+            AidAutoShift = ThreeState.Ignored;
+            AidStabilityControl = ThreeState.Ignored;
+            AidAntiLockBraking = ThreeState.Ignored;
+            AidTractionControl = ThreeState.Ignored;
+            AidSteeringHelp = ThreeState.Ignored;
+            AidOppositeLock = ThreeState.Ignored;
+            AidBrakingHelp = ThreeState.Ignored;
+            AidSpinRecovery = ThreeState.Ignored;
+            AidAutoPitstop = ThreeState.Ignored;
 
             // EndEdit sends a single notice if any setter above changed a value.
             EndEdit();
@@ -1120,10 +1118,9 @@ namespace syneRia.Modules.RFactorUtil
         }
         public override bool Equals(object obj)
         {
-            // The hard cast throws InvalidCastException for an object of any other type. A null
-            // argument makes the next line throw.
-            RFactorServerInfoFilter o = (RFactorServerInfoFilter)obj;
-            return _name.Equals(o._name);
+            // Null or an object of any other type is not equal.
+            RFactorServerInfoFilter o = obj as RFactorServerInfoFilter;
+            return o != null && _name.Equals(o._name);
         }
         public override int GetHashCode()
         {

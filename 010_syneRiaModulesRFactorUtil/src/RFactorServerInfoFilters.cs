@@ -110,10 +110,11 @@ namespace syneRia.Modules.RFactorUtil
         public bool AddFilter(RFactorServerInfoFilter filter)
         {
             // Contains uses RFactorServerInfoFilter.Equals, so a different instance with a name
-            // already in the list is rejected. FilterAdded is not raised here.
+            // already in the list is rejected.
             if (!_filters.Contains(filter))
             {
                 _filters.Add(filter);
+                onFilterAdded(new FilterEventArgs(filter));
                 return true;
             }
             return false;
@@ -126,11 +127,15 @@ namespace syneRia.Modules.RFactorUtil
         /// <returns>true if successfully removed, otherwise false.</returns>
         public bool RemoveFilter(RFactorServerInfoFilter filter)
         {
-            // Removal also matches by name. The removed filter can remain ActiveFilter, and
-            // FilterRemoved is not raised.
+            // Removal also matches by name; a removed active filter filters no more.
             if (_filters.Contains(filter))
             {
                 _filters.Remove(filter);
+                if (filter.Equals(_activeFilter))
+                {
+                    ActiveFilter = null;
+                }
+                onFilterRemoved(new FilterEventArgs(filter));
                 return true;
             }
             return false;

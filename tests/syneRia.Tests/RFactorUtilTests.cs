@@ -440,6 +440,8 @@ namespace syneRia.Tests
 				RFactorServerInfoFilter filter = new RFactorServerInfoFilter("rules");
 				Func<string> kept = () => { ArrayList names = new ArrayList(); foreach (RFactorServerInfo s in all) if (!filter.IsServerFiltered(s)) names.Add(s.GameName); names.Sort(); return string.Join(",", (string[]) names.ToArray(typeof(string))); };
 				Assert.Equal("GT night,Practice corner,Sunday league", kept());
+				// A filter equals a filter of its name only.
+				Assert.Equal(new bool[] { true, false, false }, new bool[] { filter.Equals(new RFactorServerInfoFilter("rules")), filter.Equals(null), filter.Equals("rules") });
 
 				// Three-state: Enabled wants the aid, Disabled wants it off, Ignored takes both.
 				filter.AidTractionControl = RFactorServerInfoFilter.ThreeState.Enabled;
