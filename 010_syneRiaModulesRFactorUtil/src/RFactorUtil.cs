@@ -378,7 +378,10 @@ namespace syneRia.Modules.RFactorUtil
 		{
 			if(buddy != null && !_buddies.ContainsKey(buddy.RegisteredName))
 			{
-				_buddies.Add(buddy.RegisteredName, buddy);
+				lock(_buddies)
+				{
+					_buddies.Add(buddy.RegisteredName, buddy);
+				}
 				buddy.DisplayNameChanged += buddyDisplayNameChanged;
 				buddy.RegisteredNameChanged += buddyRegisteredNameChanged;
 
@@ -390,7 +393,10 @@ namespace syneRia.Modules.RFactorUtil
 		{
 			if(buddy != null && _buddies.ContainsKey(buddy.RegisteredName))
 			{
-				_buddies.Remove(buddy.RegisteredName);
+				lock(_buddies)
+				{
+					_buddies.Remove(buddy.RegisteredName);
+				}
 				buddy.DisplayNameChanged -= buddyDisplayNameChanged;
 				buddy.RegisteredNameChanged -= buddyRegisteredNameChanged;
 
@@ -400,12 +406,20 @@ namespace syneRia.Modules.RFactorUtil
 
 		public RFactorBuddyInfo[] GetBuddyInfos()
 		{
-			return (RFactorBuddyInfo[]) new ArrayList(_buddies.Values).ToArray(typeof(RFactorBuddyInfo));
+			lock(_buddies)
+			{
+				return (RFactorBuddyInfo[]) new ArrayList(_buddies.Values).ToArray(typeof(RFactorBuddyInfo));
+			}
 		}
 
 		public RFactorServerInfo[] GetServerInfos()
 		{
-			ArrayList retval = new ArrayList(_servers.Values);
+			ArrayList retval;
+			// The fetch thread adds and the UI thread removes servers.
+			lock(_servers)
+			{
+				retval = new ArrayList(_servers.Values);
+			}
 			ArrayList removalIndexes = new ArrayList();
 			for(int i=0; i<retval.Count; i++)
 			{
@@ -422,10 +436,13 @@ namespace syneRia.Modules.RFactorUtil
 		public RFactorServerInfo[] GetFilteredServerInfos()
 		{
 			ArrayList retval = new ArrayList();
-			foreach( RFactorServerInfo si in _servers.Values)
+			lock(_servers)
 			{
-				if( !_filters.IsServerFiltered(si) && si.Online)
-					retval.Add(si);
+				foreach( RFactorServerInfo si in _servers.Values)
+				{
+					if( !_filters.IsServerFiltered(si) && si.Online)
+						retval.Add(si);
+				}
 			}
 			return (RFactorServerInfo[]) retval.ToArray(typeof(RFactorServerInfo));
 
@@ -685,7 +702,10 @@ namespace syneRia.Modules.RFactorUtil
 
 							if(!_servers.ContainsKey(key))
 							{
-								_servers.Add(key, info);
+								lock(_servers)
+								{
+									_servers.Add(key, info);
+								}
 								onRFactorServerInfoAdded(new RFactorServerInfoEventArgs(info));
 							}
 							else if(!info.Online)
@@ -708,10 +728,13 @@ namespace syneRia.Modules.RFactorUtil
 				}
 
 				ArrayList serverInfosToRemove = new ArrayList();
-				foreach(RFactorServerInfo info in _servers.Values)
+				lock(_servers)
 				{
-					if(info.Online && !actualServers.ContainsKey(new ServerKey(info.Ip, info.Port)))
-						serverInfosToRemove.Add(info);
+					foreach(RFactorServerInfo info in _servers.Values)
+					{
+						if(info.Online && !actualServers.ContainsKey(new ServerKey(info.Ip, info.Port)))
+							serverInfosToRemove.Add(info);
+					}
 				}
 
 				foreach(RFactorServerInfo info in serverInfosToRemove)
@@ -768,10 +791,16 @@ namespace syneRia.Modules.RFactorUtil
 
 				try
 				{
-					stream.WriteByte((byte) _buddies.Values.Count);
+					// A copy, as the UI thread adds and removes buddies meanwhile.
+					ArrayList buddies;
+					lock(_buddies)
+					{
+						buddies = new ArrayList(_buddies.Values);
+					}
+					stream.WriteByte((byte) buddies.Count);
 
 					int buddyIndex=0;
-					foreach(RFactorBuddyInfo buddy in _buddies.Values)
+					foreach(RFactorBuddyInfo buddy in buddies)
 					{
 						stream.WriteByte((byte) (buddy.RegisteredName.Length + 1));		//Write the length of the next package => NetStream::putString()	where NetStream::buf is the buffer sent
 						byte[] buffer = new byte[buddy.RegisteredName.Length + 1];		//buffer that will be send by the network stream channel (TCP)
@@ -1102,7 +1131,12 @@ namespace syneRia.Modules.RFactorUtil
 			RFactorServerInfo info = (RFactorServerInfo) sender;
 
 			if(info.ObjectObsolete)
-				_servers.Remove(new ServerKey(info.Ip, info.Port));
+			{
+				lock(_servers)
+				{
+					_servers.Remove(new ServerKey(info.Ip, info.Port));
+				}
+			}
 		}
 
 		private void _pingServer_endPing(object sender, NewPingEventArgs args)

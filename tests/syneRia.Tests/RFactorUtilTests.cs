@@ -216,6 +216,17 @@ namespace syneRia.Tests
 				Assert.Equal(new object[] { 2, false, 1 }, new object[] { util.GetServerInfos().Length, corner.Online, removed });
 				Fetch(util, () => util.Refresh());
 				Assert.Equal(1, removed);
+
+				// The server lists can be read while a fetch adds servers.
+				Exception failed = null;
+				bool reading = true;
+				Thread reader = new Thread(() => { try { while (reading) { util.GetServerInfos(); util.GetFilteredServerInfos(); } } catch (Exception e) { failed = e; } });
+				reader.Start();
+				WriteData(Buddies, Enumerable.Range(1, 400).Select(p => Corner.Replace("34300", p.ToString())).ToArray());
+				Fetch(util, () => util.Refresh());
+				reading = false;
+				reader.Join();
+				Assert.Null(failed);
 			}
 		}
 
