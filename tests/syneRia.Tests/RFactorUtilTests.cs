@@ -14,6 +14,7 @@ using syneRia.Modules.NotifyPopup.Interfaces;
 using syneRia.Modules.RFactorUtil;
 using syneRia.Modules.RFactorUtil.Gui;
 using syneRia.Modules.RFactorUtil.Gui.Controls;
+using syneRia.Modules.RFactorUtil.Networking;
 using syneRia.Modules.Systray.Interfaces;
 using Xunit;
 
@@ -390,6 +391,15 @@ namespace syneRia.Tests
 				Fetch(util, () => util.Refresh());
 				Assert.True(Host.WaitFor(() => host.Ui(() => servers.Text).StartsWith("Servers: 3/3 ")));
 				Assert.Contains(Rows(host, list), r => r.StartsWith("|Practice corner|Mills|Touring|1(5)/16|P (5L)|"));
+
+				// A server whose host answers no ping (192.0.2.3, a documentation address) ends timed
+				// out, not with a ping.
+				Ping? silent = null;
+				Field<PingServers>(util, "_pingServer").endPing += (s, e) => { if (e.server.GameName == "Silent corner") silent = e.ping; };
+				WriteData(Buddies, Sunday, Night, Corner, Corner.Replace("127.0.0.4", "192.0.2.3").Replace("Practice corner", "Silent corner"));
+				Fetch(util, () => util.Refresh());
+				Assert.True(Host.WaitFor(() => silent != null, 15000));
+				Assert.Equal(new object[] { PingStatus.TimeOut, -1 }, new object[] { silent.Value.status, silent.Value.ping });
 			}
 		}
 

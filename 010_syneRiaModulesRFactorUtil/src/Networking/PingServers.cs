@@ -77,13 +77,21 @@ namespace syneRia.Modules.RFactorUtil.Networking
 			{	
 				try
 				{
-					// Exceptions from pinging or from event handlers are swallowed so that one
-					// failure does not end the worker.
+					// Exceptions from event handlers are swallowed so that one failure does not
+					// end the worker.
 					onStartPing(new NewPingEventArgs(server,new Ping(PingStatus.Pinging)));
 
 					// Sends 40 data bytes, one attempt, 5000 ms timeout; -1 means no reply or an
-					// error.
-					int ping=PingUtil.PingHost(server.Ip.ToString(),40,1,5000);
+					// error, as does a ping that throws (e.g. no right to open a raw socket).
+					int ping;
+					try
+					{
+						ping=PingUtil.PingHost(server.Ip.ToString(),40,1,5000);
+					}
+					catch
+					{
+						ping=-1;
+					}
 					if(ping==-1)
 					{
 						onEndPing(new NewPingEventArgs(server,new Ping(PingStatus.TimeOut)));
@@ -194,10 +202,10 @@ namespace syneRia.Modules.RFactorUtil.Networking
 			int lngTickCount = 0;
 			int lngTimeCount = 0;
 			long lngPingTime = 0;
-			// Min starts high and max starts low so the first successful reply replaces both; with
-			// no reply the method returns Int32.MinValue.
+			// Min starts high and max starts at -1 so the first successful reply replaces both; with
+			// no reply the method returns -1.
 			long lngMinTime = Int32.MaxValue;
-			long lngMaxTime = Int32.MinValue;
+			long lngMaxTime = -1;
 			long lngSentPackets = 0;
 			long lngSuccessPackets = 0;
 			long lngRepeatCount = 0;
@@ -304,7 +312,15 @@ namespace syneRia.Modules.RFactorUtil.Networking
 				byte[] bytesReceived=new byte[65535];
 				lngTickCount = Environment.TickCount;
 				lngSentPackets ++;
-				iSizeOfPacket = m_Socket.SendTo(SendBuf, TotalPacketSize, 0, RemoteEnd);
+				try
+				{
+					iSizeOfPacket = m_Socket.SendTo(SendBuf, TotalPacketSize, 0, RemoteEnd);
+				}
+				catch
+				{
+					m_Socket.Close();
+					throw;
+				}
 				iCount = 0;
 
 				controlReceive = false;
@@ -333,8 +349,10 @@ namespace syneRia.Modules.RFactorUtil.Networking
 						if (DataPos > 0)
 						{
 							// Identifier compared as little-endian, matching BitConverter on the
-							// sending side.
-							if (bytesReceived[DataPos] + bytesReceived[DataPos + 1] * 256 == id)
+							// sending side. Only an echo reply (type 0, after the IP header) counts,
+							// not the request itself, which a raw socket also sees on loopback, nor
+							// an error message (e.g. host unreachable) that quotes it.
+							if (bytesReceived[(bytesReceived[0] & 0x0F) * 4] == 0 && bytesReceived[DataPos] + bytesReceived[DataPos + 1] * 256 == id)
 							{
 								lngTimeCount = Environment.TickCount - lngTickCount;
 								if (lngTimeCount>lngPingTimeout)
@@ -353,6 +371,7 @@ namespace syneRia.Modules.RFactorUtil.Networking
 						}
 						else
 						{
+							m_Socket.Close();
 							return SOCKET_ERROR;
 						}
 					}
