@@ -30,17 +30,22 @@ namespace syneRia.Modules.RFactorUtil.Networking
 		}
 		public void AddServer(RFactorServerInfo server)
 		{
-			// Duplicates are rejected by Contains, so a server is pinged once per queue pass;
-			// entries with no Ip are dropped.
-			if(server!=null && server.Ip!=null && !queue.Contains(server))
+			// Under the queue's lock, which the workers take to dequeue and to count themselves
+			// out.
+			lock(queue)
 			{
-				queue.Enqueue(server);
-			}
-			// Workers are started only when none are running; servers added while workers are
-			// active are picked up by those workers.
-			if(threadsRunning==0)
-			{
-				startThread();
+				// Duplicates are rejected by Contains, so a server is pinged once per queue pass;
+				// entries with no Ip are dropped.
+				if(server!=null && server.Ip!=null && !queue.Contains(server))
+				{
+					queue.Enqueue(server);
+				}
+				// Workers are started only when none are running; servers added while workers are
+				// active are picked up by those workers.
+				if(threadsRunning==0)
+				{
+					startThread();
+				}
 			}
 		}
 		/// <summary>
@@ -53,7 +58,10 @@ namespace syneRia.Modules.RFactorUtil.Networking
 		}
 		public void emptyQueue()
 		{
-			queue.Clear();
+			lock(queue)
+			{
+				queue.Clear();
+			}
 		}
 		/// <summary>
 		/// Worker loop: takes servers from the shared queue under its lock until it is empty or
@@ -66,7 +74,10 @@ namespace syneRia.Modules.RFactorUtil.Networking
 			{
 				if(queue.Count==0)
 				{
-					server=null;					
+					server=null;
+					// Counted out under the lock that found the queue empty, so a server added
+					// after this starts workers again.
+					threadsRunning--;
 				}
 				else 
 				{
@@ -108,6 +119,7 @@ namespace syneRia.Modules.RFactorUtil.Networking
 					if(queue.Count==0)
 					{
 						server=null;
+						threadsRunning--;
 					}
 					else 
 					{
@@ -115,9 +127,14 @@ namespace syneRia.Modules.RFactorUtil.Networking
 					}
 				}
 			}
-			// Decremented without a lock, while AddServer reads this counter to decide whether to
-			// start workers.
-			threadsRunning--;
+			// A worker stopped with a server taken has not been counted out yet.
+			if(server!=null)
+			{
+				lock(queue)
+				{
+					threadsRunning--;
+				}
+			}
 		}
 		private void startThread()
 		{
@@ -240,13 +257,18 @@ namespace syneRia.Modules.RFactorUtil.Networking
 			OutPacket.SubCode = 0;
 			// Checksum must be zero while the checksum itself is computed.
 			OutPacket.CheckSum = ushort.Parse("0");
-			if(random==null)
+			ushort id;
+			// The workers share one Random, which is not thread-safe.
+			lock(typeof(PingUtil))
 			{
-				random=new Random();
+				if(random==null)
+				{
+					random=new Random();
+				}
+				// Random identifier lets replies to this request be recognised among other ICMP
+				// traffic.
+				id = (ushort)random.Next();
 			}
-			// Random identifier lets replies to this request be recognised among other ICMP
-			// traffic.
-			ushort id = (ushort)random.Next();
 			OutPacket.Identifier = id;
 			OutPacket.SequenceNumber = ushort.Parse("0");
 
