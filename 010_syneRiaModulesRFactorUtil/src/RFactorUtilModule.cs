@@ -245,7 +245,7 @@ namespace syneRia.Modules.RFactorUtil
 					// If there is no name, this isn't a valid filter (don't accept this filter).
 					if (name == null)
 					{
-						break;
+						continue;
 					}
 					RFactorServerInfoFilter serverListFilter = new RFactorServerInfoFilter(name);
 					// Loop through all the filter items.
@@ -1015,6 +1015,7 @@ namespace syneRia.Modules.RFactorUtil
 				setConfigurationModule(null);
 				setSystrayModule(null);
 				setHotKeyModule(null);
+				_framework.BroadcastMessageReceived -= new BroadcastMessageEventHandler(framework_BroadcastMessageReceived);
 			}
 
 			_rFactorUtil.Stop();

@@ -1143,6 +1143,7 @@ namespace syneRia.Modules.RFactorUtil.Gui {
 			} else {
                 dataToUi();
             }
+			frmF.Dispose();
         }
 
         private void lnkRemoveFilter_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
