@@ -279,13 +279,18 @@ namespace syneRia.Tests
 		[Fact]
 		public void TheTabLoadsAndUnloadsModulesOnSaveAndShowsTheirMetadata()
 		{
-			File.Copy(Path.Combine(Served, "applicationSpecification.xml"), Specification, true);
+			// HotKey's image has no rootDirectory.
+			string specification = File.ReadAllText(Path.Combine(Served, "applicationSpecification.xml"));
+			int start = specification.IndexOf("<rootDirectory>", specification.IndexOf("<id>hotKeyModule</id>"));
+			File.WriteAllText(Specification, specification.Remove(start, specification.IndexOf("</rootDirectory>", start) + "</rootDirectory>".Length - start));
 			try
 			{
 				using (Server server = new Server(null))
 				using (Host host = new Host(server.Arg("programStatus.xml")))
 				{
 					Form dialog = OpenTab(host);
+					Select(dialog, "lstAvailableModules", "HotKey");
+					Assert.Contains("Handles hotkeys.", (string) dialog.Invoke((Func<string>) (() => Find(dialog, "txtModuleSummary").Text)));
 					Select(dialog, "lstAvailableModules", "Display utilities");
 					string summary = (string) dialog.Invoke((Func<string>) (() => Find(dialog, "txtModuleSummary").Text));
 					Assert.Contains("Display utilities", summary);
@@ -314,7 +319,9 @@ namespace syneRia.Tests
 		public void SaveIsRefusedWhileALoadedModuleRequiresAnUnloadedOne()
 		{
 			string requires = "<id>hotKeyModule</id>\n\t\t<name>HotKey</name>\n\t\t<dependencies><requires><id>displayUtilModule</id><minimumVersion>1.0</minimumVersion></requires></dependencies>";
-			File.WriteAllText(Specification, File.ReadAllText(Path.Combine(Served, "applicationSpecification.xml")).Replace("<id>hotKeyModule</id>\n\t\t<name>HotKey</name>", requires));
+			string missing = "<id>powerManagementModule</id>\n\t\t<name>Power management</name>\n\t\t<dependencies><requires><id>missingModule</id><minimumVersion>1.0</minimumVersion></requires></dependencies>";
+			File.WriteAllText(Specification, File.ReadAllText(Path.Combine(Served, "applicationSpecification.xml")).Replace("<id>hotKeyModule</id>\n\t\t<name>HotKey</name>", requires)
+				.Replace("<id>powerManagementModule</id>\n\t\t<name>Power management</name>", missing));
 			try
 			{
 				WriteConfiguration(false, AllOffBut());
@@ -345,6 +352,18 @@ namespace syneRia.Tests
 					Assert.True(dialog.Visible);
 					Click(dialog, "Cancel");
 					Assert.True(Loaded(host, "displayUtilModule"));
+
+					// Power management requires a module that is not there: each Save asks for its update, also after a Cancel.
+					dialog = OpenTab(host);
+					Select(dialog, "lstAvailableModules", "Power management");
+					Click(dialog, "<< Load");
+					for (int save = 0; save < 2; save++)
+					{
+						host.Framework.BeginInvoke((Action) (() => Click(dialog, "Save")));
+						Assert.Equal("To enable this module autoupdate will need to update some dependencies after closing the configuration page.", Answer("Notice", "Cancel"));
+					}
+					Click(dialog, "Cancel");
+					Assert.False(Loaded(host, "powerManagementModule"));
 				}
 			}
 			finally

@@ -162,6 +162,15 @@ namespace syneRia.Modules.PluginManager.Gui
                 moduleChange.RequiresUpdate = false;
                 moduleChange.Type = ModuleChangeType.None;
             }
+
+            // Dependencies added by an earlier validation that was cancelled or refused are dropped.
+            foreach (ModuleChange moduleChange in new ArrayList(_moduleChanges.Values))
+            {
+                if (moduleChange.Type == ModuleChangeType.Add)
+                {
+                    _moduleChanges.Remove(moduleChange.ModuleId);
+                }
+            }
             return ValidateLoadedModules() && ValidateUnloadedModules();
         }
 
@@ -777,9 +786,9 @@ namespace syneRia.Modules.PluginManager.Gui
                     summary = summary + "Description:" + Environment.NewLine + description + Environment.NewLine + Environment.NewLine;
                 }
 
-                string[] directorySummary = getDirectorySummary(moduleMetaData.Image.RootDirectory, moduleChange.ModuleId);
+                string[] directorySummary = getDirectorySummary(moduleMetaData.Image == null ? null : moduleMetaData.Image.RootDirectory, moduleChange.ModuleId);
 
-                for (int i = 0; i < directorySummary.Length; i++)
+                for (int i = 0; directorySummary != null && i < directorySummary.Length; i++)
                 {
                     summary = summary + directorySummary[i] + (i == (directorySummary.Length - 1) ? "" : Environment.NewLine + Environment.NewLine);
                 }
