@@ -19,8 +19,8 @@ namespace syneRia.Modules.PluginManager.Gui
 		/// </summary>
 		public override bool Equals(object obj)
 		{
-			ModuleChange mc2 = (ModuleChange)obj;
-			return this.ModuleId.Equals(mc2.ModuleId);
+			ModuleChange mc2 = obj as ModuleChange;
+			return mc2 != null && this.ModuleId.Equals(mc2.ModuleId);
 		}
 
 		/// <summary>
