@@ -295,7 +295,7 @@ namespace syneRia.Modules.PluginManager {
                if (subElements.Length > 0) {
                   Version onlineVersion = new Version(subElements[0].Value);
                   Version localVersion = getFileVersion(definingModule);
-                  if (onlineVersion > localVersion) {
+                  if (localVersion == null || onlineVersion > localVersion) {
                      return true;
                   }
                   return false;
@@ -304,7 +304,7 @@ namespace syneRia.Modules.PluginManager {
                if (subElements.Length > 0) {
                   Version onlineVersion = new Version(subElements[0].Value);
                   Version localVersion = getXmlFileVersion(definingModule);
-                  if (onlineVersion > localVersion) {
+                  if (localVersion == null || onlineVersion > localVersion) {
                      return true;
                   }
                   return false;
@@ -392,18 +392,19 @@ namespace syneRia.Modules.PluginManager {
          try {
             HttpWebRequest webReq = (HttpWebRequest)WebRequest.Create(_autoUpdateUrl);
             webReq.Method = "GET";
-            HttpWebResponse webRes = (HttpWebResponse)webReq.GetResponse();
-            FileStream file = new FileStream((_programDirectory.Exists ? _programDirectory.FullName + "/" : "") + AutoUpdate.autoUpdateProgramFileName, FileMode.Create);
-            Stream receiveStream = webRes.GetResponseStream();
+            using (HttpWebResponse webRes = (HttpWebResponse)webReq.GetResponse())
+            using (FileStream file = new FileStream((_programDirectory.Exists ? _programDirectory.FullName + "/" : "") + AutoUpdate.autoUpdateProgramFileName, FileMode.Create)) {
+               Stream receiveStream = webRes.GetResponseStream();
 
-            byte[] buffer = new byte[512];
-            int bytesRead;
-            while ((bytesRead = receiveStream.Read(buffer, 0, buffer.Length)) != 0) {
-               file.Write(buffer, 0, bytesRead);
+               byte[] buffer = new byte[512];
+               int bytesRead;
+               while ((bytesRead = receiveStream.Read(buffer, 0, buffer.Length)) != 0) {
+                  file.Write(buffer, 0, bytesRead);
+               }
+
+               receiveStream.Close();
+               file.Close();
             }
-
-            receiveStream.Close();
-            file.Close();
 
             _error = AutoUpdateError.None;
          }
