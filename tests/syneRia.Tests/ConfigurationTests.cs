@@ -201,7 +201,7 @@ namespace syneRia.Tests
 		}
 
 		[Fact]
-		public void EmptyValueReadsBackAsAnEmptyChild()
+		public void EmptyValueAndTextBeforeAChildReadBack()
 		{
 			XmlBaseElement setting = new XmlBaseElement("setting");
 			XmlBaseElement id = new XmlBaseElement("id");
@@ -221,6 +221,11 @@ namespace syneRia.Tests
 				Assert.Null(read.Value);
 				Assert.Equal("", read["value"][0].Value);
 				Assert.Equal("name", read["id"][0].Value);
+
+				// Text right before a child element keeps both.
+				File.WriteAllText(file, "<configuration><setting>note<id>name</id></setting></configuration>");
+				read = XmlBaseElement.ReadElement(file)["setting"][0];
+				Assert.Equal(new string[] { "note", "name" }, new string[] { read.Value, read["id"].Length == 1 ? read["id"][0].Value : null });
 			}
 			finally
 			{

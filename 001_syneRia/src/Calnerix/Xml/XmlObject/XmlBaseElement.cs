@@ -196,19 +196,20 @@ namespace Calnerix.Xml.XmlObject
 				while ((skipReading || xmlReader.Name!=element.Name || xmlReader.NodeType!=XmlNodeType.EndElement) && xmlReader.Read())
 				{
 					skipReading=false;
+					if (xmlReader.NodeType==XmlNodeType.Text)
+					{
+						// ReadString moves the reader past the text onto the next markup, such as a
+						// child's start tag, which is read below; the trimmed text replaces any text
+						// read earlier.
+						string value=xmlReader.ReadString().Trim();
+						element._value=value;
+					}
 					if (xmlReader.IsEmptyElement)
 					{
 						//empty child element such as <value />: a child with the value ""
 						XmlBaseElement child=new XmlBaseElement(xmlReader.Name);
 						child._value="";
 						element.addChildElement(child.Name, child);
-					}
-					else if (xmlReader.NodeType==XmlNodeType.Text)
-					{
-						// ReadString moves the reader past the text, and the trimmed text replaces
-						// any text read earlier.
-						string value=xmlReader.ReadString().Trim();
-						element._value=value;
 					}
 					else if (xmlReader.NodeType==XmlNodeType.Element)
 					{
