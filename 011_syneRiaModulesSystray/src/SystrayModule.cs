@@ -569,7 +569,7 @@ namespace syneRia.Modules.Systray {
 						// Module icons share the main context menu.
 						notifyIcon.ContextMenu = _contextMenu;
 						notifyIcon.Visible = true;
-						iconDisplay = new IconDisplay(this, notifyIcon, icon, tooltip, clickEventHandler);
+						iconDisplay = new IconDisplay(module, notifyIcon, icon, tooltip, clickEventHandler);
 						_moduleIconDisplay.Add(module, iconDisplay);
 					}
 					
@@ -632,6 +632,7 @@ namespace syneRia.Modules.Systray {
 		private void _aboutMenuItem_onClick(object sender, EventArgs e) {
 			FrmAbout frmAbout = new FrmAbout(defaultIcon);
 			frmAbout.ShowDialog();
+			frmAbout.Dispose();
 		}
 
 		#endregion
