@@ -338,7 +338,7 @@ namespace syneRia.Modules.Configuration
 			{
 				// When the dialog is already open the open form is brought to the top instead of
 				// opening a second one.
-				if (module != null) { _openPanel.TopLevel = true; }
+				if (module != null) { _openPanel.Activate(); }
 				return false;
 			}
 		}
