@@ -792,12 +792,8 @@ namespace syneRia.Modules.RFactorUtil
 				try
 				{
 					// A copy, as the UI thread adds and removes buddies meanwhile.
-					ArrayList buddies;
-					lock(_buddies)
-					{
-						buddies = new ArrayList(_buddies.Values);
-					}
-					stream.WriteByte((byte) buddies.Count);
+					RFactorBuddyInfo[] buddies = GetBuddyInfos();
+					stream.WriteByte((byte) buddies.Length);
 
 					int buddyIndex=0;
 					foreach(RFactorBuddyInfo buddy in buddies)
