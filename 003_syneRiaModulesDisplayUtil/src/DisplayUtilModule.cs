@@ -180,14 +180,15 @@ namespace syneRia.Modules.DisplayUtil {
         }
 
         /// <summary>
-        /// The caller passes a Screen.AllScreens index. Adapters that are not attached to the
-        /// desktop have no screen, so only the attached ones are counted up to that index. Gives
-        /// null when there is no such adapter.
+        /// The caller passes a Screen.AllScreens index. The adapters need not be listed in the
+        /// order of the screens, and some are not attached to the desktop, so the adapter is the
+        /// one that the screen names as its device. Gives null when there is no such adapter.
         /// </summary>
         private string getDisplayDeviceName(int id) {
+            string screenDeviceName = Screen.AllScreens[id].DeviceName;
             DisplayDevice device = new DisplayDevice();
             bool r = EnumDisplayDevices(null, 0, device.Data, 0);
-            for (int i = 1; r && ((device.StateFlags & DisplayDeviceState.DISPLAY_DEVICE_ATTACHED_TO_DESKTOP) == 0 || id-- > 0); i++) {
+            for (int i = 1; r && device.DeviceName != screenDeviceName; i++) {
                 device = new DisplayDevice();
                 r = EnumDisplayDevices(null, i, device.Data, 0);
             }

@@ -2,9 +2,10 @@
  * Native stand-in for user32 EnumDisplayDevicesW / EnumDisplaySettingsA / ChangeDisplaySettingsExA
  * (Windows' display devices and their settings), used by the DisplayUtil module. One device per
  * monitor of the X display (its Xinerama screens, as Mono's Screen.AllScreens counts them), named
- * \\.\DISPLAY1, \\.\DISPLAY2, ... The devices' state lives in a small text file, so that a person
- * or a test can read what was changed: $SYNERIA_DISPLAYS, else /tmp/syneRia-displays<DISPLAY>,
- * one line per device: "name x y width height bitsPerPixel frequency primary". Without the file
+ * as Mono names those screens (Display 0, Display 1, ...), as Windows names a screen after its
+ * device. The devices' state lives in a small text file, so that a person or a test can read what
+ * was changed: $SYNERIA_DISPLAYS, else /tmp/syneRia-displays<DISPLAY>, one line per device, in the
+ * order the devices are listed: "x y width height bitsPerPixel frequency primary name". Without the file
  * the state is read from the X display. A device 0 wide and 0 high is not attached to the desktop
  * (Windows detaches a device given a mode of that size).
  */
@@ -75,7 +76,7 @@ static const char *state_file(void)
 static void add_device(int x, int y, int width, int height, int bpp)
 {
 	Device *device = &devices[device_count];
-	snprintf(device->name, sizeof device->name, "\\\\.\\DISPLAY%d", device_count + 1);
+	snprintf(device->name, sizeof device->name, "Display %d", device_count);
 	device->x = x;
 	device->y = y;
 	device->width = width;
@@ -122,8 +123,8 @@ static void load(void)
 	FILE *file = fopen(state_file(), "r");
 	if (file) {
 		Device *d = devices;
-		while (device_count < MAX_DEVICES && fscanf(file, "%31s %d %d %d %d %d %d %d", d->name, &d->x, &d->y,
-				&d->width, &d->height, &d->bpp, &d->frequency, &d->primary) == 8)
+		while (device_count < MAX_DEVICES && fscanf(file, "%d %d %d %d %d %d %d %31[^\n]", &d->x, &d->y,
+				&d->width, &d->height, &d->bpp, &d->frequency, &d->primary, d->name) == 8)
 			d = &devices[++device_count];
 		fclose(file);
 	}
@@ -139,8 +140,8 @@ static void save(void)
 	if (!file)
 		return;
 	for (int i = 0; i < device_count; i++)
-		fprintf(file, "%s %d %d %d %d %d %d %d\n", devices[i].name, devices[i].x, devices[i].y,
-			devices[i].width, devices[i].height, devices[i].bpp, devices[i].frequency, devices[i].primary);
+		fprintf(file, "%d %d %d %d %d %d %d %s\n", devices[i].x, devices[i].y, devices[i].width,
+			devices[i].height, devices[i].bpp, devices[i].frequency, devices[i].primary, devices[i].name);
 	fclose(file);
 }
 

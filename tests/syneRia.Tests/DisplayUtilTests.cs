@@ -64,13 +64,13 @@ namespace syneRia.Tests
 		{
 			HotKeyTests.WriteConfiguration("displayUtilModule[&&]setPrimaryScreen1", "3 68");
 			// Screen 1 stands right of screen 0. Xvfb puts both Xinerama heads at 0,0, so the layout
-			// is set where Mono keeps it, and the stand-in's devices are written to match: screen 1 is
-			// the third adapter, as the second is not attached to the desktop.
+			// is set where Mono keeps it, and the stand-in's devices are written to match: screen 1's
+			// adapter is listed first, before one not attached to the desktop and screen 0's.
 			Screen right = Screen.AllScreens[1];
 			FieldInfo bounds = typeof(Screen).GetField("bounds", BindingFlags.Instance | BindingFlags.NonPublic);
 			Rectangle old = right.Bounds;
 			bounds.SetValue(right, new Rectangle(1024, 0, 1024, 768));
-			File.WriteAllText(_state, "\\\\.\\DISPLAY1 0 0 1024 768 32 60 1\n\\\\.\\DISPLAY2 0 0 0 0 32 60 0\n\\\\.\\DISPLAY3 1024 0 1024 768 32 60 0\n");
+			File.WriteAllText(_state, "1024 0 1024 768 32 60 0 Display 1\n0 0 0 0 32 60 0 Display 2\n0 0 1024 768 32 60 1 Display 0\n");
 			try
 			{
 				using (Host host = new Host(false))
@@ -78,7 +78,7 @@ namespace syneRia.Tests
 					host.Load<HotKeyModule>();
 					host.Load<DisplayUtilModule>();
 					HotKeyTests.Press("ctrl+shift+d");
-					string expected = "\\\\.\\DISPLAY1 -1024 0 1024 768 32 60 0\n\\\\.\\DISPLAY2 0 0 0 0 32 60 0\n\\\\.\\DISPLAY3 0 0 1024 768 32 60 1\n";
+					string expected = "0 0 1024 768 32 60 1 Display 1\n0 0 0 0 32 60 0 Display 2\n-1024 0 1024 768 32 60 0 Display 0\n";
 					Assert.True(Host.WaitFor(() => File.ReadAllText(_state) == expected), File.ReadAllText(_state));
 				}
 			}
