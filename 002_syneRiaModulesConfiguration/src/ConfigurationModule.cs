@@ -396,8 +396,10 @@ namespace syneRia.Modules.Configuration
 				_openPanel.SetActivePanel(activePanel);
 			}
 			// ShowDialog blocks until the dialog closes; the Closed handler then re-enables the
-			// menu entry.
-			_openPanel.ShowDialog();
+			// menu entry and forgets the dialog, which is disposed here.
+			ConfigurationPanel openPanel = _openPanel;
+			openPanel.ShowDialog();
+			openPanel.Dispose();
 		}
 
 		private void setConfigurationPanelOpen(bool value)

@@ -102,6 +102,13 @@ namespace syneRia.Modules.Configuration
 		{
 			if( disposing )
 			{
+				// The modules' panels are shown again by the next dialog, so they are taken off
+				// this dialog before it and its tabs are disposed.
+				foreach (DictionaryEntry entry in _panels)
+				{
+					((PanelBase) entry.Key).ConfigurationChanged -= new EventHandler(panel_ConfigurationChanged);
+					((TabPage) entry.Value).Controls.Remove((PanelBase) entry.Key);
+				}
 				if(components != null)
 				{
 					components.Dispose();
