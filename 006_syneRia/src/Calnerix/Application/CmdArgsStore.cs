@@ -45,8 +45,7 @@ namespace Calnerix.Application
 			ArrayList values = getArgumentValues(key);
 			if (values != null && values.Count > 0)
 			{
-				ArrayList valuesList = getArgumentValues(key);
-				return (string) valuesList[0];
+				return (string) values[0];
 			}
 			else
 				return null;
@@ -58,7 +57,7 @@ namespace Calnerix.Application
 			{
 				// Empty array when the key was given without a value, null when it was never
 				// given.
-				return (string[]) getArgumentValues(key).ToArray(typeof(string));
+				return (string[]) values.ToArray(typeof(string));
 			}
 			else
 				return null;
