@@ -222,8 +222,7 @@ namespace syneRia.Framework
 						// branches below break out of the type loop.
 						if ((typeof(IModule).IsAssignableFrom(type)) && (type.IsClass) && (!type.IsAbstract))
 						{
-							object o = assembly.CreateInstance(type.FullName);
-							IModule module = (IModule) o;
+							IModule module = (IModule) assembly.CreateInstance(type.FullName);
 
 							_availableModules.Add(module);
 
