@@ -325,9 +325,9 @@ namespace syneRia.Framework
 			}
 			else
 			{
-				ArrayList requestingModules = new ArrayList();
-				requestingModules.Add(interfaceName);
-				_moduleRequests.Add(requestingModule, requestingModules);
+				ArrayList requestedInterfaces = new ArrayList();
+				requestedInterfaces.Add(interfaceName);
+				_moduleRequests.Add(requestingModule, requestedInterfaces);
 				processRequest = true;
 			}
 
