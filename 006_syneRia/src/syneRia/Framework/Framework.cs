@@ -150,7 +150,7 @@ namespace syneRia.Framework
 		
 		private void _utilisationLevelAdmin_MinimumUtilisationLevelChanged(object sender, EventArgs e)
 		{
-			onBroadcastMessageReceived(new BroadcastMessageEventArgs("setUtilisationLevel", _utilisationLevelAdmin.MinimumUtilisationLevel));
+			onBroadcastMessageReceived(new BroadcastMessageEventArgs(MessageConstants.SetUtilisationLevel, _utilisationLevelAdmin.MinimumUtilisationLevel));
 		}
 
 		#region Windows Form Designer generated code
