@@ -77,8 +77,7 @@ namespace Calnerix.Xml.XmlObject
 				return (XmlBaseElement[])((ArrayList)_childElements[elementName]).ToArray(typeof(XmlBaseElement));
 			else
 			{
-				XmlBaseElement[] list=new XmlBaseElement[0];
-				return list;
+				return new XmlBaseElement[0];
 			}
 		}
 
@@ -93,8 +92,7 @@ namespace Calnerix.Xml.XmlObject
 				return (string[])((ArrayList)_attributes[attributeName]).ToArray(typeof(string));
 			else
 			{
-				string[] list=new string[0];
-				return list;
+				return new string[0];
 			}
 		}
 
@@ -201,8 +199,7 @@ namespace Calnerix.Xml.XmlObject
 						// ReadString moves the reader past the text onto the next markup, such as a
 						// child's start tag, which is read below; the trimmed text replaces any text
 						// read earlier.
-						string value=xmlReader.ReadString().Trim();
-						element._value=value;
+						element._value=xmlReader.ReadString().Trim();
 					}
 					if (xmlReader.IsEmptyElement)
 					{
