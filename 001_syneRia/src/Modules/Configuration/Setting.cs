@@ -127,9 +127,9 @@ namespace syneRia.Modules.Configuration
 		/// <summary>
 		/// Activates the SettingChanged event if it has been suspended
 		/// </summary>
-		/// <param name="fileWaitingEvent">If true (default) and the event has been suspended and there has been throw a changed event while so the event is fired before the method returns.</param>
+		/// <param name="fireWaitingEvent">If true (default) and the event has been suspended and there has been throw a changed event while so the event is fired before the method returns.</param>
 		/// <returns>returns true if the event was suspended an a changed event was fired while so</returns>
-		public bool ActivateSettingChangedEvent(bool fileWaitingEvent)
+		public bool ActivateSettingChangedEvent(bool fireWaitingEvent)
 		{
 			// The return value reports whether a change was pending, even when the caller chooses
 			// to discard it.
@@ -137,9 +137,9 @@ namespace syneRia.Modules.Configuration
 			_throwSettingChangedEvent = true;
 			// With true, a pending change fires once now; with false, the pending flag is cleared
 			// without firing, so the caller can raise one combined event itself.
-			if (_settingChangedWaiting && fileWaitingEvent == true)
+			if (_settingChangedWaiting && fireWaitingEvent == true)
 				OnSettingChanged();
-			else if (!fileWaitingEvent)
+			else if (!fireWaitingEvent)
 				_settingChangedWaiting = false;
 			return eventFired;
 		}

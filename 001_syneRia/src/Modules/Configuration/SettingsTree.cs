@@ -265,9 +265,9 @@ namespace syneRia.Modules.Configuration
 		/// <summary>
 		/// Activates the SettingsTreeChanged event if it has been suspended
 		/// </summary>
-		/// <param name="fileWaitingEvent">If true (default) and the event has been suspended and there has been throw a changed event while so the event is fired before the method returns.</param>
+		/// <param name="fireWaitingEvent">If true (default) and the event has been suspended and there has been throw a changed event while so the event is fired before the method returns.</param>
 		/// <returns>returns true if the event was suspended an a changed event was fired while so</returns>
-		public bool ActivateSettingsTreeChangedEvent(bool fileWaitingEvent)
+		public bool ActivateSettingsTreeChangedEvent(bool fireWaitingEvent)
 		{
 			//restore all settings and settingsTrees first
 			//_settingsTreeChangedWaiting will be true if
@@ -290,9 +290,9 @@ namespace syneRia.Modules.Configuration
 			_throwSettingsTreeChangedEvent = true;
 			// At most one SettingsTreeChanged is raised here however many children changed, for
 			// example three setting edits during a suspension give one event.
-			if (_settingsTreeChangedWaiting && fileWaitingEvent == true)
+			if (_settingsTreeChangedWaiting && fireWaitingEvent == true)
 				OnSettingsTreeChanged();
-			else if (!fileWaitingEvent)
+			else if (!fireWaitingEvent)
 				_settingsTreeChangedWaiting = false;
 			return eventFired;
 		}
