@@ -133,9 +133,9 @@ namespace syneRia.Modules.Configuration
 		private XmlBaseElement writeSettingsTreeElement(SettingsTree settingsTree)
 		{
 			XmlBaseElement element = new XmlBaseElement(Constants.XmlSettingsTreeElementName);
-			XmlBaseElement element2 = new XmlBaseElement(Constants.XmlSettingsTreeTargetElementName);
-			element2.Value = settingsTree.Target;
-			element.AddChildElement(element2);
+			XmlBaseElement targetElement = new XmlBaseElement(Constants.XmlSettingsTreeTargetElementName);
+			targetElement.Value = settingsTree.Target;
+			element.AddChildElement(targetElement);
 
 			IEnumerator settings = settingsTree.Settings;
 			while (settings.MoveNext())
