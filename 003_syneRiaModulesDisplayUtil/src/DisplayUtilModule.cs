@@ -187,14 +187,12 @@ namespace syneRia.Modules.DisplayUtil {
         private string getDisplayDeviceName(int id) {
             string screenDeviceName = Screen.AllScreens[id].DeviceName;
             DisplayDevice device = new DisplayDevice();
-            bool r = EnumDisplayDevices(null, 0, device.Data, 0);
-            for (int i = 1; r && device.DeviceName != screenDeviceName; i++) {
+            bool gotDevice = EnumDisplayDevices(null, 0, device.Data, 0);
+            for (int i = 1; gotDevice && device.DeviceName != screenDeviceName; i++) {
                 device = new DisplayDevice();
-                r = EnumDisplayDevices(null, i, device.Data, 0);
+                gotDevice = EnumDisplayDevices(null, i, device.Data, 0);
             }
-            string deviceName = r ? device.DeviceName : null;
-
-            return deviceName;
+            return gotDevice ? device.DeviceName : null;
         }
 
         /// <summary>
