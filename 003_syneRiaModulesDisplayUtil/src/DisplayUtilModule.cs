@@ -204,8 +204,7 @@ namespace syneRia.Modules.DisplayUtil {
             public MultiScreenLayout() {
                 _screens = new Rectangle[Screen.AllScreens.Length];
                 for(int i = 0; i<Screen.AllScreens.Length; i++) {
-                    Screen screen = Screen.AllScreens[i];
-                    _screens[i] = screen.Bounds;
+                    _screens[i] = Screen.AllScreens[i].Bounds;
                 }
             }
 
