@@ -74,9 +74,9 @@ namespace syneRia.Modules.HotKey.GUI.Controls
 
 			cboKey.Items.Add("-");
 			// 0x41 to 0x5A are Keys.A to Keys.Z, so the list is "-" followed by the 26 letters.
-			for (int i = 0x41; i <= 0x5A; i++)
+			for (Keys key = Keys.A; key <= Keys.Z; key++)
 			{
-				cboKey.Items.Add((Keys) i);
+				cboKey.Items.Add(key);
 			}
 			cboKey.SelectedIndex = 0;
 		}
