@@ -142,7 +142,7 @@ namespace syneRia.Modules.NotifyPopup.Gui
 		{
 			// Only a right-button release closes the popup; other buttons reach the form as Click
 			// and DoubleClick.
-			if ((int)e.Button == (int) MouseButtons.Right)
+			if (e.Button == MouseButtons.Right)
 			{
 				Close();
 			}
