@@ -349,7 +349,7 @@ namespace syneRia.Modules.NotifyPopup
 		{
 			// The handler can run on the popup's own UI thread, while the display thread reads the
 			// same lists, hence the locks below.
-			DisplayForm df = (DisplayForm) this._formToDisplayForm[(Form) sender];
+			DisplayForm df = (DisplayForm) this._formToDisplayForm[sender];
 			if (df != null)
 			{
 				bool removed = false;
@@ -382,7 +382,7 @@ namespace syneRia.Modules.NotifyPopup
 				}
 				lock (this._formToDisplayForm)
 				{
-					this._formToDisplayForm.Remove((Form) sender);
+					this._formToDisplayForm.Remove(sender);
 				}
 
 				// start the animation again
