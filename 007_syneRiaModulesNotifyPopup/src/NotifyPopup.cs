@@ -120,8 +120,7 @@ namespace syneRia.Modules.NotifyPopup
                     try
                     {
                         // Unknown names make Enum.Parse throw; the current setting is then kept.
-                        SurpressNotificationsSetting newS = (SurpressNotificationsSetting)Enum.Parse(typeof(SurpressNotificationsSetting), s.Value, true);
-                        this._surpressNotificationsSetting = newS;
+                        this._surpressNotificationsSetting = (SurpressNotificationsSetting)Enum.Parse(typeof(SurpressNotificationsSetting), s.Value, true);
                     }
                     catch
                     {}
@@ -287,8 +286,7 @@ namespace syneRia.Modules.NotifyPopup
                 // times between 5 and 19 seconds.
                 Random rnd = new Random((int) DateTime.Now.Ticks);
                 int sec = rnd.Next(5,20);
-                syneRia.Modules.NotifyPopup.PopupGraphicSettings settings = new PopupGraphicSettings();
-                this.ShowNotifyPopup(null, "Test", "Just a test popup. Should be displayed for about " + sec.ToString() + " seconds.", sec, settings);
+                this.ShowNotifyPopup(null, "Test", "Just a test popup. Should be displayed for about " + sec.ToString() + " seconds.", sec, new PopupGraphicSettings());
             }
         }
 
