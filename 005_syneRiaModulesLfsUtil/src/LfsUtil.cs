@@ -272,7 +272,7 @@ namespace syneRia.Modules.LfsUtil
 			{
 				try
 				{
-					Process.Start("lfs://|" + server.Name + "|" + (((int)server.Rules & 8) > 0 ? "1" : "0") + "|" + (server.Type == LfsServerType.S2 ? "S2" : "S1") + "|");
+					Process.Start("lfs://|" + server.Name + "|" + (((int)server.Rules & (int)LfsRules.Private) > 0 ? "1" : "0") + "|" + (server.Type == LfsServerType.S2 ? "S2" : "S1") + "|");
 					// Set here so the monitor thread does not raise LfsStarted again when it finds
 					// the process.
 					_lfsRunning = true;
