@@ -378,7 +378,7 @@ namespace syneRia.Modules.LfsUtil
 					}
 					else
 					{
-						serverInfo = new LfsServerInfo(serverName.ToString());
+						serverInfo = new LfsServerInfo(serverNameValue);
 						serverInfo.ObjectObsoleteChanged += new EventHandler(serverInfo_ObjectObsoleteChanged);
 					}
 					serverInfo.LastRefresh = DateTime.Now;
