@@ -828,9 +828,9 @@ namespace syneRia.Modules.LfsUtil
 			// Timeout is in milliseconds, so this is 3 seconds.
 			statsUrlRequest.Timeout = 3000; // prevent taking too long if url has changed (don't want to send 20MB just to check if this url worked again)
 
-			HttpWebResponse hostsResponse = (HttpWebResponse)statsUrlRequest.GetResponse();
+			HttpWebResponse statsUrlResponse = (HttpWebResponse)statsUrlRequest.GetResponse();
 
-			TextReader statsUrlReader = new StreamReader(hostsResponse.GetResponseStream());
+			TextReader statsUrlReader = new StreamReader(statsUrlResponse.GetResponseStream());
 
 			return statsUrlReader;
 		}
