@@ -581,9 +581,7 @@ namespace syneRia.Modules.LfsUtil
 
 			HttpWebResponse hostsResponse = (HttpWebResponse)hostsRequest.GetResponse();
 
-			BinaryReader hostsReader = new BinaryReader(hostsResponse.GetResponseStream());
-
-			return hostsReader;
+			return new BinaryReader(hostsResponse.GetResponseStream());
 		}
 
 		// this thread will end when LfsUtil is stopped, if LfsUtil isn't stopped, it will continue checking for races
@@ -799,8 +797,7 @@ namespace syneRia.Modules.LfsUtil
 				string contents = reader.ReadToEnd();
 				// Any page without that phrase counts as an existing name. Network and timeout
 				// errors propagate to the caller.
-				bool exists = contents.IndexOf("no valid username") == -1;
-				return exists;
+				return contents.IndexOf("no valid username") == -1;
 			}
 			finally
 			{
@@ -830,9 +827,7 @@ namespace syneRia.Modules.LfsUtil
 
 			HttpWebResponse statsUrlResponse = (HttpWebResponse)statsUrlRequest.GetResponse();
 
-			TextReader statsUrlReader = new StreamReader(statsUrlResponse.GetResponseStream());
-
-			return statsUrlReader;
+			return new StreamReader(statsUrlResponse.GetResponseStream());
 		}
 
 		private void serverInfo_ObjectObsoleteChanged(object sender, EventArgs e)
