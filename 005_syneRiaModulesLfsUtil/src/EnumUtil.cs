@@ -92,8 +92,7 @@ namespace syneRia.Modules.LfsUtil
 				case LfsTrack.Blackwood:
 					// Casting the raw int performs no range check. Values outside the declared
 					// members fall through to the default and yield configurationUnknown.
-					LfsTrackConfigurationBlackwood lfsTrackConfigurationBlackwood = (LfsTrackConfigurationBlackwood)configuration;
-					switch(lfsTrackConfigurationBlackwood)
+					switch((LfsTrackConfigurationBlackwood)configuration)
 					{
 						case LfsTrackConfigurationBlackwood.GP:
 							return "GP";
@@ -105,8 +104,7 @@ namespace syneRia.Modules.LfsUtil
 							return configurationUnknown;
 					}
 				case LfsTrack.SouthCity:
-					LfsTrackConfigurationSouthCity lfsTrackConfigurationSouthCity = (LfsTrackConfigurationSouthCity)configuration;
-					switch(lfsTrackConfigurationSouthCity)
+					switch((LfsTrackConfigurationSouthCity)configuration)
 					{
 						case LfsTrackConfigurationSouthCity.SouthCity_Classic:
 							return "Classic";
@@ -122,8 +120,7 @@ namespace syneRia.Modules.LfsUtil
 							return configurationUnknown;
 					}
 				case LfsTrack.FernBay:
-					LfsTrackConfigurationFernBay lfsTrackConfigurationFernBay = (LfsTrackConfigurationFernBay)configuration;
-					switch(lfsTrackConfigurationFernBay)
+					switch((LfsTrackConfigurationFernBay)configuration)
 					{
 						case LfsTrackConfigurationFernBay.Green:
 							return "Green";
@@ -137,8 +134,7 @@ namespace syneRia.Modules.LfsUtil
 							return configurationUnknown;
 					}
 				case LfsTrack.Autocross:
-					LfsTrackConfigurationAutocross lfsTrackConfigurationAutocross = (LfsTrackConfigurationAutocross)configuration;
-					switch(lfsTrackConfigurationAutocross)
+					switch((LfsTrackConfigurationAutocross)configuration)
 					{
 						case LfsTrackConfigurationAutocross.SkidPad:
 							return "Skid pad";
@@ -152,8 +148,7 @@ namespace syneRia.Modules.LfsUtil
 							return configurationUnknown;
 					}
 				case LfsTrack.KyotoRing:
-					LfsTrackConfigurationKyotoRing lfsTrackConfigurationKyotoRing = (LfsTrackConfigurationKyotoRing)configuration;
-					switch(lfsTrackConfigurationKyotoRing)
+					switch((LfsTrackConfigurationKyotoRing)configuration)
 					{
 						case LfsTrackConfigurationKyotoRing.Oval:
 							return "Oval";
@@ -165,8 +160,7 @@ namespace syneRia.Modules.LfsUtil
 							return configurationUnknown;
 					}
 				case LfsTrack.Westhill:
-					LfsTrackConfigurationWesthill lfsTrackConfigurationWesthill = (LfsTrackConfigurationWesthill)configuration;
-					switch(lfsTrackConfigurationWesthill)
+					switch((LfsTrackConfigurationWesthill)configuration)
 					{
 						case LfsTrackConfigurationWesthill.International:
 							return "International";
@@ -174,8 +168,7 @@ namespace syneRia.Modules.LfsUtil
 							return configurationUnknown;
 					}
 				case LfsTrack.Aston:
-					LfsTrackConfigurationAston lfsTrackConfigurationAston = (LfsTrackConfigurationAston)configuration;
-					switch(lfsTrackConfigurationAston)
+					switch((LfsTrackConfigurationAston)configuration)
 					{
 						case LfsTrackConfigurationAston.Cadet:
 							return "Cadet";
