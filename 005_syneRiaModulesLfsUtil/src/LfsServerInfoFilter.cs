@@ -17,7 +17,7 @@ namespace syneRia.Modules.LfsUtil {
 		/// <summary>
 		/// 99 means any layout. See the check in IsServerFiltered.
 		/// </summary>
-		private int _trackConfiguration = 99;
+		private int _trackConfiguration = (int)LfsTrackConfiguration.Unknown;
 		private LfsTrackDirection _trackDirection = LfsTrackDirection.Unknown;
 		private int _minimumAmountJoined = 0, _minimumAmountAllowed = 0;
 		private bool _filterFullServers = false;
@@ -418,7 +418,7 @@ namespace syneRia.Modules.LfsUtil {
 			Name = null;
 			ServerTypeS1Old = ServerTypeS1New = ServerTypeS2 = ThreeState.Ignored;
 			Track = LfsTrack.Unknown;
-			TrackConfiguration = 99;
+			TrackConfiguration = (int)LfsTrackConfiguration.Unknown;
 			TrackDirection = LfsTrackDirection.Unknown;
 			MinimumAmountJoined = MinimumAmountAllowed = 0;
 			FilterFullServers = false;
@@ -442,7 +442,7 @@ namespace syneRia.Modules.LfsUtil {
 			if(_track               != LfsTrack.Unknown    && server.Track.Track           != _track)              return true;
 			// 99 is the "any configuration" value used by the field default and SetDefaults. Any
 			// other value must equal the server's configuration exactly.
-			if(_trackConfiguration  != 99                  && _trackConfiguration           != server.Track.Configuration)   return true;
+			if(_trackConfiguration  != (int)LfsTrackConfiguration.Unknown && _trackConfiguration           != server.Track.Configuration)   return true;
 			if(_trackDirection      != LfsTrackDirection.Unknown && _trackDirection           != server.Track.Direction) return true;
 
 			// The comparison groups as (state == Enabled) == (car bit clear). Enabled hides

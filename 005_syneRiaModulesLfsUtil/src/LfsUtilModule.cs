@@ -386,7 +386,7 @@ namespace syneRia.Modules.LfsUtil
                 if(_lfsServerInfoFilter.Track != LfsTrack.Unknown) 
                     _settingsTree.AddSetting(new Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterTrack, ((int)_lfsServerInfoFilter.Track).ToString()));
                 // 99 is treated as the default for TrackConfiguration and is never written.
-                if(_lfsServerInfoFilter.TrackConfiguration != 99) 
+                if(_lfsServerInfoFilter.TrackConfiguration != (int)LfsTrackConfiguration.Unknown) 
                     _settingsTree.AddSetting(new Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterTrackConfiguration, _lfsServerInfoFilter.TrackConfiguration.ToString()));
                 if(_lfsServerInfoFilter.TrackDirection != LfsTrackDirection.Unknown) 
                     _settingsTree.AddSetting(new Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterTrackDirection, ((int)_lfsServerInfoFilter.TrackDirection).ToString()));

@@ -162,7 +162,7 @@ namespace syneRia.Modules.LfsUtil.Gui
 			cboTrackConfiguration.Items.Add("Any");
 			foreach(object configuration in Enum.GetValues(EnumUtil.GetTrackConfigurationEnum(track)))
 			{
-				if(Convert.ToInt32(configuration) != 99)
+				if(Convert.ToInt32(configuration) != (int)LfsTrackConfiguration.Unknown)
 					cboTrackConfiguration.Items.Add(EnumUtil.TrackConfigurationToString(track, Convert.ToInt32(configuration)));
 			}
 			cboTrackConfiguration.SelectedIndex = 0;

@@ -40,7 +40,7 @@ namespace syneRia.Modules.LfsUtil.Gui
 
 			txtServerName.Text = _filter.Name;
 			cboTrack.SelectedIndex = (_filter.Track == LfsTrack.Unknown ? 0 : (int)_filter.Track + 1);
-			cboTrackConfiguration.SelectedIndex = (_filter.TrackConfiguration == 99 ? 0 : _filter.TrackConfiguration + 1);
+			cboTrackConfiguration.SelectedIndex = (_filter.TrackConfiguration == (int)LfsTrackConfiguration.Unknown ? 0 : _filter.TrackConfiguration + 1);
 			cboTrackDirection.SelectedIndex = (_filter.TrackDirection == LfsTrackDirection.Unknown ? 0 : (int)_filter.TrackDirection + 1);
 			numMinAmountJoined.Value = _filter.MinimumAmountJoined;
 			numMinAmountAllowed.Value = _filter.MinimumAmountAllowed;
@@ -80,7 +80,7 @@ namespace syneRia.Modules.LfsUtil.Gui
 
 			_filter.Name = txtServerName.Text;
 			_filter.Track = (cboTrack.SelectedIndex == 0 ? LfsTrack.Unknown : (LfsTrack)(cboTrack.SelectedIndex - 1));
-			_filter.TrackConfiguration = (cboTrackConfiguration.SelectedIndex == 0 ? 99 : cboTrackConfiguration.SelectedIndex - 1);
+			_filter.TrackConfiguration = (cboTrackConfiguration.SelectedIndex == 0 ? (int)LfsTrackConfiguration.Unknown : cboTrackConfiguration.SelectedIndex - 1);
 			_filter.TrackDirection = (cboTrackDirection.SelectedIndex == 0 ? LfsTrackDirection.Unknown : (LfsTrackDirection)(cboTrackDirection.SelectedIndex - 1));
 			_filter.MinimumAmountJoined = (int)numMinAmountJoined.Value;
 			_filter.MinimumAmountAllowed = (int)numMinAmountAllowed.Value;
