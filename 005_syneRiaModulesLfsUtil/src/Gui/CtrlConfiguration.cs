@@ -68,7 +68,7 @@ namespace syneRia.Modules.LfsUtil.Gui
 		private void refreshBuddiesData()
 		{
 			// save selected
-			LfsBuddyInfo tmp = (LfsBuddyInfo)this.lstBuddies.SelectedItem;
+			LfsBuddyInfo selectedBuddy = (LfsBuddyInfo)this.lstBuddies.SelectedItem;
 
 			// repopulate
 			this.lstBuddies.Items.Clear();
@@ -78,9 +78,9 @@ namespace syneRia.Modules.LfsUtil.Gui
 			}
 
 			// restore selection
-			if( ( tmp != null ) && ( this.lstBuddies.Items.Contains(tmp) ) )
+			if( ( selectedBuddy != null ) && ( this.lstBuddies.Items.Contains(selectedBuddy) ) )
 			{
-				this.lstBuddies.SelectedItem = tmp;
+				this.lstBuddies.SelectedItem = selectedBuddy;
 			}
 		}
 
@@ -141,11 +141,11 @@ namespace syneRia.Modules.LfsUtil.Gui
 					// after a rename.
 					if( this._lfsBuddiesCopy.Contains(existingBuddyInfo) )
 					{
-						LfsBuddyInfo tmp = (LfsBuddyInfo)this._lfsBuddiesCopy[
+						LfsBuddyInfo editedBuddyInfo = (LfsBuddyInfo)this._lfsBuddiesCopy[
 							this._lfsBuddiesCopy.IndexOf(existingBuddyInfo)];
 
-						existingBuddyInfo.RegisteredName = tmp.RegisteredName;
-						existingBuddyInfo.DisplayName = tmp.DisplayName;
+						existingBuddyInfo.RegisteredName = editedBuddyInfo.RegisteredName;
+						existingBuddyInfo.DisplayName = editedBuddyInfo.DisplayName;
 					}
 					else
 					{
