@@ -76,20 +76,20 @@ public class FrmServers : System.Windows.Forms.Form
 		{
 			lstServers.ClearServers();
 			_totalAmountOfServers = 0;
-			ArrayList _list = new ArrayList();
+			ArrayList list = new ArrayList();
 			if(_filter != null)
 			{
-				foreach(LfsServerInfo _info in _lfsUtil.GetServerInfos())
+				foreach(LfsServerInfo server in _lfsUtil.GetServerInfos())
 				{
 					// Every server counts toward the total, hidden or not. With 40 servers and 12
 					// passing the filter, the title reads "Servers: 12/40".
 					_totalAmountOfServers++;
-					if(!_filter.IsServerFiltered(_info))
+					if(!_filter.IsServerFiltered(server))
 					{
-						_list.Add(_info);
+						list.Add(server);
 					}
 				}
-				lstServers.AddServers((LfsServerInfo[])_list.ToArray(typeof(LfsServerInfo)));
+				lstServers.AddServers((LfsServerInfo[])list.ToArray(typeof(LfsServerInfo)));
 			}
 			else
 			{
@@ -315,10 +315,10 @@ public class FrmServers : System.Windows.Forms.Form
 
 		private void lnkJoinServer_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			LfsServerInfo _server = lstServers.SelectedServer;
-			if(_server != null && _lfsUtil != null)
+			LfsServerInfo server = lstServers.SelectedServer;
+			if(server != null && _lfsUtil != null)
 			{
-				_lfsUtil.JoinServer(_server);
+				_lfsUtil.JoinServer(server);
 			}
 		}
 
@@ -341,12 +341,12 @@ public class FrmServers : System.Windows.Forms.Form
 
 		private void lnkServerInfo_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
 		{
-			LfsServerInfo _server = lstServers.SelectedServer;
-			if(_server != null)
+			LfsServerInfo server = lstServers.SelectedServer;
+			if(server != null)
 			{
-				FrmServer _frm = new FrmServer();
-				_frm.Initialise(_lfsUtilModule, _server, _lfsUtil);
-				_frm.Show();
+				FrmServer frmServer = new FrmServer();
+				frmServer.Initialise(_lfsUtilModule, server, _lfsUtil);
+				frmServer.Show();
 			}
 		}
 
