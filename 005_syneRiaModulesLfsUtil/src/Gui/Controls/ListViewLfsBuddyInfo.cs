@@ -11,7 +11,7 @@ namespace syneRia.Modules.LfsUtil.Gui.Controls
 
         public ListViewLfsBuddyInfo()
         {
-            this.ColumnClick += new ColumnClickEventHandler(ListViewEx_ColumnClick);
+            this.ColumnClick += new ColumnClickEventHandler(ListViewLfsBuddyInfo_ColumnClick);
             // Initial order: first column ascending, online buddies first.
             this.ListViewItemSorter = new ListViewItemComparer();
         }
@@ -20,7 +20,7 @@ namespace syneRia.Modules.LfsUtil.Gui.Controls
         /// Clicking the same column toggles the direction; clicking a new column restarts at
         /// ascending.
         /// </summary>
-        private void ListViewEx_ColumnClick(object sender, ColumnClickEventArgs e)
+        private void ListViewLfsBuddyInfo_ColumnClick(object sender, ColumnClickEventArgs e)
         {
             if (e.Column == this.currentColumnClicked)
             {
