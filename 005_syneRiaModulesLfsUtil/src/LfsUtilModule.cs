@@ -85,7 +85,7 @@ namespace syneRia.Modules.LfsUtil
         /// may raise a popup, and the tray icon is rebuilt from a fresh count of all buddies, not
         /// from this event alone.
         /// </summary>
-        private void lfsBuddies_LfsBuddyOnlineStatusChanged(object sender, LfsBuddyInfoEventArgs e)
+        private void _lfsUtil_LfsBuddyOnlineStatusChanged(object sender, LfsBuddyInfoEventArgs e)
         {
             // check notify popup module and determine if new notification must be displayed.
             if(_notifyPopupModule != null)
@@ -619,7 +619,7 @@ namespace syneRia.Modules.LfsUtil
                 Constants.StatsUrl = statsUrl[0];
             }
             _lfsUtil = new LfsUtil();
-            _lfsUtil.LfsBuddyInfoOnlineStatusChanged += new LfsBuddyInfoEventHandler(lfsBuddies_LfsBuddyOnlineStatusChanged);
+            _lfsUtil.LfsBuddyInfoOnlineStatusChanged += new LfsBuddyInfoEventHandler(_lfsUtil_LfsBuddyOnlineStatusChanged);
             _lfsUtil.LfsBuddyInfoRemoved += new LfsBuddyInfoEventHandler(_lfsUtil_LfsBuddyRemoved);
             _lfsUtil.LfsStarted += new EventHandler(_lfsUtil_LfsStarted);
             _lfsUtil.LfsStopped += new EventHandler(_lfsUtil_LfsStopped);
