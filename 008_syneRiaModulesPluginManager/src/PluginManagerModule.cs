@@ -73,7 +73,7 @@ namespace syneRia.Modules.PluginManager
         /// </summary>
         private void updateAutoUpdateIgnoredModules()
         {
-            ArrayList unIgnoredModules = new ArrayList();
+            ArrayList ignoredModules = new ArrayList();
 
             if (!_autoUpdateFullUpdate)
             {
@@ -88,13 +88,13 @@ namespace syneRia.Modules.PluginManager
                     {
                         if (!_loadModuleQueue.Contains(module.GetModuleId()))
                         {
-                            unIgnoredModules.Add(module.GetModuleId());
+                            ignoredModules.Add(module.GetModuleId());
                         }
                     }
                 }
             }
 
-            _autoUpdate.SetIgnoreIdsList((string[])unIgnoredModules.ToArray(typeof(string)));
+            _autoUpdate.SetIgnoreIdsList((string[])ignoredModules.ToArray(typeof(string)));
         }
 
         /// <summary>
