@@ -569,7 +569,7 @@ namespace syneRia.Modules.PluginManager
                 }
 
                 UserCtrlConfiguration ctrlConfig = new UserCtrlConfiguration();
-                ctrlConfig.Initialize(_framework, (PluginManagerModule)this, _moduleMetaData);
+                ctrlConfig.Initialize(_framework, this, _moduleMetaData);
                 ctrlConfig.DataChanged += new EventHandler(ctrlConfig_DataChanged);
                 _configurationModule.SetConfigurationPanel(this, ctrlConfig);
                 _configurationModule.PreSave += _configurationModulePreSaveEventHandler;
