@@ -675,7 +675,7 @@ namespace syneRia.Modules.PluginManager
                     _autoUpdateRequestedBySettingsSilent = true;
                     _autoUpdate.startVersionCheck();
                 }
-                else if (((UserCtrlConfiguration)sender).AutoUpdateCheckAfterConfigurationRequested)
+                else if (ctrlConfig.AutoUpdateCheckAfterConfigurationRequested)
                 {
                     updateAutoUpdateIgnoredModules();
                     _autoUpdateRequestedBySettings = true;
