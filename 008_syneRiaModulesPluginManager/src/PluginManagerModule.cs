@@ -505,9 +505,8 @@ namespace syneRia.Modules.PluginManager
                 _autoUpdate.ProgramStatusUrl = programLocation[0];
             }
 
-            string[] fullAutoupdate;
             // The mere presence of the argument starts a full update; any values are ignored.
-            if ((fullAutoupdate = ((IFrameworkEnvironment)_framework).GetStartupArgument(Constants.CmdArgForceFullAutoUpdate)) != null)
+            if (((IFrameworkEnvironment)_framework).GetStartupArgument(Constants.CmdArgForceFullAutoUpdate) != null)
             {
                 _autoUpdateFullUpdate = true;
                 updateAutoUpdateIgnoredModules();
