@@ -820,7 +820,7 @@ namespace syneRia.Modules.PluginManager.Gui
 
                     if (fileSummary != null && fileSummary.Length > 0)
                     {
-                        summary.Add(getFileSummary(metaDataFile, moduleId));
+                        summary.Add(fileSummary);
                     }
                 }
 
@@ -839,7 +839,7 @@ namespace syneRia.Modules.PluginManager.Gui
                 FileInfo fi = null;
                 if (myModule != null)
                 {
-                    fi = new FileInfo(new Uri(Assembly.GetAssembly(_availableModules[moduleId].GetType()).GetName().CodeBase).LocalPath);
+                    fi = new FileInfo(new Uri(Assembly.GetAssembly(myModule.GetType()).GetName().CodeBase).LocalPath);
 
                     if (fi.Name.ToLower() == file.Name.ToLower())
                     {
