@@ -91,8 +91,7 @@ namespace syneRia.Modules.PluginManager.MetaData
 				return (string[])((ArrayList)_changes[language]).ToArray(typeof(string));
 			else
 			{
-				string[] list = new string[0];
-				return list;
+				return new string[0];
 			}
 		}
 
