@@ -168,13 +168,13 @@ namespace syneRia.Modules.PluginManager.MetaData
 			if (elements.Length == 0)
 				return null;
 			element = new File(elements[0].Value);
-			foreach (Element name in baseElement["description"])
+			foreach (Element description in baseElement["description"])
 			{
 				string language = "english";
-				string[] attributes = name.getAttributes("language");
+				string[] attributes = description.getAttributes("language");
 				if (attributes.Length > 0 && attributes[0].Length > 0)
 					language = attributes[0];
-				element.SetDescription(language, name.Value);
+				element.SetDescription(language, description.Value);
 			}
 			elements = baseElement["type"];
 			if (elements.Length > 0)
