@@ -146,20 +146,20 @@ namespace syneRia.Modules.PluginManager.MetaData
 				element = new VersionItem(new Version(elements[0].Value));
 				foreach (Element comment in baseElement["comment"])
 				{
-					string l = "english";
+					string language = "english";
 					string[] attributes = comment.getAttributes("language");
 					if (attributes.Length > 0 && attributes[0].Length > 0)
-						l = attributes[0];
-					element.SetComment(l, comment.Value);
+						language = attributes[0];
+					element.SetComment(language, comment.Value);
 				}
 
 				foreach (Element change in baseElement["change"])
 				{
-					string l = "english";
+					string language = "english";
 					string[] attributes = change.getAttributes("language");
 					if (attributes.Length > 0 && attributes[0].Length > 0)
-						l = attributes[0];
-					element.AddChange(l, change.Value);
+						language = attributes[0];
+					element.AddChange(language, change.Value);
 
 				}
 
