@@ -143,12 +143,12 @@ namespace syneRia.Modules.PowerManagement
 			bool res = GetActivePwrScheme(ref activeIndex);
 			if(res)
 			{
-				IEnumerator sE = PowerSchemes;
-				if(sE != null)
+				IEnumerator powerSchemes = PowerSchemes;
+				if(powerSchemes != null)
 				{
-					while(sE.MoveNext())
+					while(powerSchemes.MoveNext())
 					{
-						PowerScheme scheme = (PowerScheme)(sE.Current);
+						PowerScheme scheme = (PowerScheme)(powerSchemes.Current);
 						if(scheme.Index == activeIndex)
 							return scheme;
 					}
@@ -162,10 +162,10 @@ namespace syneRia.Modules.PowerManagement
 		public PowerScheme GetPowerSchemeByIndex(uint index)
 		{
 			// If enumeration failed, PowerSchemes is null and no scheme is found.
-			IEnumerator pS = PowerSchemes;
-			while(pS != null && pS.MoveNext())
+			IEnumerator powerSchemes = PowerSchemes;
+			while(powerSchemes != null && powerSchemes.MoveNext())
 			{
-				PowerScheme scheme = (PowerScheme)(pS.Current);
+				PowerScheme scheme = (PowerScheme)(powerSchemes.Current);
 				if(scheme.Index == index)
 					return scheme;
 			}
@@ -174,10 +174,10 @@ namespace syneRia.Modules.PowerManagement
 
 		public PowerScheme GetPowerSchemeByName(String name)
 		{
-			IEnumerator pS = PowerSchemes;
-			while(pS != null && pS.MoveNext())
+			IEnumerator powerSchemes = PowerSchemes;
+			while(powerSchemes != null && powerSchemes.MoveNext())
 			{
-				PowerScheme scheme = (PowerScheme)(pS.Current);
+				PowerScheme scheme = (PowerScheme)(powerSchemes.Current);
 				// Matching is case-insensitive, so two schemes differing only in case both resolve
 				// to the first one.
 				if(scheme.Name.ToLower() == name.ToLower())

@@ -112,11 +112,11 @@ namespace syneRia.Modules.PowerManagement
 
 		private void initDefaultSettingsTree()
 		{
-			IEnumerator pS = _powerManagement.PowerSchemes;
-			if(pS != null)
+			IEnumerator powerSchemes = _powerManagement.PowerSchemes;
+			if(powerSchemes != null)
 			{
-				while(pS.MoveNext())
-					_settingsTree.AddSetting(new Setting(Constants.SettingUsedPowerScheme, null, ((PowerScheme)(pS.Current)).Index.ToString()));
+				while(powerSchemes.MoveNext())
+					_settingsTree.AddSetting(new Setting(Constants.SettingUsedPowerScheme, null, ((PowerScheme)(powerSchemes.Current)).Index.ToString()));
 			}
 		}
 
