@@ -140,8 +140,7 @@ namespace syneRia.Modules.PowerManagement
 			uint activeIndex = 0;
 			// When GetActivePwrScheme fails, or its index matches no cached scheme, the result is
 			// null.
-			bool res = GetActivePwrScheme(ref activeIndex);
-			if(res)
+			if(GetActivePwrScheme(ref activeIndex))
 			{
 				IEnumerator powerSchemes = PowerSchemes;
 				if(powerSchemes != null)
@@ -190,8 +189,7 @@ namespace syneRia.Modules.PowerManagement
 		{
 			if(powerScheme != null)
 			{
-				bool res = SetActivePwrScheme(powerScheme.Index, null, null); 
-				if(res)
+				if(SetActivePwrScheme(powerScheme.Index, null, null))
 					return true;
 				else
 					return false;
