@@ -136,17 +136,17 @@ namespace syneRia.Modules.PowerManagement
 		{
 			_powerSchemeMenuItems.Clear();
 			_PowerSchemeToMenuItem.Clear();
-			IEnumerator uPS = _settingsTree[Constants.SettingUsedPowerScheme];
-			if(uPS != null)
+			IEnumerator usedSettings = _settingsTree[Constants.SettingUsedPowerScheme];
+			if(usedSettings != null)
 			{
-				while(uPS.MoveNext())
+				while(usedSettings.MoveNext())
 				{
-					Setting uS = (Setting)(uPS.Current);
+					Setting setting = (Setting)(usedSettings.Current);
 					try
 					{
 						// An unknown index makes scheme null and a duplicate index makes
 						// Hashtable.Add throw; both are swallowed, so that entry is skipped.
-						PowerScheme scheme = _powerManagement.GetPowerSchemeByIndex(UInt32.Parse(uS.Value));
+						PowerScheme scheme = _powerManagement.GetPowerSchemeByIndex(UInt32.Parse(setting.Value));
 						MenuItem item = new MenuItem(scheme.Name);
 						item.Click += new EventHandler(schemeItem_Click);
 						_PowerSchemeToMenuItem.Add(scheme, item);
@@ -194,20 +194,20 @@ namespace syneRia.Modules.PowerManagement
 		private void refreshIconTable()
 		{
 			_powerSchemeIndexToIcon.Clear();
-			IEnumerator psIS = _settingsTree[Constants.SettingIconPowerScheme];
-			if(psIS != null)
+			IEnumerator iconSettings = _settingsTree[Constants.SettingIconPowerScheme];
+			if(iconSettings != null)
 			{
-				while(psIS.MoveNext())
+				while(iconSettings.MoveNext())
 				{
-					Setting psI = (Setting)(psIS.Current);
+					Setting setting = (Setting)(iconSettings.Current);
 					try
 					{
-						if(psI.Value == Constants.SettingIconLow)
-							_powerSchemeIndexToIcon.Add(UInt32.Parse(psI.Option), _iconLow);
-						else if(psI.Value == Constants.SettingIconMedium)
-							_powerSchemeIndexToIcon.Add(UInt32.Parse(psI.Option), _iconMedium);
-						else if(psI.Value == Constants.SettingIconHigh)
-							_powerSchemeIndexToIcon.Add(UInt32.Parse(psI.Option), _iconHigh);
+						if(setting.Value == Constants.SettingIconLow)
+							_powerSchemeIndexToIcon.Add(UInt32.Parse(setting.Option), _iconLow);
+						else if(setting.Value == Constants.SettingIconMedium)
+							_powerSchemeIndexToIcon.Add(UInt32.Parse(setting.Option), _iconMedium);
+						else if(setting.Value == Constants.SettingIconHigh)
+							_powerSchemeIndexToIcon.Add(UInt32.Parse(setting.Option), _iconHigh);
 					}
 					catch{}
 				}
@@ -221,29 +221,29 @@ namespace syneRia.Modules.PowerManagement
 			// that parses wins.
 			bool doPeriodicPowerSchemeCheck = (_iconRefresh != null);
 			int iconRefreshInterval = _iconRefreshInterval;
-			IEnumerator pPSC = _settingsTree[Constants.SettingPeriodicPowerSchemeCheck];
-			if(pPSC != null)
+			IEnumerator settings = _settingsTree[Constants.SettingPeriodicPowerSchemeCheck];
+			if(settings != null)
 			{
-				while(pPSC.MoveNext())
+				while(settings.MoveNext())
 				{
-					Setting pSC = (Setting)(pPSC.Current);
+					Setting setting = (Setting)(settings.Current);
 					try
 					{
-						doPeriodicPowerSchemeCheck = Boolean.Parse(pSC.Value);
+						doPeriodicPowerSchemeCheck = Boolean.Parse(setting.Value);
 					}
 					catch{}
 				}
 			}
 
-			pPSC = _settingsTree[Constants.SettingPeriodicPowerSchemeCheckInterval];
-			if(pPSC != null)
+			settings = _settingsTree[Constants.SettingPeriodicPowerSchemeCheckInterval];
+			if(settings != null)
 			{
-				while(pPSC.MoveNext())
+				while(settings.MoveNext())
 				{
-					Setting pSCI = (Setting)(pPSC.Current);
+					Setting setting = (Setting)(settings.Current);
 					try
 					{
-						iconRefreshInterval = Int32.Parse(pSCI.Value);
+						iconRefreshInterval = Int32.Parse(setting.Value);
 					}
 					catch{}
 				}
