@@ -259,9 +259,9 @@ namespace syneRia.Modules.PowerManagement
 		
 		private void schemeItem_Click(object sender, EventArgs e)
 		{
-			MenuItem mI = (MenuItem)sender;
+			MenuItem item = (MenuItem)sender;
 			// Lookup goes by menu text, so it relies on scheme names being unique.
-			setActivePowerScheme(_powerManagement.GetPowerSchemeByName(mI.Text));
+			setActivePowerScheme(_powerManagement.GetPowerSchemeByName(item.Text));
 		}
 
 		private void setActivePowerScheme(PowerScheme powerScheme)
@@ -463,9 +463,9 @@ namespace syneRia.Modules.PowerManagement
 				// The handler is attached after the tree swap so it watches the tree that is
 				// actually in use.
 				_settingsTree.SettingsTreeChanged += _settingsTreeSettingsTreeChangedEventHandler;
-				UserCtrlSettings p = new UserCtrlSettings();
-				p.Init(_powerManagement, _settingsTree, this);
-				_configurationModule.SetConfigurationPanel(this, p);
+				UserCtrlSettings panel = new UserCtrlSettings();
+				panel.Init(_powerManagement, _settingsTree, this);
+				_configurationModule.SetConfigurationPanel(this, panel);
 			}
 			else if(_configurationModule != null && module == null)
 			{
