@@ -171,7 +171,7 @@ namespace syneRia.Modules.PowerManagement
 				ArrayList actions = new ArrayList();
 				if(rA != null)
 					while(rA.MoveNext())
-						actions.Add((HotKeyAction)rA.Current);
+						actions.Add(rA.Current);
 				foreach(HotKeyAction action in actions)
 					_hotKeyModule.UnregisterAction(this, action);
 
