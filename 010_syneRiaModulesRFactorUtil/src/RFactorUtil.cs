@@ -664,7 +664,7 @@ namespace syneRia.Modules.RFactorUtil
 							//Time left and Laps left (GreenFlagTime < Time less than green flag time == time left; GreenFlag Time > Time less than green flagg time = laps left) packet 2nd last/last entry.
 							int timeLeft = (int)readInverseUInt(buffer, offset, 2);
 							offset+=2;
-							int lapsLeft = (int)read2ByteInverseFloatToInt(buffer, offset);
+							int lapsLeft = read2ByteInverseFloatToInt(buffer, offset);
 
 							string[] carFilterClasses = getCarFilterClasses(carFilterClassesString);
 
