@@ -31,8 +31,8 @@ namespace syneRia.Modules.RFactorUtil
 
 			public override bool Equals(object obj)
 			{
-				ServerKey key2 = (ServerKey) obj;
-				return this.IpAddress.Equals(key2.IpAddress) && this.Port.Equals(key2.Port);
+				ServerKey otherKey = (ServerKey) obj;
+				return this.IpAddress.Equals(otherKey.IpAddress) && this.Port.Equals(otherKey.Port);
 			}
 
 			public override int GetHashCode()
