@@ -239,12 +239,12 @@ namespace syneRia.Modules.RFactorUtil.Networking
 
 			// Only the first resolved address is used.
 			IPEndPoint ThisDest = new IPEndPoint(hpThisDestination.AddressList[0], 0);
-			EndPoint RemoteEnd = (EndPoint) ThisDest;
+			EndPoint RemoteEnd = ThisDest;
 
 			hpMyComputer = Dns.GetHostByName(Dns.GetHostName());
 
 			IPEndPoint SenderEnd = new IPEndPoint(hpMyComputer.AddressList[0],0);
-			EndPoint SenderEndPoint = (EndPoint) SenderEnd;
+			EndPoint SenderEndPoint = SenderEnd;
 
 			int TotalPacketSize = 0;  // iPingBytes + 8 = Total Size of the packet to be sent
                        
