@@ -144,8 +144,8 @@ namespace syneRia.Modules.RFactorUtil.Networking
 				// Starts at most ten threads, and none if the queue is already empty.
 				for(int i=0;queue.Count!=0 && i<amountOfConcurrentPings;i++)
 				{
-					Thread receiveData = new Thread(new ThreadStart(pingServers));
-					receiveData.Start();
+					Thread pingThread = new Thread(new ThreadStart(pingServers));
+					pingThread.Start();
 					threadsRunning++;
 				}
 			}
