@@ -470,20 +470,20 @@ namespace syneRia.Modules.RFactorUtil {
 								/// anything is changed.
 								/// </summary>
 								public void SetCarFilterClasses(string[] carClasses) {
-												bool e = false;
+												bool changed = false;
 
 												// A length mismatch means a change without comparing
 												// elements. The loop stops at the first differing
 												// element.
 												if( _carFilterClasses.Count == carClasses.Length) {
-																for( int x = 0; !e && x != carClasses.Length; x++) {
+																for( int x = 0; !changed && x != carClasses.Length; x++) {
 																				if( !((string)_carFilterClasses[x]).Equals(carClasses[x]))
-																								e = true;
+																								changed = true;
 																}
 												} else
-																e = true;
+																changed = true;
 
-												if( e) {
+												if( changed) {
 																_carFilterClasses.Clear();
 																_carFilterClasses.AddRange(carClasses);
 
