@@ -446,7 +446,7 @@ namespace syneRia.Modules.RFactorUtil {
 								/// is set.
 								/// </summary>
 								public RFactorServerInfo(IPAddress ip, int port, int queryPort) {
-												if( ip != null && port >= 0 && port <= 65535 && queryPort >= 0 && queryPort <= 65535) {
+												if( ip != null && port >= IPEndPoint.MinPort && port <= IPEndPoint.MaxPort && queryPort >= IPEndPoint.MinPort && queryPort <= IPEndPoint.MaxPort) {
 																_ip = ip;
 																_port = port;
 																_queryPort = queryPort;

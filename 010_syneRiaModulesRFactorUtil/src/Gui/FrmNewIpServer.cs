@@ -151,7 +151,7 @@ namespace syneRia.Modules.RFactorUtil.Gui
 			IPAddress ip;
 			int port;
 			errorProvider.SetError(txtIp, IPAddress.TryParse(txtIp.Text, out ip) ? "" : "This is not a valid IP address.");
-			errorProvider.SetError(txtPort, int.TryParse(txtPort.Text, out port) && port >= 1 && port <= 65535 ? "" : "The port must lie between 1 and 65535.");
+			errorProvider.SetError(txtPort, int.TryParse(txtPort.Text, out port) && port >= 1 && port <= IPEndPoint.MaxPort ? "" : "The port must lie between 1 and 65535.");
 			if (errorProvider.GetError(txtIp).Length > 0 || errorProvider.GetError(txtPort).Length > 0)
 			{
 				return;
