@@ -815,20 +815,11 @@ namespace syneRia.Modules.RFactorUtil
             TracksFilterEnabled = false;
             // The arrays passed below are empty, so these calls change nothing. Track, mod and
             // car-class names that are already set stay in place.
-            string[] f = new string[0];
-            string[] dfs = f;
-            f = new string[0];
-            SetTracksFilter(dfs, f);
+            SetTracksFilter(new string[0], new string[0]);
             ModsFilterEnabled = false;
-            f = new string[0];
-            string[] dfm = f;
-            f = new string[0];
-            SetModsFilter(dfm, f);
+            SetModsFilter(new string[0], new string[0]);
             CarClassesFilterEnabled = false;
-            f = new string[0];
-            string[] dfc = f;
-            f = new string[0];
-            SetCarClassesFilter(dfc, f);
+            SetCarClassesFilter(new string[0], new string[0]);
             MinimumAmountOfPlayers = 0;
             MinimumMaximumAmountOfPlayers = 0;
             // This line uses the setter, so it counts towards the one notice that EndEdit sends.
