@@ -689,32 +689,31 @@ namespace syneRia.Modules.RFactorUtil
         /// <param name="dontFilter">The mods to not filter.</param>
         public void SetModsFilter(string[] doFilter, string[] dontFilter)
         {
-            // Works the same way as SetTracksFilter, but on the mod sets. The loop variable is
-            // named track here too.
+            // Works the same way as SetTracksFilter, but on the mod sets.
             bool fire = false;
-            foreach (string track in doFilter)
+            foreach (string mod in doFilter)
             {
-                if (_modsDontFilter.ContainsKey(track))
+                if (_modsDontFilter.ContainsKey(mod))
                 {
-                    _modsDontFilter.Remove(track);
+                    _modsDontFilter.Remove(mod);
                     fire = true;
                 }
-                if (!_modsDoFilter.ContainsKey(track))
+                if (!_modsDoFilter.ContainsKey(mod))
                 {
-                    _modsDoFilter.Add(track, null);
+                    _modsDoFilter.Add(mod, null);
                     fire = true;
                 }
             }
-            foreach (string track in dontFilter)
+            foreach (string mod in dontFilter)
             {
-                if (_modsDoFilter.ContainsKey(track))
+                if (_modsDoFilter.ContainsKey(mod))
                 {
-                    _modsDoFilter.Remove(track);
+                    _modsDoFilter.Remove(mod);
                     fire = true;
                 }
-                if (!_modsDontFilter.ContainsKey(track))
+                if (!_modsDontFilter.ContainsKey(mod))
                 {
-                    _modsDontFilter.Add(track, null);
+                    _modsDontFilter.Add(mod, null);
                     fire = true;
                 }
             }
@@ -770,29 +769,29 @@ namespace syneRia.Modules.RFactorUtil
         {
             // Works the same way as SetTracksFilter, but on the car-class sets.
             bool fire = false;
-            foreach (string track in doFilter)
+            foreach (string carClass in doFilter)
             {
-                if (_carClassesDontFilter.ContainsKey(track))
+                if (_carClassesDontFilter.ContainsKey(carClass))
                 {
-                    _carClassesDontFilter.Remove(track);
+                    _carClassesDontFilter.Remove(carClass);
                     fire = true;
                 }
-                if (!_carClassesDoFilter.ContainsKey(track))
+                if (!_carClassesDoFilter.ContainsKey(carClass))
                 {
-                    _carClassesDoFilter.Add(track, null);
+                    _carClassesDoFilter.Add(carClass, null);
                     fire = true;
                 }
             }
-            foreach (string track in dontFilter)
+            foreach (string carClass in dontFilter)
             {
-                if (_carClassesDoFilter.ContainsKey(track))
+                if (_carClassesDoFilter.ContainsKey(carClass))
                 {
-                    _carClassesDoFilter.Remove(track);
+                    _carClassesDoFilter.Remove(carClass);
                     fire = true;
                 }
-                if (!_carClassesDontFilter.ContainsKey(track))
+                if (!_carClassesDontFilter.ContainsKey(carClass))
                 {
-                    _carClassesDontFilter.Add(track, null);
+                    _carClassesDontFilter.Add(carClass, null);
                     fire = true;
                 }
             }
