@@ -628,26 +628,26 @@ namespace syneRia.Modules.RFactorUtil
 					serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterFilterMods, filter.ModsFilterEnabled.ToString()));
 					serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterFilterModsByDefault, filter.NewModsDefaultFiltered.ToString()));
 					// Store mods.
-					foreach (string track in filter.GetModsDoFilter())
+					foreach (string mod in filter.GetModsDoFilter())
 					{
-						serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterDoFilterMod, track));
+						serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterDoFilterMod, mod));
 					}
-					foreach (string track in filter.GetModsDontFilter())
+					foreach (string mod in filter.GetModsDontFilter())
 					{
-						serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterDontFilterMod, track));
+						serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterDontFilterMod, mod));
 					}
 					#endregion
 					#region Car classes
 					serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterFilterCarClass, filter.CarClassesFilterEnabled.ToString()));
 					serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterFilterCarClassByDefault, filter.NewCarClassesDefaultFiltered.ToString()));
 					// Store car classes.
-					foreach (string track in filter.GetCarClassesDoFilter())
+					foreach (string carClass in filter.GetCarClassesDoFilter())
 					{
-						serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterDoFilterCarClass, track));
+						serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterDoFilterCarClass, carClass));
 					}
-					foreach (string track in filter.GetCarClassesDontFilter())
+					foreach (string carClass in filter.GetCarClassesDontFilter())
 					{
-						serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterDontFilterCarClass, track));
+						serverListFilter.AddSetting(new Configuration.Setting(Constants.SettingServerListFilterItem, Constants.SettingOptionServerListFilterDontFilterCarClass, carClass));
 					}
 					#endregion
 					#region Players

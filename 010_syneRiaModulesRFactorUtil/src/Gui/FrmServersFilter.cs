@@ -210,33 +210,33 @@ namespace syneRia.Modules.RFactorUtil.Gui {
 
 				// Same rules as for tracks: checked means shown, the two stored lists must be
 				// disjoint, and unknown mods follow NewModsDefaultFiltered.
-				foreach(string track in allMods) {
-					lstMods.Items.Add(track);
-					allModsHt.Add(track, null);
+				foreach(string mod in allMods) {
+					lstMods.Items.Add(mod);
+					allModsHt.Add(mod, null);
 				}
 
 				//Items in the modsFiltered list are checked false
-				foreach(string track in modsFiltered) {
-					if (allModsHt.ContainsKey(track)) {
-						lstMods.SetItemChecked(lstMods.Items.IndexOf(track), false);
-						addedMods.Add(track, null);
+				foreach(string mod in modsFiltered) {
+					if (allModsHt.ContainsKey(mod)) {
+						lstMods.SetItemChecked(lstMods.Items.IndexOf(mod), false);
+						addedMods.Add(mod, null);
 					}
 				}
 
 				//Items in the modsNotFiltered list are checked true
-				foreach(string track in modsNotFiltered) {
-					if (allModsHt.ContainsKey(track)) {
-						lstMods.SetItemChecked(lstMods.Items.IndexOf(track), true);
-						addedMods.Add(track, null);
+				foreach(string mod in modsNotFiltered) {
+					if (allModsHt.ContainsKey(mod)) {
+						lstMods.SetItemChecked(lstMods.Items.IndexOf(mod), true);
+						addedMods.Add(mod, null);
 					}
 				}
 
 				//mods not added earlier are checked acording to
 				//the NewModsDefaultFiltered property
 				if (!_editingFilter.NewModsDefaultFiltered) {
-					foreach(string track in allMods) {
-						if (!addedMods.ContainsKey(track)) {
-							lstMods.SetItemChecked(lstMods.Items.IndexOf(track), true);
+					foreach(string mod in allMods) {
+						if (!addedMods.ContainsKey(mod)) {
+							lstMods.SetItemChecked(lstMods.Items.IndexOf(mod), true);
 					}
 				}
 			}
@@ -376,11 +376,11 @@ namespace syneRia.Modules.RFactorUtil.Gui {
 			ArrayList notFilteredMods = new ArrayList();
 			ArrayList filteredMods = new ArrayList();
 			for(int i = 0; i < lstMods.Items.Count; i++) {
-				string track = (string)lstMods.Items[i];
+				string mod = (string)lstMods.Items[i];
 				if (lstMods.GetItemChecked(i)) {
-					notFilteredMods.Add(track);
+					notFilteredMods.Add(mod);
 				} else {
-					filteredMods.Add(track);
+					filteredMods.Add(mod);
 				}
 			}
             _editingFilter.SetModsFilter((string[])filteredMods.ToArray(typeof(string)),(string[])notFilteredMods.ToArray(typeof(string)));
