@@ -712,15 +712,15 @@ namespace syneRia.Modules.RFactorUtil
 			System.Windows.Forms.MenuItem buddiesMenuItem = new System.Windows.Forms.MenuItem("Buddies...");
 			buddiesMenuItem.Click += new EventHandler(buddiesMenuItem_Click);
 			// Servers
-			System.Windows.Forms.MenuItem listedMenuItem = new System.Windows.Forms.MenuItem("Servers...");
-			listedMenuItem.Click += new EventHandler(serversMenuItem_Click);
+			System.Windows.Forms.MenuItem serversMenuItem = new System.Windows.Forms.MenuItem("Servers...");
+			serversMenuItem.Click += new EventHandler(serversMenuItem_Click);
 			// Favorites
 			System.Windows.Forms.MenuItem favoritesMenuItem = new System.Windows.Forms.MenuItem("Favorites...");
 			// Join by IP
-			System.Windows.Forms.MenuItem joinByIpMenuItem = new System.Windows.Forms.MenuItem("-");
+			System.Windows.Forms.MenuItem joinByIpSeparatorMenuItem = new System.Windows.Forms.MenuItem("-");
 			favoritesMenuItem.Click += new EventHandler(favoritesMenuItem_Click);
-			System.Windows.Forms.MenuItem joinByIpMenuItem2 = new System.Windows.Forms.MenuItem("Join by IP...");
-			joinByIpMenuItem2.Click += new EventHandler(joinByIpMenuItem_Click);
+			System.Windows.Forms.MenuItem joinByIpMenuItem = new System.Windows.Forms.MenuItem("Join by IP...");
+			joinByIpMenuItem.Click += new EventHandler(joinByIpMenuItem_Click);
 			System.Windows.Forms.MenuItem separatorMenuItem = new System.Windows.Forms.MenuItem("-");
 			// Refresh
 			System.Windows.Forms.MenuItem refreshMenuItem = new System.Windows.Forms.MenuItem("Refresh");
@@ -729,7 +729,7 @@ namespace syneRia.Modules.RFactorUtil
 			{
 				// The menu is built only once a systray module is present. The items are created
 				// even when none is present.
-				_systrayModule.SetSystrayMenu(this, new System.Windows.Forms.MenuItem[] { buddiesMenuItem, listedMenuItem, favoritesMenuItem, joinByIpMenuItem, joinByIpMenuItem2, separatorMenuItem, refreshMenuItem });
+				_systrayModule.SetSystrayMenu(this, new System.Windows.Forms.MenuItem[] { buddiesMenuItem, serversMenuItem, favoritesMenuItem, joinByIpSeparatorMenuItem, joinByIpMenuItem, separatorMenuItem, refreshMenuItem });
 			}
 		}
 
