@@ -770,12 +770,12 @@ namespace syneRia.Modules.RFactorUtil
 
 		private void showFavoritesForm()
 		{
-			// Single instance, cleared again in frm_Closed.
+			// Single instance, cleared again in _openFavoritesForm_Closed.
 			if (_openFavoritesForm == null)
 			{
 				Gui.FrmFavorites frm = new Gui.FrmFavorites();
 				_openFavoritesForm = frm;
-				frm.Closed += new EventHandler(frm_Closed);
+				frm.Closed += new EventHandler(_openFavoritesForm_Closed);
 				frm.Initialise(this, _rFactorUtil, _rFactorFavorites);
 				frm.Show();
 			}
@@ -1216,7 +1216,7 @@ namespace syneRia.Modules.RFactorUtil
 			_refreshRequested = false;
 		}
 
-		private void frm_Closed(object sender, EventArgs e)
+		private void _openFavoritesForm_Closed(object sender, EventArgs e)
 		{
 			_openFavoritesForm = null;
 		}
