@@ -95,12 +95,12 @@ namespace syneRia.Modules.RFactorUtil.Gui
 
 		private void syncBuddiesList()
 		{
-			RFactorBuddyInfo[] buddaInfos = _rFactorUtil.GetBuddyInfos();
+			RFactorBuddyInfo[] buddyInfos = _rFactorUtil.GetBuddyInfos();
 			// Snapshot of the keys shown before this sync. Each buddy still reported is struck off
 			// below, so whatever is left over is no longer reported and gets removed.
 			ArrayList buddiesToCheck = new ArrayList(_displayedBuddies.Keys);
 			
-			foreach(RFactorBuddyInfo buddyInfo in buddaInfos)
+			foreach(RFactorBuddyInfo buddyInfo in buddyInfos)
 			{
 				if(_displayedBuddies.ContainsKey(buddyInfo))
 				{
