@@ -29,7 +29,7 @@ namespace syneRia.Modules.RFactorUtil.Gui.Controls
 		/// </summary>
 		public ListViewRFactorBuddyInfo()
 		{
-			this.ColumnClick += new ColumnClickEventHandler(ListViewEx_ColumnClick);
+			this.ColumnClick += new ColumnClickEventHandler(ListViewRFactorBuddyInfo_ColumnClick);
 			this.ListViewItemSorter = new ListViewItemComparer();
 		}
 		#endregion
@@ -42,7 +42,7 @@ namespace syneRia.Modules.RFactorUtil.Gui.Controls
 		/// <summary>
 		/// Note: For reasoning and explanation of below implementation discussion goes on here: http://bytes.com/forum/thread63986.html
 		/// </summary>
-		private void ListViewEx_ColumnClick(object sender, ColumnClickEventArgs e)
+		private void ListViewRFactorBuddyInfo_ColumnClick(object sender, ColumnClickEventArgs e)
 		{
 			// Clicking the same column again flips the order; a new column always starts
 			// ascending.
