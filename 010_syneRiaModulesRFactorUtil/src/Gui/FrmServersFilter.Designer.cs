@@ -1164,7 +1164,7 @@ namespace syneRia.Modules.RFactorUtil.Gui {
                         newFilter = (RFactorServerInfoFilter)cboFilters.Items[i];
                     }
                     if (newFilter == null) {
-                        newFilter = new RFactorServerInfoFilter("< default >");
+                        newFilter = new RFactorServerInfoFilter(defaultFilterName);
                         _defaultFilter = newFilter;
 					    cboFilters.Items.Add(newFilter);
                         _filters.AddFilter(newFilter);
@@ -1178,7 +1178,7 @@ namespace syneRia.Modules.RFactorUtil.Gui {
 
 		private void lnkClearFilter_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
             if (_defaultFilter == null) {
-                _defaultFilter = new RFactorServerInfoFilter("< default >");
+                _defaultFilter = new RFactorServerInfoFilter(defaultFilterName);
                 _filters.AddFilter(_defaultFilter);
                 cboFilters.Items.Add(_defaultFilter);
                 setEditingFilter(_defaultFilter, true, true);
