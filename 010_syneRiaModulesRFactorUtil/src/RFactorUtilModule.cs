@@ -83,7 +83,7 @@ namespace syneRia.Modules.RFactorUtil
 		}
 
 
-		private void rFactorBuddies_RFactorBuddyOnlineStatusChanged(object sender, RFactorBuddyInfoEventArgs e)
+		private void _rFactorUtil_RFactorBuddyOnlineStatusChanged(object sender, RFactorBuddyInfoEventArgs e)
 		{
 			#region If a buddy goes online or offline, update the systray icon and show a notice popup.
 			if (_notifyPopupModule != null)
@@ -919,7 +919,7 @@ namespace syneRia.Modules.RFactorUtil
 
 			// Start RFactorUtil.
 			_rFactorUtil = new RFactorUtil(_rFactorServerInfoFilters);
-			_rFactorUtil.RFactorBuddyInfoOnlineStatusChanged += new RFactorBuddyInfoEventHandler(rFactorBuddies_RFactorBuddyOnlineStatusChanged);
+			_rFactorUtil.RFactorBuddyInfoOnlineStatusChanged += new RFactorBuddyInfoEventHandler(_rFactorUtil_RFactorBuddyOnlineStatusChanged);
 			_rFactorUtil.RFactorBuddyInfoRemoved += new RFactorBuddyInfoEventHandler(_rFactorUtil_RFactorBuddyRemoved);
 			_rFactorUtil.RFactorStarted += new EventHandler(_rFactorUtil_RFactorStarted);
 			_rFactorUtil.RFactorStopped += new EventHandler(_rFactorUtil_RFactorStopped);
