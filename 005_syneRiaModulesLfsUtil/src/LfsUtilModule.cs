@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
+using syneRia.Framework;
 using syneRia.Framework.Interfaces;
 using syneRia.Framework.Bases;
 using syneRia.Framework.Enums;
@@ -808,7 +809,7 @@ namespace syneRia.Modules.LfsUtil
         /// </summary>
         private void framework_BroadcastMessageReceived(object sender, BroadcastMessageEventArgs e)
         {
-            if(e.MessageId == "setUtilisationLevel")
+            if(e.MessageId == MessageConstants.SetUtilisationLevel)
             {
                 UtilisationLevels level = UtilisationLevels.normal;
                 try
