@@ -1151,7 +1151,7 @@ namespace syneRia.Modules.RFactorUtil
 		private void framework_BroadcastMessageReceived(object sender, BroadcastMessageEventArgs e)
 		{
 			// Manage workload.
-			if (e.MessageId == "setUtilisationLevel")
+			if (e.MessageId == MessageConstants.SetUtilisationLevel)
 			{
 				Framework.Enums.UtilisationLevels level = Framework.Enums.UtilisationLevels.normal;
 				try
